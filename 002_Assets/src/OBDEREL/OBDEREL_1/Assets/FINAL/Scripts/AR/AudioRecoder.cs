@@ -491,7 +491,6 @@ public class AudioRecoder : MonoBehaviour
                 StartCoroutine(Success_File_Save_Panel_Method(false));
                 return;
             }
-            finally
             {
                 StartCoroutine(Success_File_Save_Panel_Method(true));
             }
@@ -516,7 +515,6 @@ public class AudioRecoder : MonoBehaviour
                     StartCoroutine(Success_File_Save_Panel_Method(false));
                     return;
                 }
-                finally
                 {
                     StartCoroutine(Success_File_Save_Panel_Method(true));
                 }
@@ -541,7 +539,6 @@ public class AudioRecoder : MonoBehaviour
                         StartCoroutine(Success_File_Save_Panel_Method(false));
                         return;
                     }
-                    finally
                     {
                         try
                         {
@@ -551,8 +548,8 @@ public class AudioRecoder : MonoBehaviour
                         {
                             Debug.Log(e);
                             StartCoroutine(Success_File_Save_Panel_Method(false));
+                            return;
                         }
-                        finally
                         {
                             StartCoroutine(Success_File_Save_Panel_Method(true));
                         }
