@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Photon.Realtime;
 using UnityEngine.EventSystems;
 
 public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointerExitHandler

@@ -4,13 +4,10 @@ using UnityEngine;
 using System.Diagnostics;
 
 using System.Runtime.InteropServices;
-using Slash;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using ViveSR.anipal.Eye;
 using System;
-using RallaTix.LDSMTK.Replay;
 using System.Threading;
 
 public class Exe_Awake : MonoBehaviour

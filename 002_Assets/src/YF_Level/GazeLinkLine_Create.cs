@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using RallaTix.LDSMTK.Replay;
 
 public class GazeLinkLine_Create : MonoBehaviour
 {

@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Slash.Unity.DataBind.Dynamics.Core.Owners;
 using UnityEngine.SceneManagement;
 using TMPro;
 using UnityEngine.UI;
-using static NAudioCreate;
 
 public class GazeManager : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RallaTix.LDSMTK.Replay;
 
 public class GazePointObjControler : MonoBehaviour
 {
