@@ -1,0 +1,32 @@
+// Stand-in for Unity's UnityEngine.Events: UnityAction and UnityEvent with runtime listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    public abstract class UnityEventBase { }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        readonly List<UnityAction> calls = new List<UnityAction>();
+        public void AddListener(UnityAction call) => calls.Add(call);
+        public void RemoveListener(UnityAction call) => calls.Remove(call);
+        public void RemoveAllListeners() => calls.Clear();
+        public void Invoke() { foreach (var c in calls.ToArray()) c(); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) => calls.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
+        public void RemoveAllListeners() => calls.Clear();
+        public void Invoke(T0 arg0) { foreach (var c in calls.ToArray()) c(arg0); }
+    }
+}
