@@ -45,6 +45,7 @@ namespace UnityEngine
         public void SetPixels(Color[] colors) { Readable(); for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i]; }
         public void SetPixel(int x, int y, Color c) => Readable()[y * w + x] = c;
         public void Apply() { }
+        public bool Resize(int width, int height) { w = width; h = height; pixels = new Color32[w * h]; return true; }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => readable &= !makeNoLongerReadable;
 
         public bool LoadImage(byte[] data)
