@@ -176,8 +176,14 @@ namespace UnityEngine
         }
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
-        // 代役では回転と拡大を無視し、ワールド座標 = 親の座標 + ローカル座標 とする
-        public Vector3 position { get => (parentField?.position ?? Vector3.zero) + localPosition; set => localPosition = value - (parentField?.position ?? Vector3.zero); }
+        // 代役では回転を無視し、ワールド座標 = 親の座標 + 親の拡大 × ローカル座標 とする
+        public Vector3 lossyScale => parentField == null ? localScale : Scale(parentField.lossyScale, localScale);
+        static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
+        public Vector3 position
+        {
+            get => parentField == null ? localPosition : parentField.position + Scale(parentField.lossyScale, localPosition);
+            set { var s = parentField?.lossyScale ?? Vector3.one; var d = value - (parentField?.position ?? Vector3.zero); localPosition = new Vector3(d.x / s.x, d.y / s.y, d.z / s.z); }
+        }
         public Quaternion rotation { get => localRotation; set => localRotation = value; }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 eulerAngles { get => localEulerAngles; set => localEulerAngles = value; }

@@ -75,6 +75,34 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 
+    public struct ContactFilter2D { public bool useTriggers; }
+
+    // 物理は動かさない。重なりは RectTransform の矩形 (ワールド座標, 拡大込み) で調べる
+    public class Collider2D : Behaviour
+    {
+        Rect Area()
+        {
+            var r = (transform as RectTransform)?.rect ?? new Rect(-0.5f, -0.5f, 1, 1);
+            Vector3 p = transform.position, s = transform.localScale;
+            return new Rect(p.x + r.x * s.x, p.y + r.y * s.y, r.width * s.x, r.height * s.y);
+        }
+        public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
+        {
+            int n = 0;
+            foreach (var c in FindObjectsOfType<Collider2D>())
+                if (c != this && c.enabled && n < results.Length && c.Area().Overlaps(Area())) results[n++] = c;
+            return n;
+        }
+    }
+
+    public class BoxCollider2D : Collider2D { public float edgeRadius { get; set; } }
+
+    // 何も描かないので、画面の写しは Screen の大きさの黒い PNG
+    public static class ScreenCapture
+    {
+        public static void CaptureScreenshot(string filename) => System.IO.File.WriteAllBytes(filename.Replace('\\', '/'), new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+    }
+
     // 描画しないので、画面座標とワールド座標は同じものとする
     public class Camera : Behaviour
     {

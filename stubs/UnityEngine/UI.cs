@@ -59,6 +59,7 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Type type { get; set; }
+        public int fillOrigin { get; set; }
         public Sprite sprite { get; set; }
         public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
         float fill = 1f;
@@ -67,7 +68,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic { public string text { get; set; } = ""; }
     public class Mask : UIBehaviour { }
     public class GraphicRaycaster : UIBehaviour { }
-    public class ContentSizeFitter : UIBehaviour { }
+    public class ContentSizeFitter : UIBehaviour { public void SetLayoutVertical() { } }
 
     public class Selectable : UIBehaviour
     {
@@ -134,6 +135,7 @@ namespace TMPro
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+        public int caretPosition { get; set; }
         string t = "";
         public string text { get => t; set { value = value ?? ""; if (t == value) return; t = value; onValueChanged.Invoke(value); } }
     }
