@@ -18,8 +18,8 @@ public static class PhotonNetwork
 
     public static bool connected { get; private set; }
     public static bool isMessageQueueRunning = true;
-    public static PhotonPlayer player { get; } = new PhotonPlayer(true, -1, "");
-    public static PhotonPlayer masterClient { get; private set; }
+    public static PhotonPlayer player { get; } = new PhotonPlayer(-1, "");
+    static PhotonPlayer masterClient;
     public static Room room { get; private set; }
     public static bool inRoom => room != null;
     public static bool isMasterClient => inRoom && masterClient == player;
@@ -42,7 +42,6 @@ public static class PhotonNetwork
         player.ID = ++lastActorID;
         players.Add(player);
         masterClient = player;
-        SendMonoMessage("OnCreatedRoom");
         SendMonoMessage("OnJoinedRoom");
         return true;
     }
@@ -78,7 +77,7 @@ public static class PhotonNetwork
     // ホスト側: 他の参加者が部屋に入る
     public static PhotonPlayer AddRemotePlayer(string nickName)
     {
-        var p = new PhotonPlayer(false, ++lastActorID, nickName);
+        var p = new PhotonPlayer(++lastActorID, nickName);
         players.Add(p);
         SendMonoMessage("OnPhotonPlayerConnected", p);
         return p;

@@ -1,24 +1,13 @@
-// Photon PUN classic の RoomInfo / Room / RoomOptions / TypedLobby の代役
+// Photon PUN classic の Room / RoomOptions / TypedLobby の代役
 using ExitGames.Client.Photon;
 
-public class RoomInfo
+public class Room
 {
-    public string Name { get; protected set; }
-    public string name => Name;
-    public Hashtable CustomProperties { get; protected set; }
+    public readonly string name;
+    public Hashtable CustomProperties { get; }
     public Hashtable customProperties => CustomProperties;
-    public byte MaxPlayers { get; protected set; }
-    public int PlayerCount => PhotonNetwork.playerList.Length;
-}
 
-public class Room : RoomInfo
-{
-    internal Room(string roomName, RoomOptions options)
-    {
-        Name = roomName;
-        MaxPlayers = options?.MaxPlayers ?? 0;
-        CustomProperties = options?.CustomRoomProperties ?? new Hashtable();
-    }
+    internal Room(string roomName, RoomOptions options) { name = roomName; CustomProperties = options?.CustomRoomProperties ?? new Hashtable(); }
 
     // 部屋のプロパティを更新し、全員に OnPhotonCustomRoomPropertiesChanged を送る
     public void SetCustomProperties(Hashtable propertiesToSet)
@@ -30,7 +19,6 @@ public class Room : RoomInfo
 
 public class RoomOptions
 {
-    public byte MaxPlayers;
     public Hashtable CustomRoomProperties;
 }
 
