@@ -5,6 +5,7 @@
 //   PhotonNetwork.JoinOrCreateRoom("room", new RoomOptions { CustomRoomProperties = new Hashtable { { "Tenpo_Value", 60 } } }, TypedLobby.Default);
 //   PhotonPlayer guest = PhotonNetwork.AddRemotePlayer("guest");   // OnPhotonPlayerConnected(guest)
 //   view.RpcFrom(guest, "PunRPC_RecivePinChange");                 // guest が送った RPC
+//   PhotonNetwork.Disconnect();                                    // オフラインに戻る (テストの間の後始末)
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
