@@ -244,6 +244,7 @@ namespace EyeMoTMouse_Net5_20210130
             this.Controls.Add(this.Build_Day_label);
             this.Controls.Add(this.Tracker_label);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.KeyPreview = true;
             this.Name = "EyeMoTMouse_Form";
             this.Text = "EyeMoTMouse_20210422";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.EyeMoTMouse_Form_FormClosed);

@@ -378,6 +378,7 @@ namespace EyeMoTMouse_Net5_20210130
 
                     EyeMoTMouse_Net5_20210130.Properties.Settings.Default.sensitivity_value = sen;
                     EyeMoTMouse_Net5_20210130.Properties.Settings.Default.Save();
+                    count = 0; sum_x = 0; sum_y = 0; // 平均の長さが変わったので移動平均をやり直す
                 }
                 else if (cmd[0] == "EyeTracker_Name")
                 {
