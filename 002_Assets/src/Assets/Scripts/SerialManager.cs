@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 
 // VibeMan(バイブ出力箱)へのシリアル通信
@@ -8,7 +10,7 @@ using UnityEngine;
 public static class SerialManager
 {
     private const int BAUD_RATE = 9600;
-    private static SerialPort port;
+    private static Stream stream;
 
     public static string comPortStr { get; private set; } = "未接続";
 
@@ -17,38 +19,45 @@ public static class SerialManager
     {
         get
         {
-            if (port == null || !port.IsOpen) Open();
-            return port != null && port.IsOpen ? int.Parse("0" + new string(port.PortName.Where(char.IsDigit).ToArray())) : -1;
+            if (stream == null) Open();
+            return stream != null ? int.Parse("0" + new string(comPortStr.Where(char.IsDigit).ToArray())) : -1;
         }
     }
 
     static void Open()
     {
         string name = Environment.GetEnvironmentVariable("EYEMOT_SERIAL_PORT") ?? SerialPort.GetPortNames().FirstOrDefault();
-        port = null;
         comPortStr = "未接続";
         if (name == null) return;
         try
         {
-            port = new SerialPort(name, BAUD_RATE) { NewLine = "\n", WriteTimeout = 500 };
-            port.Open();
+            try
+            {
+                var port = new SerialPort(name, BAUD_RATE) { WriteTimeout = 500 };
+                port.Open();
+                stream = port.BaseStream;
+            }
+            catch (IOException) when (name.StartsWith("/dev/pts/"))
+            {
+                // 疑似端末(socat 等)は Mono の SerialPort が DTR を設定できず開けないので、ファイルとして開く
+                stream = new FileStream(name, FileMode.Open, FileAccess.Write);
+            }
             comPortStr = name;
         }
         catch (Exception e)
         {
             Debug.Log("SerialPort " + name + ": " + e.Message);
-            port = null;
         }
     }
 
     public static void PortReset()
     {
-        port?.Close();
-        port = null;
+        stream?.Close();
+        stream = null;
         _ = Decport;
     }
 
-    // "8:<ch>:<ms>\n" 等のコマンドをそのまま送る
+    // "8:<ch>:<ms>\n" 等のコマンドをASCIIでそのまま送る
     public static void Write(string message)
     {
         if (Decport < 0)
@@ -56,6 +65,8 @@ public static class SerialManager
             Debug.Log("SerialPort not open: " + message);
             return;
         }
-        port.Write(message);
+        var bytes = Encoding.ASCII.GetBytes(message);
+        stream.Write(bytes, 0, bytes.Length);
+        stream.Flush();
     }
 }
