@@ -1,0 +1,60 @@
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// issue 3 の設定: 利用許諾の確認と On/Off スライダー
+public class SettingsTests
+{
+    public SettingsTests() => Scene.Reset();
+
+    static (LicenceAcseptManager, Canvas, Button, Button) Licence()
+    {
+        StandIn.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "eyemot-licence");
+        var canvas = new GameObject("LicenceCanvas").AddComponent<Canvas>();
+        Button y = Scene.Ui<Button>("Y"), n = Scene.Ui<Button>("N");
+        var m = Scene.Make<LicenceAcseptManager>(("LicenceCanvas", canvas), ("Y_Btn", y), ("N_Btn", n), ("selectSE", new GameObject("se").AddComponent<AudioSource>()));
+        return (m, canvas, y, n);
+    }
+    static string LicenceFile => Path.Combine(Path.GetTempPath(), "eyemot-licence") + @"\LicenceAccept.txt";
+
+    [Fact]
+    public void Licence_is_asked_until_accepted_and_then_no_more()
+    {
+        File.Delete(LicenceFile);
+        var (_, canvas, y, _) = Licence();
+        Assert.True(canvas.enabled);
+        y.onClick.Invoke();
+        Assert.False(canvas.enabled);
+        Assert.Equal("OK", File.ReadAllLines(LicenceFile)[0]);
+        Assert.False(Licence().Item2.enabled);
+        Assert.False(StandIn.quitRequested);
+    }
+
+    [Fact]
+    public void Licence_refused_is_written_quits_and_asks_again_next_time()
+    {
+        Licence().Item4.onClick.Invoke();
+        Assert.True(StandIn.quitRequested);
+        Assert.Equal("No", File.ReadAllLines(LicenceFile)[0]);
+        Assert.True(Licence().Item2.enabled);
+    }
+
+    [Fact]
+    public void EnableSlider_shows_and_saves_the_switch_and_reads_it_back()
+    {
+        var slider = Scene.Ui<Slider>("slider");
+        var text = Scene.Ui<TextMeshProUGUI>("text");
+        var m = Scene.Make<EnableSlider_Management>(("enable_Slider", slider), ("enable_Txt", text));
+        slider.onValueChanged.AddListener(_ => m.Slider_ValueChange());
+        StandIn.Tick();
+        m.Slider_Init("gazeTraceEnable_Key");
+        Assert.Equal("Off", text.text);
+        slider.value = 1;
+        Assert.Equal("On", text.text);
+        m.Slider_Init("gazeTraceEnable_Key");
+        Assert.Equal(1, m.value);
+        Assert.Equal("On", text.text);
+    }
+}
