@@ -20,17 +20,17 @@ public class GazeManager : MonoBehaviour
         {
             //マルチ(選択シーン)
             case 0:
-                gazecontrol_image.GetComponentInParent<GameObject>().SetActive(false);
+                gazecontrol_image.transform.parent.gameObject.SetActive(false);
                 break;
             //個人
             case 2:
-                gazecontrol_image.GetComponentInParent<GameObject>().SetActive(false);
+                gazecontrol_image.transform.parent.gameObject.SetActive(false);
                 break;
             //グループ
             case 3:
                 if (PhotonNetwork.connected)
                 {
-                    gazecontrol_image.GetComponentInParent<GameObject>().SetActive(false);
+                    gazecontrol_image.transform.parent.gameObject.SetActive(false);
                 }
                 break;
         }

@@ -165,7 +165,7 @@ public class ButtonConbine : MonoBehaviour
     public void OverlapTarget_Set(int num, List<RectTransform> list)
     {
         Debug.Log("OverlapTargetSet:" + num.ToString());
-        rt_list = list;
+        rt_list = rt_list == null ? list : rt_list.Union(list).ToList();//ミックスカードごとに追加
         if (!overlap_first_flag)
         {
             overlap_first_flag = true;
@@ -181,7 +181,7 @@ public class ButtonConbine : MonoBehaviour
     {
         
         Debug.Log("OverlapTargetSet:" + num.ToString());
-        c2d_list = colider;
+        c2d_list = c2d_list == null ? colider : c2d_list.Union(colider).ToList();
         if (!overlap_first_flag)
         {
             overlap_first_flag = true;
@@ -258,7 +258,7 @@ public class ButtonConbine : MonoBehaviour
                         overlap_testanimation_bool = true;
                         target_obj = rect.gameObject;
                         target_obj.GetComponentsInChildren<Image>()[1].enabled = true;
-                        target_num = rt_list.IndexOf(rect);
+                        target_num = rt_list.IndexOf(rect) % 4;//ミックスカード内の枠番号
                         overlapanimation_cor = OverLap_TestAnimation(rect.gameObject);
                         StartCoroutine(overlapanimation_cor);
                         Debug.Log("Overlap" + target_num.ToString() + "animation");

@@ -476,6 +476,7 @@ public class ButtonMouseOver : MonoBehaviour, IPointerEnterHandler, IPointerExit
         switch (num)
         {
             case 1:
+                if (!this.GetComponent<OnlinePortPanel_Manager>()) { this.GetComponent<Mix_LocalPortPanel_Manager>().MyGazeData_Stop(v); break; }
                 this.GetComponent<OnlinePortPanel_Manager>().MyGazeData_Stop(v);
                 break;
             case 3:
@@ -498,6 +499,7 @@ public class ButtonMouseOver : MonoBehaviour, IPointerEnterHandler, IPointerExit
         switch (num)
         {
             case 1:
+                if (!this.GetComponent<OnlinePortPanel_Manager>()) { this.GetComponent<Mix_LocalPortPanel_Manager>().MyGazeData_Reset(); break; }
                 this.GetComponent<OnlinePortPanel_Manager>().MyGazeData_Reset();
                 break;
             case 3:

@@ -60,8 +60,8 @@ public class GazeView : MonoBehaviour
     private int datacount;
     int i;   // forループ
 
-    private const string gazeViewSceenShot_1SecondPath = ".\\YOUR_RECORD\\";
-    private const string conbineSSAndHMPath = ".\\YOUR_RECORD\\";
+    private const string gazeViewSceenShot_1SecondPath = "./YOUR_RECORD/";
+    private const string conbineSSAndHMPath = "./YOUR_RECORD/";
 
     private string gazeViewSceenShot_1Second;
 
@@ -92,9 +92,6 @@ public class GazeView : MonoBehaviour
         resolution[0] = Screen.width;
         resolution[1] = Screen.height;
 
-        // CSVライターに送るデータ
-        StartCoroutine(EyeLog());
-
         for (i = 0; i < countend; i++)
         {
             //視線ポジションデータから使われたデータのint型に変更
@@ -102,6 +99,9 @@ public class GazeView : MonoBehaviour
             pos_calc[i, 1] = (int)Eyepos_y[i];
 
         }
+
+        // CSVライターに送るデータ
+        StartCoroutine(EyeLog());
 
         await Task.Run(() => { HeatMap_Calc_Method_Async(); });
 
@@ -392,7 +392,7 @@ public class GazeView : MonoBehaviour
         playTime = System.DateTime.Now.ToString("");
 
         gazeViewSceenShot_1Second = gazeViewSceenShot_1SecondPath + playDate + ".png";
-        ScreenCapture.CaptureScreenshot("..\\YOUR_RECORD\\" + playDate + ".png");
+        ScreenCapture.CaptureScreenshot(gazeViewSceenShot_1Second);
     }
 
     private void ConbineSSAndHM_Method(){
