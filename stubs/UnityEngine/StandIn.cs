@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop: the host-side driver that plays the Unity player's part.
 /*  StandIn — everything the host (tests, the example player, other stand-ins) calls:
  *    StandIn.Reset()                         forget all objects, the clock, input, queued work, quit flag, scene (between tests)
- *    StandIn.Tick(dt = 1/60f)                one frame: Start, Update, Invoke, coroutines, posted work, LateUpdate,
+ *    StandIn.Tick(dt = 1/60f)                one frame: Start, FixedUpdate (once), Update, Invoke, coroutines, posted work, LateUpdate,
  *                                            end of frame (WaitForEndOfFrame, Destroy, scene load); then this frame's input is cleared
  *    StandIn.Frames(n, dt)                   n frames;  StandIn.Seconds(s) frames of 1/60 s until s seconds passed on the clock
  *    StandIn.RunUntil(cond, timeoutMs)       frames (with short real waits, for threads) until cond() holds; returns cond()
@@ -81,7 +81,7 @@ namespace UnityEngine
             Time.frameCount++; Time.deltaTime = dt; Time.time += dt;
             foreach (var b in behaviours.ToList())
                 if (!b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
-            Each("Update");
+            Each("FixedUpdate"); Each("Update");
             foreach (var i in invokes.ToList())
             {
                 if (Time.time < i.due) continue;
