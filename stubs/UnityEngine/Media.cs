@@ -147,18 +147,16 @@ namespace UnityEngine
     // ファイル (file:// または絶対パス) だけを同期で読む
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        public string url { get; }
-        public byte[] bytes { get; }
-        public string error { get; }
+        readonly string url;
+        readonly byte[] bytes;
         public bool isDone => true;
         public override bool keepWaiting => false;
         public WWW(string url)
         {
             this.url = url;
             var path = url.StartsWith("file://") ? Uri.UnescapeDataString(url.Substring(7)) : url;
-            try { bytes = File.ReadAllBytes(path); } catch (Exception e) { error = e.Message; bytes = new byte[0]; }
+            try { bytes = File.ReadAllBytes(path); } catch (IOException e) { Debug.LogError(e.Message); bytes = new byte[0]; }
         }
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
         public Texture2D textureNonReadable { get { var t = texture; t.Apply(false, true); return t; } }
         public AudioClip GetAudioClip(bool threeD, bool stream) => Wav.Decode(bytes, Path.GetFileNameWithoutExtension(url));
@@ -209,7 +207,6 @@ namespace UnityEngine
             return clip;
         }
         public static void End(string deviceName) => recording.Remove(Key(deviceName));
-        public static bool IsRecording(string deviceName) => recording.ContainsKey(Key(deviceName));
         public static int GetPosition(string deviceName)
         {
             if (!recording.TryGetValue(Key(deviceName), out var r)) return 0;

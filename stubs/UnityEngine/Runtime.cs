@@ -18,11 +18,9 @@ namespace UnityEngine
     // 入力はホスト側が StandIn.KeyDown/KeyUp/mousePosition で与える
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetKeyDown(KeyCode k) => down.Contains(k);
-        public static bool GetKey(KeyCode k) => held.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => up.Contains(k);
         public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetButtonDown(string buttonName) => buttonName == "Fire1" ? down.Contains(KeyCode.LeftControl) || down.Contains(KeyCode.Mouse0) : throw new ArgumentException("Input Button " + buttonName + " is not setup.");
     }
@@ -40,7 +38,6 @@ namespace UnityEngine
         public static string dataPath => StandIn.dataPath;
         public static string persistentDataPath => StandIn.persistentDataPath;
         public static string streamingAssetsPath => StandIn.streamingAssetsPath;
-        public static bool isPlaying => true;
         public static void Quit() => StandIn.Quit();
     }
 
@@ -128,13 +125,5 @@ namespace UnityEngine.SceneManagement
         internal static void Raise(Scene a, Scene b) => activeSceneChanged?.Invoke(a, b);
         public static Scene GetActiveScene() => new Scene { buildIndex = index };
         public static void LoadScene(int sceneBuildIndex) => StandIn.LoadScene(sceneBuildIndex);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            var op = new AsyncOperation();
-            StandIn.LoadScene(sceneBuildIndex);
-            activeSceneChanged += Done;
-            void Done(Scene a, Scene b) { op.isDone = true; activeSceneChanged -= Done; }
-            return op;
-        }
     }
 }

@@ -6,7 +6,7 @@
  *    StandIn.Frames(n, dt)                   n frames;  StandIn.Seconds(s) frames of 1/60 s until s seconds passed on the clock
  *    StandIn.RunUntil(cond, timeoutMs)       frames (with short real waits, for threads) until cond() holds; returns cond()
  *    StandIn.RunPosted()                     runs the work posted to the loop's SynchronizationContext (Tick does it too)
- *    StandIn.KeyDown(k) / StandIn.KeyUp(k)   key pressed / released this frame (mouse buttons are KeyCode.Mouse0..)
+ *    StandIn.KeyDown(k)                      key pressed this frame (mouse buttons are KeyCode.Mouse0..)
  *    StandIn.mousePosition                   Input.mousePosition
  *    StandIn.dataPath, persistentDataPath, streamingAssetsPath   where Application's paths point
  *    StandIn.microphones, StandIn.webCams    device names Microphone.devices / WebCamTexture.devices list
@@ -32,8 +32,6 @@ namespace UnityEngine
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
-        internal class Invocation { public MonoBehaviour owner; public string method; public float due, repeat; }
-        internal static List<Invocation> invokes = new List<Invocation>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static readonly LoopContext context = new LoopContext();
         static int? pendingScene;
@@ -44,18 +42,17 @@ namespace UnityEngine
         public static bool quitRequested;
         public static List<Exception> exceptions = new List<Exception>();
         public static Vector3 mousePosition { get => Input.mousePosition; set => Input.mousePosition = value; }
-        public static void KeyDown(KeyCode k) { Input.down.Add(k); Input.held.Add(k); }
-        public static void KeyUp(KeyCode k) { Input.up.Add(k); Input.held.Remove(k); }
+        public static void KeyDown(KeyCode k) => Input.down.Add(k);
 
         public static void Reset()
         {
             foreach (var g in objects.ToList()) g.destroyed = true;
             foreach (var b in behaviours) b.destroyed = true;
-            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); coroutines.Clear(); invokes.Clear(); exceptions.Clear();
+            objects.Clear(); behaviours.Clear(); destroyQueue.Clear(); coroutines.Clear(); exceptions.Clear();
             lock (context.queue) context.queue.Clear();
             Resources.assets.Clear();
             Time.time = Time.deltaTime = 0; Time.frameCount = 0;
-            Input.down.Clear(); Input.held.Clear(); Input.up.Clear(); Input.mousePosition = Vector3.zero;
+            Input.down.Clear(); Input.mousePosition = Vector3.zero;
             quitRequested = false; pendingScene = null; SceneManager.index = 0; SceneManager.Clear(); SceneLoading = null;
             Enter();
         }
@@ -82,12 +79,6 @@ namespace UnityEngine
             foreach (var b in behaviours.ToList())
                 if (!b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
             Each("FixedUpdate"); Each("Update");
-            foreach (var i in invokes.ToList())
-            {
-                if (Time.time < i.due) continue;
-                if (i.repeat > 0) i.due += i.repeat; else invokes.Remove(i);
-                if (i.owner) Send(i.owner, i.method);
-            }
             foreach (var c in coroutines.ToList()) if (!c.done && !c.endOfFrame && c.ready()) Step(c);
             RunPosted();
             Each("LateUpdate");
@@ -95,7 +86,7 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
             foreach (var d in destroyQueue.ToList()) if (Time.time >= d.at) { destroyQueue.Remove(d); DestroyNow(d.obj); }
             if (pendingScene is int s) { pendingScene = null; LoadNow(s); }
-            Input.down.Clear(); Input.up.Clear();
+            Input.down.Clear();
         }
 
         static void Each(string msg) { foreach (var b in behaviours.ToList()) if (b.started && b.isActiveAndEnabled && !b.destroyed) Send(b, msg); }
@@ -193,7 +184,6 @@ namespace UnityEngine
                 case Coroutine n: c.ready = () => n.done; break;
                 case CustomYieldInstruction cy: c.ready = () => !cy.keepWaiting; break;
                 case IEnumerator e: var inner = c.owner.StartCoroutine(e); c.ready = () => inner.done; break;
-                case AsyncOperation a: c.ready = () => a.isDone; break;
                 case WaitForEndOfFrame _: c.ready = () => true; break;
                 default: c.ready = () => Time.frameCount > frame; break;
             }
@@ -216,7 +206,7 @@ namespace UnityEngine
                 {
                     if (b.gameObject.activeInHierarchy) Wake(b, false);
                     if (b.awoken) Send(b, "OnDestroy");
-                    if (b is MonoBehaviour mb) { StopCoroutines(mb); invokes.RemoveAll(i => i.owner == (object)mb); behaviours.Remove(mb); }
+                    if (b is MonoBehaviour mb) { StopCoroutines(mb); behaviours.Remove(mb); }
                 }
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
@@ -233,7 +223,7 @@ namespace UnityEngine
         }
 
         // Instantiate: オブジェクトの木を写し、コンポーネントのシリアライズされるフィールドを写す (木の中の参照は写し先へ付け替える)
-        internal static Object Clone(Object original, Transform parent, object unused)
+        internal static Object Clone(Object original, Transform parent)
         {
             if (!(original is GameObject) && !(original is Component))
             {

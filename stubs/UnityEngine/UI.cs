@@ -27,7 +27,7 @@ namespace UnityEngine
 
     public class Canvas : Behaviour { }
     public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
-    public class SpriteRenderer : Behaviour { public Sprite sprite { get; set; } public Color color { get; set; } = Color.white; }
+    public class SpriteRenderer : Behaviour { }
 }
 
 namespace UnityEngine.EventSystems
@@ -73,9 +73,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
-        public void Select() { }
     }
 
     public class Button : Selectable
@@ -147,10 +144,8 @@ namespace TMPro
         {
             public string text { get; set; }
             public Sprite image { get; set; }
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-            public OptionData(Sprite image) { this.image = image; }
         }
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
@@ -176,7 +171,6 @@ namespace TMPro
         }
         public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
         public void AddOptions(List<string> list) => AddOptions(list.Select(s => new OptionData(s)).ToList());
-        public void AddOptions(List<Sprite> list) => AddOptions(list.Select(s => new OptionData(s)).ToList());
         public void ClearOptions() { options.Clear(); v = 0; RefreshShownValue(); }
     }
 }
