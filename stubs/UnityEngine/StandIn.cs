@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop: the host-side driver that plays the Unity player's part.
 /*  StandIn — everything the host (tests, the example player, other stand-ins) calls:
  *    StandIn.Reset()                         forget all objects, the clock, input, queued work, quit flag, scene (between tests)
- *    StandIn.Tick(dt = 1/60f)                one frame: Start, FixedUpdate (once), Update, Invoke, coroutines, posted work, LateUpdate,
+ *    StandIn.Tick(dt = 1/60f)                one frame: Start, FixedUpdate (once), Update, coroutines, posted work, LateUpdate,
  *                                            end of frame (WaitForEndOfFrame, Destroy, scene load); then this frame's input is cleared
  *    StandIn.Frames(n, dt)                   n frames;  StandIn.Seconds(s) frames of 1/60 s until s seconds passed on the clock
  *    StandIn.RunUntil(cond, timeoutMs)       frames (with short real waits, for threads) until cond() holds; returns cond()
