@@ -25,12 +25,14 @@ namespace HeatMap_Calc
             if (heatmap) Draw(w, h, path + "_HM.png", (bmp, g) => Heat(bmp, points, radius));
             if (line) Draw(w, h, path + "_Line.png", (bmp, g) =>
             {
-                if (points.Length > 1) g.DrawLines(new Pen(Color.FromArgb(220, 255, 64, 0), 3f), points);
+                using (var pen = new Pen(Color.FromArgb(220, 255, 64, 0), 3f))
+                    if (points.Length > 1) g.DrawLines(pen, points);
                 if (points.Length > 0) g.FillEllipse(Brushes.Blue, points[0].X - 8, points[0].Y - 8, 16, 16); // 始点
             });
             if (plot) Draw(w, h, path + "_Plot.png", (bmp, g) =>
             {
-                foreach (var p in points) g.FillEllipse(new SolidBrush(Color.FromArgb(160, 0, 160, 255)), p.X - 4, p.Y - 4, 8, 8);
+                using (var brush = new SolidBrush(Color.FromArgb(160, 0, 160, 255)))
+                    foreach (var p in points) g.FillEllipse(brush, p.X - 4, p.Y - 4, 8, 8);
             });
         }
 
