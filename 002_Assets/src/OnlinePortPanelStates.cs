@@ -759,7 +759,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         var cor = XMLManager.NextXMLWrite(
             (preset_dropdown.value + 1).ToString(), 
             PSI, 
-            TitleManager.createnumber_online.ToString(), 
+            cre_exchange[TitleManager.createnumber_online].ToString(), 
             false);
         yield return StartCoroutine(cor);
         yield return cor.Current;
@@ -1134,7 +1134,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         preset_dropdown.value = preset_dropdown_value;
         yield return null;
 
-        yield return StartCoroutine(XMLManager.XML_FieldSetting_First((preset_dropdown.value + 1), (TitleManager.createnumber_online)));
+        yield return StartCoroutine(XMLManager.XML_FieldSetting_First((preset_dropdown.value + 1), cre_exchange[TitleManager.createnumber_online]));
     }
 
     public IEnumerator PresetSample_Reload()
@@ -1142,7 +1142,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         preset_dropdown.onValueChanged.RemoveAllListeners();
         preset_dropdown.ClearOptions();
 
-        var coroutine = XMLManager.NextXML_PreSetNameRead_First(TitleManager.createnumber_online.ToString(), false);
+        var coroutine = XMLManager.NextXML_PreSetNameRead_First(cre_exchange[TitleManager.createnumber_online].ToString(), false);
         yield return StartCoroutine(coroutine);
         yield return preset_name_string = (List<string>)coroutine.Current;
 
@@ -1196,7 +1196,7 @@ public class OnlinePortPanelStates : MonoBehaviour
     IEnumerator preset_dropdownname_cor()
     {
         string s = "0" + (x_ * y_).ToString();
-        var cor = XMLManager.NextXML_PreSetNameWrite((preset_name_string.IndexOf(preset_dropdown.captionText.text) + 1).ToString(), preset_inputfild.text, TitleManager.createnumber_online.ToString(), false);
+        var cor = XMLManager.NextXML_PreSetNameWrite((preset_name_string.IndexOf(preset_dropdown.captionText.text) + 1).ToString(), preset_inputfild.text, cre_exchange[TitleManager.createnumber_online].ToString(), false);
         yield return StartCoroutine(cor);
         string t = (string)cor.Current;
 
@@ -1212,7 +1212,7 @@ public class OnlinePortPanelStates : MonoBehaviour
 
     public IEnumerator preset_dropdownname_cor( string preset_num,string new_text)
     {
-        var cor = XMLManager.NextXML_PreSetNameWrite(preset_num, new_text, TitleManager.createnumber_online.ToString(), false);
+        var cor = XMLManager.NextXML_PreSetNameWrite(preset_num, new_text, cre_exchange[TitleManager.createnumber_online].ToString(), false);
         yield return StartCoroutine(cor);
         string t = (string)cor.Current;
         yield return t;

@@ -188,7 +188,7 @@ public class GroupSessionScene : MonoBehaviour
                 break;
         }
 
-        dwell_time = SaveGame.Load<float>(dwell_);
+        dwell_time = SaveGame.Load<float>(dwell_, 2.0f);
 
         DwellTimeChangeButton(0);
 
@@ -245,7 +245,7 @@ public class GroupSessionScene : MonoBehaviour
 
         try
         {
-            tenpo = (int)PhotonNetwork.room.customProperties["Tenpo_Value"];
+            tenpo = (int)(PhotonNetwork.room.customProperties["Tenpo_Value"] ?? (int)tenpo);
         }
         finally
         {
@@ -541,7 +541,7 @@ public class GroupSessionScene : MonoBehaviour
     }
 
 
-    void OnPlayerDisconnected(PhotonPlayer player)
+    void OnPhotonPlayerDisconnected(PhotonPlayer player)
     {
         if (PhotonNetwork.isMasterClient)
         {
@@ -771,7 +771,7 @@ public class GroupSessionScene : MonoBehaviour
             {
                 if (pin.GetComponentsInChildren<TextMeshProUGUI>()[1].text == nickname)
                 {
-                    pinlists[org_num].GetComponentsInChildren<Image>()[2].sprite = onpu_image[onpu_num].sprite;
+                    pin.GetComponentsInChildren<Image>()[2].sprite = onpu_image[onpu_num].sprite;
                 }
                 else
                 {
@@ -780,7 +780,7 @@ public class GroupSessionScene : MonoBehaviour
                         //名前が一致したら画像をその人仕様のに変更する
                         if (pin.GetComponentsInChildren<TextMeshProUGUI>()[2].text == nickname)
                         {
-                            pinlists[org_num].GetComponentsInChildren<Image>()[3].sprite = onpu_image[onpu_num].sprite;
+                            pin.GetComponentsInChildren<Image>()[3].sprite = onpu_image[onpu_num].sprite;
                         }
                     }
                 }
