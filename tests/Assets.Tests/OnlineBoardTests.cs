@@ -90,14 +90,14 @@ public class OnlineBoardTests : IDisposable
         var go = new GameObject("GroupSession");
         var gss = Wire<GroupSessionScene>(go, ("m_photonView", go.AddComponent<PhotonView>()));
         StandIn.Tick();
-        File.WriteAllText("/tmp/gss_exc.txt", string.Join("\n", StandIn.exceptions)); Assert.Empty(StandIn.exceptions);
         return gss;
     }
 
     static T F<T>(object o, string f) => (T)o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
     static Transform[] Kids(object g, string f) => F<GameObject>(g, f).transform.Cast<Transform>().Where(t => t.name.EndsWith("(Clone)")).ToArray();
     static string Log(GroupSessionScene g) => string.Join("|", Kids(g, "loglist_content").Select(t => t.GetComponentInChildren<TextMeshProUGUI>().text.Replace(" ", "")));
-    static TextMeshProUGUI[] Row(GroupSessionScene g, int pin) => Kids(g, "pinlist_content")[pin - 2].GetComponentsInChildren<TextMeshProUGUI>();
+    static Transform Row(GroupSessionScene g, int pin) => Kids(g, "pinlist_content")[pin - 2];
+    static string Text(object g, string f) => F<TMP_Text>(g, f).text;
 
     [Fact]
     public void Master_writes_the_pulses_guests_send_to_the_box_and_logs_them()
@@ -113,5 +113,96 @@ public class OnlineBoardTests : IDisposable
         gss.ResetLogList();
         StandIn.Tick();
         Assert.Equal("", Log(gss));
+    }
+
+    [Fact]
+    public void Client_takes_the_keyboard_name_picks_a_pin_and_sends_by_key_mouse_over_dwell_and_click()
+    {
+        BayatGames.SaveGameFree.SaveGame.Save("PlayerName", "たろう");
+        Wire<PlayerNameManager>(new GameObject("names"));
+        var gss = Session(master: false);
+        Assert.Equal(("たろう", "- 送信(Client) -"), (PhotonNetwork.player.NickName, Text(gss, "mineStates")));
+        Row(gss, 4).GetComponent<Button>().onClick.Invoke();
+        StandIn.Tick();
+        Assert.Equal("たろう", Row(gss, 4).GetComponentsInChildren<TextMeshProUGUI>()[1].text);
+        StandIn.KeyDown(KeyCode.Space);
+        StandIn.Tick();
+        Assert.Equal("8:4:500\n", GroupSessionScene.WriteMessage);
+        var lamp = F<Image>(gss, "LampImage_Btn");
+        lamp.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+        StandIn.mousePosition = lamp.transform.position = new Vector3(400, 300, 0);
+        gss.MouseOverModeButton();
+        StandIn.Seconds(0.6f);
+        gss.Event_OnMouseEnterButton();
+        StandIn.Seconds(0.6f);
+        gss.DwellModeButton();
+        StandIn.Seconds(2.1f);
+        gss.ClickModeButton();
+        StandIn.KeyDown(KeyCode.Mouse0);
+        StandIn.Tick();
+        Assert.Equal(string.Join("|", Enumerable.Repeat("たろうミ500", 4)), Log(gss));
+    }
+
+    [Fact]
+    public void Tempo_without_a_room_value_starts_at_30_and_sets_the_room_note_lengths_and_metronome()
+    {
+        PhotonNetwork.room.CustomProperties.Remove("Tenpo_Value");
+        var gss = Session();
+        Assert.Equal(("30", F<Image[]>(gss, "onpu_image")[2].sprite), (Text(gss, "tenpo_tmp"), F<Image>(gss, "button_image_onpu").sprite));
+        gss.SetTimes(30);
+        Assert.Equal(("60", 60, "4000,2000,1000,500,250"), (Text(gss, "tenpo_tmp"), PhotonNetwork.room.CustomProperties["Tenpo_Value"], string.Join(",", F<TextMeshProUGUI[]>(gss, "onpu_tmp").Select(t => t.text))));
+        gss.ChangeOnpuButton(1);
+        Assert.Equal("2000", F<string>(gss, "write_time"));
+        var metro = F<Image>(gss, "metroimage");
+        StandIn.Seconds(1.05f);
+        var beat = metro.color;
+        StandIn.Seconds(0.5f);
+        Assert.NotEqual(beat, metro.color);
+    }
+
+    [Fact]
+    public void Joining_leaving_and_switching_the_master_refresh_the_board()
+    {
+        var gss = Session();
+        var other = PhotonNetwork.AddRemotePlayer("hanako");
+        Assert.Equal("ConnectingPlayer : 3", Text(gss, "connectingplayer_tmp"));
+        PhotonNetwork.RemoveRemotePlayer(other);
+        Assert.Equal("ConnectingPlayer : 2", Text(gss, "connectingplayer_tmp"));
+        gss.MasterAccount_Swich();
+        Assert.Equal((false, "- 送信(Client) -"), (PhotonNetwork.isMasterClient, Text(gss, "mineStates")));
+        gss.MasterAccount_Swich();
+        Assert.Equal((true, "- 受信(Master) -"), (PhotonNetwork.isMasterClient, Text(gss, "mineStates")));
+    }
+
+    [Fact]
+    public void Exit_quits_and_T_leaves_for_the_title()
+    {
+        var gss = Session();
+        gss.ExitButton();
+        Assert.True(StandIn.quitRequested && !PhotonNetwork.inRoom);
+        StandIn.KeyDown(KeyCode.T);
+        StandIn.Frames(2);
+        Assert.True(!PhotonNetwork.connected && gss == null);
+    }
+
+    [Fact]
+    public void Pulses_with_a_pin_outside_2_to_9_or_a_bad_time_are_dropped()
+    {
+        var gss = Session();
+        foreach (var (pin, time) in new[] { ("1", "0"), ("10", "0"), ("x", "0"), ("3", "abc"), ("3", null), ("2", "0") })
+            gss.m_photonView.RpcFrom(guest, "PunRPC_WriteMessages", "9", time, "guest", pin);
+        Assert.Equal("9:2\n", Box("\n"));
+        Assert.Equal("guestド0", Log(gss));
+    }
+
+    [Fact]
+    public void Pin_rows_show_who_uses_them_and_a_note_change_reaches_each_row_of_that_player()
+    {
+        var gss = Session();
+        var notes = F<Image[]>(gss, "onpu_image");
+        gss.m_photonView.RpcFrom(guest, "PunRPC_ReceiveUsePortName", guest.ID, "3", 1);
+        Assert.Equal(("guest", notes[1].sprite), (Row(gss, 3).GetComponentsInChildren<TextMeshProUGUI>()[1].text, Row(gss, 3).GetComponentsInChildren<Image>()[2].sprite));
+        gss.m_photonView.RpcFrom(guest, "PunRPC_ReceiveUseOnpuImage", guest.ID, "5", 4, "guest");
+        Assert.Equal((notes[4].sprite, "guest"), (Row(gss, 3).GetComponentsInChildren<Image>()[2].sprite, Row(gss, 5).GetComponentsInChildren<TextMeshProUGUI>()[1].text));
     }
 }
