@@ -193,7 +193,7 @@ namespace UnityEngine
         }
     }
 
-    // マイクはホスト側が StandIn.microphones に並べた名前だけ。録音位置は代役の時計で進み、音は無音
+    // マイクはホスト側が StandIn.microphones に並べた名前だけ。録音位置は代役の時計で進み、音は StandIn.micSound (その後は無音)
     public static class Microphone
     {
         static readonly Dictionary<string, (AudioClip clip, float start, bool loop)> recording = new Dictionary<string, (AudioClip, float, bool)>();
@@ -203,6 +203,7 @@ namespace UnityEngine
         {
             if (!StandIn.microphones.Contains(Key(deviceName))) { Debug.LogError("Microphone device not found: " + deviceName); return null; }
             var clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
+            clip.SetData(StandIn.micSound, 0);
             recording[Key(deviceName)] = (clip, Time.time, loop);
             return clip;
         }

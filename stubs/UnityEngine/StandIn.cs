@@ -10,6 +10,7 @@
  *    StandIn.mousePosition                   Input.mousePosition
  *    StandIn.dataPath, persistentDataPath, streamingAssetsPath   where Application's paths point
  *    StandIn.microphones, StandIn.webCams    device names Microphone.devices / WebCamTexture.devices list
+ *    StandIn.micSound                        the samples a microphone hears from the start of a recording (then silence)
  *    StandIn.Prefab(root, resourcePath)      makes a built tree (root kept inactive while built) an asset outside the scene;
  *                                            with a path, Resources.Load(path) returns it; Resources.Add(path, obj) for other assets
  *    StandIn.sceneNames, StandIn.SceneLoading   names by build index; called with the new Scene to create its objects
@@ -38,6 +39,7 @@ namespace UnityEngine
 
         public static string dataPath = ".", persistentDataPath = ".", streamingAssetsPath = ".";
         public static string[] microphones = new string[0], webCams = new string[0], sceneNames = new string[0];
+        public static float[] micSound = new float[0];
         public static Action<Scene> SceneLoading;
         public static bool quitRequested;
         public static List<Exception> exceptions = new List<Exception>();

@@ -245,7 +245,7 @@ public class AudioRecoder : MonoBehaviour
 
     private IEnumerator NothingMikeDeviceDialog()
     {
-        TextMeshProUGUI txt = Success_File_Save_Panel.GetComponentInChildren<TextMeshProUGUI>();
+        TextMeshProUGUI txt = Success_File_Save_Panel.GetComponentInChildren<TextMeshProUGUI>(true);
         Image img = Success_File_Save_Panel.GetComponent<Image>();
         txt.text = "マイクがありません";
         Success_File_Save_Panel.SetActive(true);
@@ -435,7 +435,7 @@ public class AudioRecoder : MonoBehaviour
         if (string.IsNullOrEmpty(path)) { yield break; }
 
         if (!File.Exists(path)) { Debug.Log("File not found."); yield break; }
-        using (var www = new WWW(Path.Combine($"{Directory.GetCurrentDirectory() + path}")))
+        using (var www = new WWW(Path.Combine(Directory.GetCurrentDirectory(), path)))
         {
             while (!www.isDone) yield return null;
 
@@ -581,7 +581,7 @@ public class AudioRecoder : MonoBehaviour
 
     private IEnumerator Success_File_Save_Panel_Method(bool which)
     {
-        TextMeshProUGUI txt = Success_File_Save_Panel.GetComponentInChildren<TextMeshProUGUI>();
+        TextMeshProUGUI txt = Success_File_Save_Panel.GetComponentInChildren<TextMeshProUGUI>(true);
         Image img = Success_File_Save_Panel.GetComponent<Image>();
         if (which)
         {
