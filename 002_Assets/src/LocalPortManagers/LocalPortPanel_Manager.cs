@@ -256,6 +256,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
     AudioSource jingleAudioSource;
     public void ChangeImage_DropDown_First()
     {
+        name_list.Clear();
         name_list.AddRange(PVCM.webcamdevice_list);
         name_list.AddRange(groupSessionLocal.texturename_dic.Keys);
 
@@ -296,7 +297,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
             }
             else
             {
-                var searchname = System.IO.Path.GetFullPath(groupSessionLocal.panelSettingInfo.ImageName[int.Parse(pin_number) - 1]);
+                var searchname = name_list.Contains(name) ? name : System.IO.Path.GetFullPath(name);
 
                 if (name_list.Contains(searchname))
                 {
@@ -400,13 +401,16 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
             if (name_list[true_value] == "ボタン")
             {
                 groupSessionLocal.panelSettingInfo.ImageName[int.Parse(pin_number) - 1] = "ボタン";
-                return;
+            }
+            else if (!Path.IsPathRooted(name_list[true_value]))
+            {
+                groupSessionLocal.panelSettingInfo.ImageName[int.Parse(pin_number) - 1] = name_list[true_value]; //効果音は名前のまま
             }
             else
             {
                 Uri uri = new System.Uri(name_list[true_value]);
                 Uri relative = new Uri(Application.dataPath).MakeRelativeUri(uri);
-                groupSessionLocal.panelSettingInfo.ImageName[int.Parse(pin_number) - 1] = relative.ToString();
+                groupSessionLocal.panelSettingInfo.ImageName[int.Parse(pin_number) - 1] = Uri.UnescapeDataString(relative.ToString());
 
             }
         }

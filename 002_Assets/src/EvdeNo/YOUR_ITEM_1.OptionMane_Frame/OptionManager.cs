@@ -396,7 +396,7 @@ public class OptionManager : MonoBehaviour
     {
         private const string save = "ImageFileName";
         private const string defalt = "Defalt";
-        private const string file_path = @".\YOUR_RESOURCES";
+        private const string file_path = "./YOUR_RESOURCES";
 
         private List<string> reject_file;
 
@@ -417,11 +417,11 @@ public class OptionManager : MonoBehaviour
             dic.Add(defalt, file_path);
             foreach (string s in System.IO.Directory.EnumerateDirectories(file_path))
             {
-                string[] file_folder = s.Split('\\');
+                string[] file_folder = s.Split('\\', '/');
                 if (!this.reject_file.Contains(file_folder[file_folder.Length - 1]))
                 {
-                    dic.Add(file_folder[file_folder.Length - 1], @".\YOUR_RESOURCES" + @"\" + file_folder[file_folder.Length - 1]);
-                    LoadSubDirectry(@".\YOUR_RESOURCES" + @"\" + file_folder[file_folder.Length - 1], dic);
+                    dic.Add(file_folder[file_folder.Length - 1], file_path + "/" + file_folder[file_folder.Length - 1]);
+                    LoadSubDirectry(file_path + "/" + file_folder[file_folder.Length - 1], dic);
                 }
             }
             return dic;
@@ -431,12 +431,12 @@ public class OptionManager : MonoBehaviour
         {
             foreach (string s in System.IO.Directory.EnumerateDirectories(path))
             {
-                string[] file_folder = s.Split('\\');
+                string[] file_folder = s.Split('\\', '/');
 
                 if (!this.reject_file.Contains(file_folder[file_folder.Length - 1]))
                 {
-                    dic.Add(file_folder[file_folder.Length - 1], path + @"\" + file_folder[file_folder.Length - 1]);
-                    LoadSubDirectry(path + @"\" + file_folder[file_folder.Length - 1], dic);
+                    dic.Add(file_folder[file_folder.Length - 1], path + "/" + file_folder[file_folder.Length - 1]);
+                    LoadSubDirectry(path + "/" + file_folder[file_folder.Length - 1], dic);
                 }
             }
         }

@@ -579,9 +579,9 @@ public class BackGroundChange : MonoBehaviour
 				select_webcam_device_number = 404;
 				AudioRecoder.WCAP.WebCamera_Audio_Stop();
 				background_image.enabled = true;
-				background_image.sprite = GSL.texture_dic[name_list[true_value]];
+				background_image.sprite = drp.options[true_value].image;
 				background_image.color = Color.white;
-				Debug.Log("GSL.texture_list[true_value]" + GSL.texture_dic[name_list[true_value]].texture.width + ":" + GSL.texture_dic[name_list[true_value]].texture.height);
+				Debug.Log("GSL.texture_list[true_value]" + drp.options[true_value].image.texture.width + ":" + drp.options[true_value].image.texture.height);
 
 
 
@@ -592,16 +592,16 @@ public class BackGroundChange : MonoBehaviour
 
 				Vector2 r2_sizedelta = parentimage_obj.GetComponent<RectTransform>().sizeDelta;
 
-				float test_x = GSL.texture_dic[name_list[true_value]].texture.width / r2_sizedelta.x;
-				float test_y = GSL.texture_dic[name_list[true_value]].texture.height / r2_sizedelta.y;
+				float test_x = drp.options[true_value].image.texture.width / r2_sizedelta.x;
+				float test_y = drp.options[true_value].image.texture.height / r2_sizedelta.y;
 
 				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * test_x, firstscale_parentimage_obj.y * test_y, 1);
 
 				firstscale_parentimage_obj = parentimage_obj.transform.localScale;
 
-				float test3 = r2_sizedelta.x / GSL.texture_dic[name_list[true_value]].texture.width;
+				float test3 = r2_sizedelta.x / drp.options[true_value].image.texture.width;
 
-				float test4 = r2_sizedelta.y / GSL.texture_dic[name_list[true_value]].texture.height;
+				float test4 = r2_sizedelta.y / drp.options[true_value].image.texture.height;
 
 				float test5;
 

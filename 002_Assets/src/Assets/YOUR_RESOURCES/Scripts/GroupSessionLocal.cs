@@ -404,7 +404,7 @@ public class GroupSessionLocal : MonoBehaviour
     {
         if (tex_exist)
         {
-            using (WWW www = new WWW(Path.Combine(Directory.GetCurrentDirectory() + directory_path + fi.Name)))
+            using (WWW www = new WWW(fi.FullName))
             {
                 while (!www.isDone)
                 {
@@ -426,7 +426,7 @@ public class GroupSessionLocal : MonoBehaviour
         {
 
             Debug.Log("exist:" + tex_exist.ToString() + "  Name:" + directory_path);
-            using (WWW www = new WWW(Path.Combine(Directory.GetCurrentDirectory() + directory_path + fi.Name)))
+            using (WWW www = new WWW(fi.FullName))
             {
                 while (!www.isDone)
                 {
@@ -505,7 +505,7 @@ public class GroupSessionLocal : MonoBehaviour
             string[] p = fi.Name.Split('.');
             if (serch_extention.Contains(p[1]))
             {
-                yield return StartCoroutine(Selected_BGM.Convert_mp3_to_wav(path + p[0]));
+                yield return StartCoroutine(Selected_BGM.Convert_mp3_to_wav(Path.Combine(fi.DirectoryName, p[0])));
                 if ((fi.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
                 {
                     fi.Attributes = FileAttributes.Normal;
@@ -520,7 +520,7 @@ public class GroupSessionLocal : MonoBehaviour
         Debug.Log(Path.Combine(Directory.GetCurrentDirectory() + directory_path + fi.Name));
 
 
-        using (WWW www = new WWW(Path.Combine(Directory.GetCurrentDirectory() + directory_path + fi.Name)))
+        using (WWW www = new WWW(fi.FullName))
         {
 
             while (!www.isDone)
@@ -589,7 +589,7 @@ public class GroupSessionLocal : MonoBehaviour
                    Gif.Components.GifDecoder decoder = new Gif.Components.GifDecoder();
                    decoder.Read(path);
                    System.Drawing.Image bmp = decoder.GetFrame(0);
-                   string path_new = @".\YOUR_RESOURCES\" + finename_without_extention + "_conv.png";
+                   string path_new = "./YOUR_RESOURCES/" + finename_without_extention + "_conv.png";
                    bmp.Save(path_new, System.Drawing.Imaging.ImageFormat.Png);
                    bmp.Dispose();
                    decoder.GetImage().Dispose();
@@ -1171,7 +1171,7 @@ public class GroupSessionLocal : MonoBehaviour
             {
                 cooltime_dropdown.options.Add(new TMP_Dropdown.OptionData(s));
             }
-            cooltime_dropdown.value = 0;
+            cooltime_dropdown.value = SaveGameFree.SaveGame.Load<int>(cooltime_string, 0);
         }
     }
     public void CoolTimeDropDown_Change()
@@ -1574,6 +1574,7 @@ public class GroupSessionLocal : MonoBehaviour
 
     IEnumerator PreSetSample_First(int preset_dropdown_value)
     {
+        preset_dropdown.onValueChanged.RemoveAllListeners();
         preset_dropdown.onValueChanged.AddListener(delegate {
             PresetDropdownChange();
             StartCoroutine(FindObjectOfType<Preset_Setting_Manager>().InitNameDataCheck(preset_dropdown));

@@ -382,7 +382,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                     int true_value = name_list.IndexOf(image_title); // 値を元に網羅検索
                     if (localscene_flag) {
                         if (true_value >= 0) {
-                            Debug.Log("true_value" + true_value + " , " + image_title + " , " + name_list[true_value] + " , " + GSL.texture_dic[name_list[true_value]]);
+                            Debug.Log("true_value" + true_value + " , " + image_title + " , " + name_list[true_value] + " , " + GSL.texture_dic[image_path]);
                         }
 
                         foreach (KeyValuePair<string, Sprite> item in GSL.texture_dic) {
@@ -395,11 +395,11 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                         if (name_list.Contains(image_title)) {                                 // ドロップダウンリストにある値を検索
                             fourimage.sprite = GSL.texture_dic[image_path];                      // バックパネルに表示
                             Vector3 temporary_scale = new Vector3(0.8f, 0.8f, 1f);         // パネルのデフォルトスケール値
-                            if (GSL.texture_dic[name_list[true_value]].texture.width < GSL.texture_dic[name_list[true_value]].texture.height) {
-                                float h_rate = (float)GSL.texture_dic[name_list[true_value]].texture.width / (float)GSL.texture_dic[name_list[true_value]].texture.height;
+                            if (GSL.texture_dic[image_path].texture.width < GSL.texture_dic[image_path].texture.height) {
+                                float h_rate = (float)GSL.texture_dic[image_path].texture.width / (float)GSL.texture_dic[image_path].texture.height;
                                 fourimage.gameObject.transform.localScale = new Vector3(temporary_scale.x * h_rate, temporary_scale.y, 1f);
                             } else {
-                                float w_rate = (float)GSL.texture_dic[name_list[true_value]].texture.height / (float)GSL.texture_dic[name_list[true_value]].texture.width;
+                                float w_rate = (float)GSL.texture_dic[image_path].texture.height / (float)GSL.texture_dic[image_path].texture.width;
                                 fourimage.gameObject.transform.localScale = new Vector3(temporary_scale.x, temporary_scale.y * w_rate, 1f);
                             }
                         } else {
@@ -487,16 +487,16 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                 foreach (var item in name_list) {
                     Debug.Log(item);
                 }
-                scaleimage.sprite = GSL.texture_dic[name_list[true_value]];                  // パネルに選択したテキストを表示
+                scaleimage.sprite = drp.options[true_value].image;                  // パネルに選択したテキストを表示
                 name_tmp.text = "Mix:" + Path.GetFileNameWithoutExtension(drp.captionText.text);   // テキスト表示
-                Debug.Log("GSL.texture_list[true_value]" + GSL.texture_dic[name_list[true_value]].texture.width + ":" + GSL.texture_dic[name_list[true_value]].texture.height);
+                Debug.Log("GSL.texture_list[true_value]" + drp.options[true_value].image.texture.width + ":" + drp.options[true_value].image.texture.height);
                 {
                     Vector3 temporary_scale = new Vector3(0.8f, 0.8f, 1f);         // パネルのデフォルトスケール値
-                    if (GSL.texture_dic[name_list[true_value]].texture.width < GSL.texture_dic[name_list[true_value]].texture.height) {
-                        float h_rate = (float)GSL.texture_dic[name_list[true_value]].texture.width / (float)GSL.texture_dic[name_list[true_value]].texture.height;
+                    if (drp.options[true_value].image.texture.width < drp.options[true_value].image.texture.height) {
+                        float h_rate = (float)drp.options[true_value].image.texture.width / (float)drp.options[true_value].image.texture.height;
                         scaleimage.gameObject.transform.localScale = new Vector3(temporary_scale.x * h_rate, temporary_scale.y, 1f);
                     } else {
-                        float w_rate = (float)GSL.texture_dic[name_list[true_value]].texture.height / (float)GSL.texture_dic[name_list[true_value]].texture.width;
+                        float w_rate = (float)drp.options[true_value].image.texture.height / (float)drp.options[true_value].image.texture.width;
                         scaleimage.gameObject.transform.localScale = new Vector3(temporary_scale.x, temporary_scale.y * w_rate, 1f);
                     }
                 }

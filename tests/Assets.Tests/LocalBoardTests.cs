@@ -1,0 +1,122 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using BayatGames.SaveGameFree;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// issue 5: ローカル(オフライン)のカードボード。振動箱は socat の疑似端末
+public class LocalBoardTests : IDisposable
+{
+    static readonly string home = Directory.GetCurrentDirectory();
+    static string pty;
+    static readonly StringBuilder box = new StringBuilder();
+    public void Dispose() => Directory.SetCurrentDirectory(home);
+
+    // 箱の向こう側に届いた行 (読んだ分は消す)
+    static string Box() { System.Threading.Thread.Sleep(150); lock (box) { var s = box.ToString(); box.Clear(); return s; } }
+
+    static object Make(Type t, string name, Transform parent)
+    {
+        if (t.IsArray)
+        {
+            var a = Array.CreateInstance(t.GetElementType(), name == "image_clone" ? 4 : 6);
+            for (int i = 0; i < a.Length; i++) a.SetValue(Make(t.GetElementType(), name + i, parent), i);
+            return a;
+        }
+        var tex = new Texture2D(8, 4);
+        if (t == typeof(Texture2D)) return tex;
+        if (t == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, 8, 4), Vector2.zero);
+        if (t != typeof(GameObject) && !typeof(Component).IsAssignableFrom(t)) return null;
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(parent, false);
+        go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<Canvas>(); go.AddComponent<SpriteRenderer>();
+        var c = new GameObject("c", typeof(RectTransform), typeof(Image), typeof(Button), typeof(Toggle), typeof(TextMeshProUGUI), typeof(BoxCollider2D));
+        c.transform.SetParent(go.transform, false);
+        var comp = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
+        if (comp is TMP_Dropdown d) (d.captionText, d.captionImage) = (go.AddComponent<TextMeshProUGUI>(), go.GetComponent<Image>());
+        if (comp is Slider) Fill(go.AddComponent<EnableSlider_Management>(), ("enable_Slider", comp));
+        if (comp) Fill(comp);
+        go.SetActive(true);
+        return (object)comp ?? go;
+    }
+
+    // シーンとプレハブのシリアライズされた参照を埋める (Unity のローダーの代わり)
+    static T Fill<T>(T c, params (string f, object v)[] set) where T : Component
+    {
+        foreach (var (f, v) in set) Scene.Set(c, f, v);
+        for (var t = c.GetType(); t.Assembly == typeof(GroupSessionLocal).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType))
+                    f.SetValue(c, Make(f.FieldType, f.Name, c.transform));
+        return c;
+    }
+
+    static T Add<T>(GameObject go, params (string f, object v)[] set) where T : Component => Fill(go.AddComponent<T>(), set);
+
+    static GameObject Card<T>() where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform), typeof(Image), typeof(Button), typeof(BoxCollider2D));
+        go.SetActive(false);
+        ((RectTransform)go.transform).sizeDelta = new Vector2(300, 300);
+        foreach (var tag in new[] { "hidepanel", "imagewaku" }) Scene.Ui<Image>(tag, go.transform).gameObject.tag = tag;
+        var m = Add<T>(go, ("parent_obj", go));
+        Add<ButtonMouseOver>(go); Add<ButtonConbine>(go);
+        ((GameObject)m.GetType().GetField("setting_buttons").GetValue(m)).AddComponent<PanelSetting_OnEnableCheck>();
+        return StandIn.Prefab(go);
+    }
+
+    // ボードを起動する (同じフォルダで呼べば再起動)
+    static GroupSessionLocal Board(string dir = null)
+    {
+        Scene.Reset();
+        if (dir == null)
+        {
+            Directory.SetCurrentDirectory(dir = Scene.Dir);
+            Directory.CreateDirectory("YOUR_RESOURCES/絵カード");
+        }
+        Directory.SetCurrentDirectory(dir);
+        StandIn.dataPath = Path.Combine(dir, "EyeMoT_Data");
+        if (pty == null)
+        {
+            var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0") { RedirectStandardError = true, UseShellExecute = false });
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => socat.Kill();
+            string p() { var l = socat.StandardError.ReadLine(); return l.Substring(l.IndexOf("/dev/")); }
+            pty = p();
+            var other = new FileStream(p(), FileMode.Open, FileAccess.Read);
+            new System.Threading.Thread(() => { int b; while ((b = other.ReadByte()) >= 0) lock (box) box.Append((char)b); }) { IsBackground = true }.Start();
+        }
+        Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", pty);
+        SerialManager.PortReset();
+        SceneManager.LoadScene(3); StandIn.Tick();
+        foreach (var n in new[] { "ClickSE", "Button_SE" }) { var se = new GameObject(n); se.AddComponent<AudioSource>(); se.tag = n; }
+        foreach (var t in new[] { typeof(PhotonVideoChatManager), typeof(ParticleManager), typeof(MouseMoveInputManager), typeof(VibeManUIDisplayController), typeof(Panel_LinkLine_Manager), typeof(OptionManager), typeof(BackGroundChange), typeof(AudioRecoder), typeof(GazeLinkLine_Create) })
+        {
+            var go = new GameObject(t.Name, typeof(RectTransform)); go.SetActive(false); Fill(go.AddComponent(t)); go.SetActive(true);
+        }
+        var gslo = new GameObject("GSL", typeof(RectTransform)); gslo.SetActive(false);
+        var parent = (GameObject)Make(typeof(GameObject), "panel_parent", null);
+        ((RectTransform)parent.transform).sizeDelta = new Vector2(1600, 800);
+        var gsl = Add<GroupSessionLocal>(gslo, ("panel_parent", parent), ("panel_prefab", Card<LocalPortPanel_Manager>()), ("mixing_panel_prefab", Card<Mix_LocalPortPanel_Manager>()));
+        Scene.Set(UnityEngine.Object.FindObjectOfType<Preset_Setting_Manager>() ?? (Preset_Setting_Manager)typeof(GroupSessionLocal).GetField("PSM", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gsl), "Local_Preset_Flag", true);
+        gslo.SetActive(true);
+        Assert.True(StandIn.RunUntil(() => gsl.directory_download_complete_flag));
+        StandIn.Seconds(1.2f);
+        return gsl;
+    }
+
+    [Fact]
+    public void Start_up_loads_cards_images_sounds_and_builds_the_grid()
+    {
+        var gsl = Board();
+        Assert.Empty(StandIn.exceptions);
+        Assert.Equal(4, gsl.panel_objs.Count);
+    }
+}
