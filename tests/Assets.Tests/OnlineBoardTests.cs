@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -80,7 +81,7 @@ public class OnlineBoardTests : IDisposable
         g.transform.SetParent(parent, false);
         for (int i = 0; i < 5; i++) new GameObject("c" + i, typeof(RectTransform), typeof(Image), typeof(TextMeshProUGUI), typeof(Text), typeof(Button)).transform.SetParent(g.transform, false);
         if (t == typeof(GameObject)) return g;
-        if (t == typeof(TMP_Dropdown)) { var d = g.AddComponent<TMP_Dropdown>(); d.captionText = g.GetComponentInChildren<TextMeshProUGUI>(); return d; }
+        if (t == typeof(TMP_Dropdown)) { var d = g.AddComponent<TMP_Dropdown>(); d.captionText = g.GetComponentsInChildren<TextMeshProUGUI>(true)[0]; return d; }
         return g.GetComponent(t) is Component k && k ? k : g.AddComponent(t);
     }
 
@@ -204,5 +205,49 @@ public class OnlineBoardTests : IDisposable
         Assert.Equal(("guest", notes[1].sprite), (Row(gss, 3).GetComponentsInChildren<TextMeshProUGUI>()[1].text, Row(gss, 3).GetComponentsInChildren<Image>()[2].sprite));
         gss.m_photonView.RpcFrom(guest, "PunRPC_ReceiveUseOnpuImage", guest.ID, "5", 4, "guest");
         Assert.Equal((notes[4].sprite, "guest"), (Row(gss, 3).GetComponentsInChildren<Image>()[2].sprite, Row(gss, 5).GetComponentsInChildren<TextMeshProUGUI>()[1].text));
+    }
+
+    // オンラインのカード盤: カードのプレハブ (OnlinePortPanel_Manager)、ハブ (VibeManStates・カメラ・パーティクル)
+    static OnlinePortPanelStates Board()
+    {
+        OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile>();
+        StandIn.webCams = new[] { "cam0" };
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+        new GameObject("Canvas", typeof(GraphicRaycaster));
+        new GameObject("se", typeof(AudioSource)).tag = "Button_SE";
+        var hub = new GameObject("hub", typeof(PhotonView), typeof(OnlineMouseMoveInputManager));
+        Wire<VibeManStates>(hub);
+        Wire<PhotonVideoChatManager>(hub);
+        Wire<ParticleManager>(hub);
+        var card = new GameObject("card", typeof(RectTransform), typeof(Image), typeof(Button));
+        card.SetActive(false);
+        card.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+        var set = (GameObject)Part(typeof(GameObject), card.transform);
+        set.AddComponent<PanelSetting_OnEnableCheck>();
+        Wire<OnlinePortPanel_Manager>(card, ("parent_obj", card), ("setting_buttons", set));
+        var parent = (RectTransform)Part(typeof(RectTransform), null);
+        parent.sizeDelta = new Vector2(1000, 500);
+        var opps = Wire<OnlinePortPanelStates>(new GameObject("board"), ("panel_prefab", StandIn.Prefab(card)), ("panel_parent", parent.gameObject));
+        Assert.True(StandIn.RunUntil(() => opps.directory_download_complete_flag));
+        StandIn.Tick();
+        return opps;
+    }
+
+    [Fact]
+    public void Online_cards_build_from_the_online_preset_and_fire_through_the_master_to_the_box()
+    {
+        var opps = Board();
+        Assert.Equal("No.1,No.2,No.3,No.4", string.Join(",", opps.CardNumber_CardObject_Dic.Keys));
+        var card = opps.CardNumber_CardObject_Dic["No.2"];
+        var oppm = card.GetComponent<OnlinePortPanel_Manager>();
+        Assert.Equal(("No.2:ボタン", "04枚モード: プリセット1"), (Text(oppm, "name_tmp"), Text(opps, "preset_text_tmp")));
+        card.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("8:3:100\n", Box("\n"));
+        F<TMP_Dropdown>(oppm, "work_dropdown").value = 5;
+        card.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("8:3:1000\n", Box("\n"));
+        F<TMP_Dropdown>(oppm, "work_dropdown").value = 1;
+        card.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("7:3\n", Box("\n"));
     }
 }
