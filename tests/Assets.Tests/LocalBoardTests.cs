@@ -80,7 +80,11 @@ public class LocalBoardTests : IDisposable
         if (dir == null)
         {
             Directory.SetCurrentDirectory(dir = Scene.Dir);
-            Directory.CreateDirectory("YOUR_RESOURCES/絵カード");
+            foreach (var d in new[] { "絵カード", "SOUND_BOX/sub", "JUKE_BOX/sub" }) Directory.CreateDirectory("YOUR_RESOURCES/" + d);
+            File.WriteAllBytes("YOUR_RESOURCES/絵カード/my cat.png", new Texture2D(8, 4).EncodeToPNG());
+            File.WriteAllText("YOUR_RESOURCES/絵カード/note.txt", "");
+            foreach (var w in new[] { "SOUND_BOX/sub/ring.wav", "JUKE_BOX/sub/tune.wav" })
+                File.WriteAllBytes("YOUR_RESOURCES/" + w, Encoding.ASCII.GetBytes("RIFF\x2C\0\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1F\0\0\x80\x3E\0\0\x02\0\x10\0data\x08\0\0\0").Concat(new byte[8]).ToArray());
         }
         Directory.SetCurrentDirectory(dir);
         StandIn.dataPath = Path.Combine(dir, "EyeMoT_Data");
@@ -112,11 +116,90 @@ public class LocalBoardTests : IDisposable
         return gsl;
     }
 
+    static T F<T>(object o, string f) => (T)o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+    static LocalPortPanel_Manager Card(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<LocalPortPanel_Manager>();
+    static TMP_Dropdown Drop(GroupSessionLocal gsl, int i, string f) => F<TMP_Dropdown>(Card(gsl, i), f);
+    static void Choose(TMP_Dropdown d, string text) => d.value = d.options.FindIndex(o => o.text == text);
+
     [Fact]
-    public void Start_up_loads_cards_images_sounds_and_builds_the_grid()
+    public void Start_up_loads_pictures_sounds_jingles_from_subfolders_builds_the_grid_and_refuses_other_extensions()
     {
         var gsl = Board();
         Assert.Empty(StandIn.exceptions);
         Assert.Equal(4, gsl.panel_objs.Count);
+        Assert.Equal(new[] { "my cat", "ring", "ボタン" }, gsl.op_data.Select(o => o.text).OrderBy(t => t, StringComparer.Ordinal));
+        Assert.Equal(("ring", "tune"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["tune"].name));
+        Assert.EndsWith("note.txt\"\nは、対応していない拡張子です。", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void Card_fired_writes_its_line_locks_the_others_and_plays_its_sound_and_particle()
+    {
+        var gsl = Board();
+        Box();
+        Choose(Drop(gsl, 0, "image_dropdown"), "ring");
+        gsl.panel_objs[0].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("8:2:100\n", Box());
+        Assert.Equal((false, "ring", true), (gsl.panel_objs[1].GetComponent<Button>().interactable, F<AudioSource>(gsl, "audiorecorder_audiosource").clip.name, GameObject.Find("particle_prefabs0(Clone)") != null));
+        StandIn.Seconds(0.2f);
+        Assert.True(gsl.panel_objs[1].GetComponent<Button>().interactable);
+    }
+
+    [Fact]
+    public void Command_line_follows_the_work_kind()
+    {
+        var gsl = Board();
+        foreach (var (kind, line) in new[] { (1, "7:2\n"), (3, "7:2\n"), (5, "8:2:3000\n"), (6, "8:2:1000\n"), (10, "8:2:60000\n"), (2, "7:2\n") })
+        {
+            Drop(gsl, 0, "work_dropdown").value = kind;
+            Box();
+            Card(gsl, 0).ClickPinButton();
+            StandIn.Tick();
+            Assert.Equal(line, Box());
+            Card(gsl, 0).ClickPinButton();
+            StandIn.Seconds(0.6f);
+        }
+    }
+
+    [Fact]
+    public void Card_settings_are_saved_at_once_and_back_after_a_restart()
+    {
+        var gsl = Board();
+        Choose(Drop(gsl, 0, "image_dropdown"), "my cat");
+        Choose(Drop(gsl, 1, "image_dropdown"), "ring");
+        Drop(gsl, 0, "work_dropdown").value = 6;
+        Drop(gsl, 0, "scale_dropdown").value = 4; Card(gsl, 0).ChangeScale();
+        Drop(gsl, 0, "rotate_dropdown").value = 1; Card(gsl, 0).ChangeRotate();
+        Drop(gsl, 0, "intraction_dropdown").value = 2;
+        Card(gsl, 0).MovePanel(0);
+        var x = gsl.panel_objs[0].transform.localPosition.x;
+        gsl = Board(Directory.GetCurrentDirectory());
+        Assert.Equal(("my cat", "ring"), (Drop(gsl, 0, "image_dropdown").captionText.text, Drop(gsl, 1, "image_dropdown").captionText.text));
+        Assert.Equal((6, 4, 1, 2, x), (Drop(gsl, 0, "work_dropdown").value, Drop(gsl, 0, "scale_dropdown").value, Drop(gsl, 0, "rotate_dropdown").value, Drop(gsl, 0, "intraction_dropdown").value, gsl.panel_objs[0].transform.localPosition.x));
+    }
+
+    [Fact]
+    public void Presets_switch_rename_and_keep_their_cards_per_card_count()
+    {
+        var gsl = Board();
+        Choose(Drop(gsl, 0, "image_dropdown"), "my cat");
+        gsl.preset_dropdown.value = 1;
+        StandIn.Seconds(1.5f);
+        Assert.Equal("ボタン", Drop(gsl, 0, "image_dropdown").captionText.text);
+        F<TMP_InputField>(gsl, "preset_inputfild").text = "朝の会";
+        gsl.PreSetNameChange();
+        StandIn.Tick();
+        var count = F<TMP_Dropdown>(gsl, "createpanel_dropdown");
+        count.value = 5;
+        Assert.True(F<GameObject>(gsl, "preset_changepanel").activeSelf);
+        gsl.CreatePanelDropDown_Change(true);
+        StandIn.Seconds(1.5f);
+        Assert.Equal((8, "プリセット2"), (gsl.panel_objs.Count, gsl.preset_dropdown.options[1].text));
+        count.value = 3;
+        gsl.CreatePanelDropDown_Change(true);
+        StandIn.Seconds(1.5f);
+        gsl.preset_dropdown.value = 0;
+        StandIn.Seconds(1.5f);
+        Assert.Equal((4, "朝の会", "my cat"), (gsl.panel_objs.Count, gsl.preset_dropdown.options[1].text, Drop(gsl, 0, "image_dropdown").captionText.text));
     }
 }
