@@ -48,13 +48,9 @@ sealed class App : IDisposable
             for (string l; (l = Line()) != w;) Assert.True(l != null, "no line " + w);
     }
 
-    public static string X(string args)
-    {
-        var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true });
-        string o = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return o.Trim();
-    }
+    public static Process Start(string file, string args) => Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
+    public static string Run(string file, string args) => Start(file, args).StandardOutput.ReadToEnd().Trim();
+    public static string X(string args) => Run("xdotool", args);
 
     // フォーム内の (表示中の) ウィンドウを名前で探す
     public static string Win(string name, int tries = 50)

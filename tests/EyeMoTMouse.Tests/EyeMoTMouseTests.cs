@@ -16,7 +16,7 @@ public class EyeMoTMouseTests
         using (var a = new App())
         {
             a.Expect("Use_");
-            Assert.Contains("Iconic", Proc("xprop", "-id " + App.Win("EyeMoTMouse_20210422") + " WM_HINTS"));
+            Assert.Contains("Iconic", App.Run("xprop", "-id " + App.Win("EyeMoTMouse_20210422") + " WM_HINTS"));
             a.Send("EyeTracker_Use");
             Assert.Null(a.Line(1500));
         }
@@ -125,7 +125,7 @@ public class EyeMoTMouseTests
             string pf = a.P.StartInfo.EnvironmentVariables["ProgramFiles(x86)"], dir = Path.Combine(pf, "Tobii", "Tobii Configuration"), done = Path.Combine(a.Dir, "cal.txt");
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "Tobii.Configuration.exe"), "#!/bin/sh\necho \"$@\" > '" + done + "'\n");
-            Proc("chmod", "+x '" + Path.Combine(dir, "Tobii.Configuration.exe") + "'");
+            App.Run("chmod", "+x '" + Path.Combine(dir, "Tobii.Configuration.exe") + "'");
             App.Click("QuickCalibration");
             for (int i = 0; i < 50 && !File.Exists(done); i++) System.Threading.Thread.Sleep(200);
             Assert.Equal("-Q", File.ReadAllText(done).Trim());
@@ -133,7 +133,7 @@ public class EyeMoTMouseTests
     }
 
     [Fact]
-    public void KeysAndButtons_SpaceClicksEscAndCloseEnd()
+    public void KeysAndButtons_SpaceClicksEscEndsMinimizeAndCloseDoWhatTheySay()
     {
         using (var a = new App(null, TM5))
         {
@@ -145,7 +145,13 @@ public class EyeMoTMouseTests
             Assert.True(a.Exited());
         }
         using (var a = new App(null, TM5))
+        using (var xev = App.Start("xev", "-root -event substructure")) // ウィンドウマネージャーへの最小化の依頼を見る
         {
+            string form = App.Win("EyeMoTMouse_20210422");
+            App.Click("Minimize");
+            System.Threading.Thread.Sleep(500);
+            xev.Kill();
+            Assert.Matches("window 0x" + long.Parse(form).ToString("x") + ",\\s+message_type \\S+ \\(WM_CHANGE_STATE\\)", xev.StandardOutput.ReadToEnd());
             App.Click("Exit \\[esc\\]");
             Assert.True(a.Exited());
         }
@@ -197,13 +203,5 @@ public class EyeMoTMouseTests
             using (var gr = Graphics.FromImage(b)) gr.CopyFromScreen(c[0], c[1], 0, 0, b.Size);
             return b.GetPixel(0, 0);
         }
-    }
-
-    static string Proc(string file, string args)
-    {
-        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
-        string o = p.StandardOutput.ReadToEnd();
-        p.WaitForExit();
-        return o;
     }
 }
