@@ -38,7 +38,7 @@ public class LocalBoardTests : IDisposable
         go.SetActive(false);
         go.transform.SetParent(parent, false);
         go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<Canvas>(); go.AddComponent<SpriteRenderer>();
-        var c = new GameObject("c", typeof(RectTransform), typeof(Image), typeof(Button), typeof(Toggle), typeof(TextMeshProUGUI), typeof(BoxCollider2D));
+        var c = new GameObject("c", typeof(RectTransform), typeof(Image), typeof(RawImage), typeof(Button), typeof(Toggle), typeof(TextMeshProUGUI), typeof(BoxCollider2D));
         c.transform.SetParent(go.transform, false);
         var comp = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
         if (comp is TMP_Dropdown d) (d.captionText, d.captionImage) = (go.AddComponent<TextMeshProUGUI>(), go.GetComponent<Image>());
@@ -87,7 +87,7 @@ public class LocalBoardTests : IDisposable
                 File.WriteAllBytes("YOUR_RESOURCES/" + w, Encoding.ASCII.GetBytes("RIFF\x2C\0\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1F\0\0\x80\x3E\0\0\x02\0\x10\0data\x08\0\0\0").Concat(new byte[8]).ToArray());
         }
         Directory.SetCurrentDirectory(dir);
-        StandIn.dataPath = Path.Combine(dir, "EyeMoT_Data");
+        (StandIn.dataPath, StandIn.persistentDataPath) = (Path.Combine(dir, "EyeMoT_Data"), dir);
         if (pty == null)
         {
             var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0") { RedirectStandardError = true, UseShellExecute = false });
@@ -129,7 +129,7 @@ public class LocalBoardTests : IDisposable
         Assert.Equal(4, gsl.panel_objs.Count);
         Assert.Equal(new[] { "my cat", "ring", "ボタン" }, gsl.op_data.Select(o => o.text).OrderBy(t => t, StringComparer.Ordinal));
         Assert.Equal(("ring", "tune"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["tune"].name));
-        Assert.EndsWith("note.txt\"\nは、対応していない拡張子です。", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>().text);
+        Assert.EndsWith("note.txt\"\nは、対応していない拡張子です。", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>(true).text);
     }
 
     [Fact]
@@ -201,5 +201,60 @@ public class LocalBoardTests : IDisposable
         gsl.preset_dropdown.value = 0;
         StandIn.Seconds(1.5f);
         Assert.Equal((4, "朝の会", "my cat"), (gsl.panel_objs.Count, gsl.preset_dropdown.options[1].text, Drop(gsl, 0, "image_dropdown").captionText.text));
+    }
+
+    [Fact]
+    public void Mix_card_is_created_kept_in_the_xml_fires_its_cards_draws_link_lines_and_is_removed()
+    {
+        var gsl = Board();
+        gsl.MixingPanelCreating_Button();
+        StandIn.Tick();
+        var mcs = XMLManager.XML_MixCard_Read(1, 3).Single();
+        (mcs.FourNumber[0], mcs.FourNumber[1], mcs.FourImageName[0]) = ("1", "2", Path.GetFullPath("YOUR_RESOURCES/絵カード/my cat.png"));
+        XMLManager.XML_MixCard_Write(1, 3, mcs.Pin_Number, mcs);
+        gsl = Board(Directory.GetCurrentDirectory());
+        var mix = gsl.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
+        var slot = F<GameObject[]>(mix, "image_clone")[0];
+        Assert.Equal(("No.1", gsl.texture_dic[mcs.FourImageName[0]]), (slot.GetComponentInChildren<TextMeshProUGUI>().text, slot.GetComponentsInChildren<Image>()[0].sprite));
+        Box();
+        mix.ClickPinButton(mix.parent_obj);
+        Assert.StartsWith("7:2\n7:3\n", Box());
+        gsl.SettingButton();
+        Card(gsl, 0).ClickPinButton();
+        StandIn.Tick();
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "linkline_obj(Clone)"));
+        mix.DeleteObject();
+        Assert.Empty(XMLManager.XML_MixCard_Read(1, 3));
+    }
+
+    [Fact]
+    public void Background_takes_a_colour_or_a_picture_and_keeps_it_per_preset()
+    {
+        var gsl = Board();
+        var bgc = UnityEngine.Object.FindObjectOfType<BackGroundChange>();
+        Choose(F<TMP_Dropdown>(bgc, "image_dropdown"), "my cat");
+        Assert.Equal((gsl.op_data.First(o => o.text == "my cat").image, "my cat"), (F<Image>(bgc, "background_image").sprite, XMLManager.XML_BackGround_Read(1, 3)));
+        Choose(F<TMP_Dropdown>(bgc, "image_dropdown"), "黒");
+        Assert.Equal((Color.black, "黒"), (F<Image>(bgc, "background_image").color, XMLManager.XML_BackGround_Read(1, 3)));
+    }
+
+    [Fact]
+    public void Modes_dwell_and_cool_time_are_saved_and_shown_after_a_restart_and_esc_goes_back_to_the_title()
+    {
+        var gsl = Board();
+        gsl.SelectModeChange(3);
+        gsl.DwellTimeChange(1);
+        F<TMP_Dropdown>(gsl, "cooltime_dropdown").value = 2;
+        gsl.CoolTimeDropDown_Change();
+        gsl.PortReset_Button();
+        StandIn.Seconds(1.5f);
+        Box();
+        Card(gsl, 1).ClickPinButton();
+        Assert.Equal("8:3:100\n", Box());
+        gsl = Board(Directory.GetCurrentDirectory());
+        Assert.Equal((3, true, "2.1s", 2, 5f), (LocalPortPanel_Manager.modeselect_flag, UnityEngine.Object.FindObjectOfType<MouseMoveInputManager>().IsMouseMoveInput, F<TextMeshProUGUI>(gsl, "dwelltime_tmp").text, F<TMP_Dropdown>(gsl, "cooltime_dropdown").value, SaveGame.Load<float>("cooltime_time")));
+        StandIn.KeyDown(KeyCode.F5);
+        StandIn.Frames(6);
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
     }
 }
