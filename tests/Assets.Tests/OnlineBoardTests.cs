@@ -250,4 +250,40 @@ public class OnlineBoardTests : IDisposable
         card.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("7:3\n", Box("\n"));
     }
+
+    [Fact]
+    public void A_card_shows_a_local_webcam_or_a_room_players_camera()
+    {
+        var opps = Board();
+        var oppm = opps.CardNumber_CardObject_Dic["No.1"].GetComponent<OnlinePortPanel_Manager>();
+        var image = F<TMP_Dropdown>(oppm, "image_dropdown");
+        image.value = 0;
+        Assert.Equal((true, "cam0"), (((WebCamTexture)F<RawImage>(oppm, "user_rawimage").texture).isPlaying, opps.PSI.ImageName[0]));
+        var pvcm = Object.FindObjectOfType<PhotonVideoChatManager>();
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveCamera", "guest", 1);
+        image.value = image.options.FindIndex(o => o.text == "guest_0");
+        var frame = new Texture2D(8, 6);
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveFrame", guest.ID * 10, frame.EncodeToJPG());
+        Assert.Equal(("guest_0", 8), (opps.PSI.ImageName[0], F<RawImage>(oppm, "user_rawimage").texture.width));
+    }
+
+    [Fact]
+    public void Card_settings_and_preset_names_are_kept_in_the_online_preset_file()
+    {
+        var opps = Board();
+        var oppm = opps.CardNumber_CardObject_Dic["No.3"].GetComponent<OnlinePortPanel_Manager>();
+        F<TMP_Dropdown>(oppm, "rotate_dropdown").value = 2;
+        oppm.ChangeRotate();
+        StandIn.Tick();
+        var psi = (XMLManager.PanelSettingInfo)Last(XMLManager.NextXMLRead("1", "3", false));
+        Assert.Equal("2", psi.RotateNumber[2]);
+        F<TMP_InputField>(opps, "preset_inputfild").text = "朝の会";
+        opps.PreSetNameChange();
+        StandIn.Frames(3);
+        opps.StartCoroutine(opps.PresetSample_Reload());
+        StandIn.Frames(3);
+        Assert.Equal(("朝の会", "朝の会"), (((List<string>)Last(XMLManager.NextXML_PreSetNameRead_First("3", false)))[0], opps.preset_dropdown.captionText.text));
+    }
+
+    static object Last(System.Collections.IEnumerator e) { object c = null; while (e.MoveNext()) c = e.Current; return c; }
 }

@@ -437,7 +437,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             Debug.Log("pinnumber_devicenumber" + key);
             Debug.Log("PVCM.webcamdevice_list.IndexOf(true_text)" + PVCM.webcamdevice_list.IndexOf(name));
             Debug.Log("drp.captionText.text.Split('_')[1]" + drp.captionText.text.Split('_')[1]);
-            OPPS.PSI.ImageName[int.Parse(pin_number) - 1] = PVCM.webcamdevice_list[select_webcam_device_number];
+            OPPS.PSI.ImageName[int.Parse(pin_number) - 1] = tex_name;
         }
         else
         {
