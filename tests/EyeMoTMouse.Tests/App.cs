@@ -59,7 +59,12 @@ sealed class App : IDisposable
         for (int i = 0; i < tries && w == ""; i++, Thread.Sleep(200)) w = X("search --onlyvisible --name \"^" + name + "$\"").Split('\n')[0];
         return w;
     }
-    public static void Click(string name) => X("mousemove --sync --window " + Win(name) + " 10 10 click 1");
+    public static void Click(string name)
+    {
+        string w = Win(name);
+        Thread.Sleep(300); // 表示直後のレイアウトを待つ
+        X("mousemove --sync --window " + w + " 10 10 click 1");
+    }
     public static int[] Cursor() => X("getmouselocation --shell").Split('\n').Take(2).Select(l => int.Parse(l.Substring(2))).ToArray();
 
     // 視線サンプルを追加し、デバイスが読み終えるのを待つ
