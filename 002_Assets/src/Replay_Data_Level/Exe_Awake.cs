@@ -128,7 +128,7 @@ public class Exe_Awake : MonoBehaviour
 
 		cmdprocess = new Process();
         string exe_name = "EyeMoTMouse.exe";
-		cmdprocess.StartInfo.FileName = Application.dataPath + "\\..\\EyeMoTMouse\\" + exe_name;
+		cmdprocess.StartInfo.FileName = Application.dataPath + "/../EyeMoTMouse/" + exe_name;
         cmdprocess.StartInfo.Arguments = "30";
 
         cmdprocess.EnableRaisingEvents = true; // Exitedイベントを発生させる
