@@ -35,6 +35,7 @@ public class PhotonVideoChatManager : MonoBehaviour
                 tex.SetPixels32(d.Value.GetPixels32());
                 tex.Apply();
                 GetComponent<PhotonView>().RPC("PunRPC_ReceiveFrame", PhotonTargets.Others, PhotonNetwork.player.ID * 10 + d.Key, tex.EncodeToJPG());
+                Destroy(tex);
             }
         }
     }
