@@ -154,7 +154,7 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
-            var path = url.StartsWith("file://") ? Uri.UnescapeDataString(url.Substring(7)) : url;
+            var path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(url.Substring(7)) : url;
             try { bytes = File.ReadAllBytes(path); } catch (IOException e) { Debug.LogError(e.Message); bytes = new byte[0]; }
         }
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }

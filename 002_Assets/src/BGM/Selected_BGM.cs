@@ -29,7 +29,7 @@ public class Selected_BGM : MonoBehaviour
         "ここで指定したBGMはデフォルトになります")]
     private AudioSource defaltbgm_audiosource;
 
-    private const string BGM_PATH = @"\..\YOUR_RESOURCES\BGM\";
+    private const string BGM_PATH = "/../YOUR_RESOURCES/BGM/";
     private static List<string> bgmname_list;
     private static List<AudioClip> bgm_clip_list;
     private List<GameObject> bgmDropdownObj_List;

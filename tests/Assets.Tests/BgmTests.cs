@@ -1,0 +1,54 @@
+using System.IO;
+using System.Linq;
+using BayatGames.SaveGameFree;
+using NAudio.Wave;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// issue 3: BGM フォルダの曲をシーンごとに選び、そのシーンで SetBGM が流す
+public class BgmTests
+{
+    public BgmTests() => Scene.Reset();
+
+    [Fact]
+    public void Selected_BGM_lists_the_folder_per_scene_keeps_the_choice_and_SetBGM_plays_it_in_that_scene()
+    {
+        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        var folder = Directory.CreateDirectory(Path.Combine(Scene.Dir, "YOUR_RESOURCES", "BGM")).FullName;
+        foreach (var n in new[] { "b,gm", "a" })
+            using (var w = new WaveFileWriter(Path.Combine(folder, n + ".wav"), new WaveFormat(8000, 16, 1))) w.Write(new byte[16000], 0, 16000);
+        SaveGame.Save("bgm_name_dataゲーム", "a");
+        var prefab = new GameObject("BGM_Entry", typeof(RectTransform));
+        Scene.Ui<TextMeshProUGUI>("name", prefab.transform);
+        var drp = Scene.Ui<TMP_Dropdown>("dropdown", prefab.transform);
+        drp.captionText = Scene.Ui<TextMeshProUGUI>("caption", drp.transform);
+        StandIn.Prefab(prefab);
+        var list = new GameObject("list").transform;
+        AudioClip Clip(string n) => AudioClip.Create(n, 8000, 1, 8000, false);
+        var defaults = new[] { Clip("タイトル"), Clip("ゲーム") };
+        AudioSource preview = new GameObject("preview").AddComponent<AudioSource>(), title = new GameObject("title").AddComponent<AudioSource>();
+        preview.clip = Clip("default");
+        Scene.Make<Selected_BGM>(("sceneBGMEntry", new[] { "タイトル", "ゲーム" }), ("bgmDefaltClip", defaults), ("bgmDropdownObj", prefab),
+            ("bgmDropdownObj_Parent", list), ("defaltbgm_audiosource", preview), ("titlebgm_audiosource", title));
+        StandIn.Frames(10);
+        var drops = list.GetComponentsInChildren<TMP_Dropdown>();
+        Assert.Equal(new[] { " タイトル", " ゲーム" }, list.GetComponentsInChildren<TextMeshProUGUI>().Where(t => t.name == "name").Select(t => t.text));
+        Assert.Equal(new[] { "Defalt_BGM", "a", "bgm" }, drops[0].options.Select(o => o.text));
+        Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.value));
+        Assert.True(title.isPlaying && title.clip == defaults[0]);
+
+        drops[0].value = 2; // タイトルの曲を試聴して保存
+        StandIn.Tick();
+        Assert.True(preview.isPlaying && preview.clip.name == "b,gm" && !title.isPlaying);
+        Assert.Equal("bgm", SaveGame.Load<string>("bgm_name_dataタイトル", ""));
+
+        AudioSource music = null;
+        StandIn.SceneLoading = s => { var go = new GameObject("BGM", typeof(AudioSource)); music = go.GetComponent<AudioSource>(); go.AddComponent<SetBGM>(); };
+        SceneManager.LoadScene(2); // ローカルのゲーム画面はシーン欄 1 (ゲーム)
+        StandIn.Tick();
+        Assert.True(music.isPlaying && music.clip.name == "a");
+        Assert.Null(Selected_BGM.SetAudioClip(5));
+    }
+}
