@@ -10,7 +10,7 @@ public class AudioMuteTests
 {
     public AudioMuteTests() => Scene.Reset();
 
-    static GameObject Panel(string name)
+    internal static GameObject Panel(string name)
     {
         var p = new GameObject(name, typeof(RectTransform));
         var s = Scene.Ui<Slider>("slider", p.transform);

@@ -4,6 +4,7 @@ using BayatGames.SaveGameFree;
 using NAudio.Wave;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -50,5 +51,37 @@ public class BgmTests
         StandIn.Tick();
         Assert.True(music.isPlaying && music.clip.name == "a");
         Assert.Null(Selected_BGM.SetAudioClip(5));
+    }
+
+    [Fact]
+    public void Volume_panel_sets_the_mixer_by_slider_and_buttons_mutes_one_channel_and_keeps_the_levels()
+    {
+        var mixer = new AudioMixer();
+        GameObject base_ = new GameObject("base"), back = new GameObject("back"), open = new GameObject("open");
+        AudioSetting_Canvas Open(params GameObject[] panels)
+        {
+            var c = Scene.Make<AudioSetting_Canvas>(("volume_panels", panels), ("aud_mixer", mixer), ("vol_images", new Sprite[4]), ("mix_name", new[] { "BGM", "SE" }),
+                ("base_panel", base_), ("backbutton", back), ("audiosettingbutton", open));
+            panels[0].GetComponentInChildren<UnityEngine.UI.Slider>().onValueChanged.AddListener(_ => c.ValueChange(0));
+            StandIn.Tick();
+            return c;
+        }
+        var asc = Open(AudioMuteTests.Panel("bgm"), AudioMuteTests.Panel("se"));
+        asc.AudioSettingButton_Push();
+        Assert.True(base_.activeSelf && back.activeSelf && !open.activeSelf);
+        asc.ValueUp_Button(0);
+        Assert.True(mixer.GetFloat("BGM", out var db));
+        Assert.Equal(Mathf.Sqrt(0.6f) * 80 - 80, db, 3);
+        asc.MuteButton(1);
+        Assert.True(mixer.GetFloat("SE", out db) && db == -80);
+        asc.BackButton_Push();
+        StandIn.Frames(2);
+        Assert.True(!base_.activeSelf && !back.activeSelf && open.activeSelf);
+        Assert.Equal(2, AudioSetting_Canvas.num_static);
+
+        GameObject bgm = AudioMuteTests.Panel("bgm"), se = AudioMuteTests.Panel("se");
+        Open(bgm, se); // 次のシーン: 保存した音量と消音
+        Assert.Equal(new[] { 60f, 0f }, new[] { bgm, se }.Select(p => p.GetComponentInChildren<UnityEngine.UI.Slider>().value));
+        Assert.Equal("60", bgm.GetComponentsInChildren<TextMeshProUGUI>()[1].text);
     }
 }

@@ -25,6 +25,8 @@ public class FirstSceneTests : IDisposable
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Scene.Dir);
         Environment.SetEnvironmentVariable("EYEMOT_TOBII_DEVICE", "Tobii Large_Eyetracker_5");
         Exe_Awake.process_flag = false; // 新しい起動
+        StandIn.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "eyemot-licence");
+        File.WriteAllText(StandIn.streamingAssetsPath + @"\LicenceAccept.txt", "OK\n"); // 利用許諾は承諾済み (スクリプトが書く形)
         Console.SetOut(TextWriter.Synchronized(log));
     }
 
@@ -37,12 +39,16 @@ public class FirstSceneTests : IDisposable
 
     bool Heard(string line) => StandIn.RunUntil(() => log.ToString().Contains("args.Data: " + line + Environment.NewLine), 20000);
 
-    // シーンの読み込み: exe_awake タグのボタンと視線計の文字、Exe_Awake
-    static (Image, TextMeshProUGUI) Load(int index)
+    Canvas licence;
+
+    // シーンの読み込み: 利用許諾、exe_awake タグのボタンと視線計の文字、Exe_Awake
+    (Image, TextMeshProUGUI) Load(int index)
     {
         Image image = null; TextMeshProUGUI device = null;
         StandIn.SceneLoading = s =>
         {
+            licence = new GameObject("LicenceCanvas").AddComponent<Canvas>();
+            Scene.Make<LicenceAcseptManager>(("LicenceCanvas", licence), ("Y_Btn", Scene.Ui<Button>("Y")), ("N_Btn", Scene.Ui<Button>("N")));
             var button = Scene.Ui<Button>("EyeMoTMouse");
             button.gameObject.tag = "exe_awake";
             image = button.gameObject.AddComponent<Image>();
@@ -60,6 +66,7 @@ public class FirstSceneTests : IDisposable
     {
         var (image, device) = Load(0);
         var process = Exe_Awake.cmdprocess;
+        Assert.False(licence.enabled);
         Assert.True(StandIn.RunUntil(() => device.text == "EyeTracker:Tobii EyeTracker", 20000));
         Assert.True(Heard("StartUp") && Heard("1")); // StartUp には mouse_off
         Assert.Equal(new Color(0.3f, 0.3f, 0.3f, 1f), image.color);
