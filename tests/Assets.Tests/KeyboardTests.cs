@@ -13,7 +13,7 @@ public class KeyboardTests : IDisposable
     readonly string cwd = Directory.GetCurrentDirectory();
     const string Box = "YOUR_RESOURCES/SOUND_BOX/";
     public KeyboardTests() { Scene.Reset(); Directory.SetCurrentDirectory(Scene.Dir); }
-    public void Dispose() { PhotonNetwork.Disconnect(); Directory.SetCurrentDirectory(cwd); StandIn.microphones = new string[0]; }
+    public void Dispose() { PhotonNetwork.Disconnect(); Directory.SetCurrentDirectory(cwd); StandIn.microphones = new string[0]; StandIn.micSound = new float[0]; PlayerNameManager.NameList?.Clear(); PhotonNetwork.player.NickName = ""; }
 
     public class PinRoom : MonoBehaviour { public int pins; [PunRPC] void PunRPC_RecivePinChange() => pins++; }
 
