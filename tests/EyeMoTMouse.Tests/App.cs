@@ -39,13 +39,14 @@ sealed class App : IDisposable
 
     // 次の標準出力行 (無ければ null)
     public string Line(int ms = 20000) => lines.TryTake(out var l, ms) ? l : null;
-    public string Err() => errs.TryTake(out var l, 5000) ? l : null;
 
-    // 指定の行が出るまで読み進める
-    public void Expect(params string[] want)
+    // 指定の行が出るまで読み進める (標準出力 / 標準エラー)
+    public void Expect(params string[] want) => Read(lines, want);
+    public void ExpectErr(params string[] want) => Read(errs, want);
+    static void Read(BlockingCollection<string> from, string[] want)
     {
         foreach (var w in want)
-            for (string l; (l = Line()) != w;) Assert.True(l != null, "no line " + w);
+            for (string l = null; l != w;) Assert.True(from.TryTake(out l, 20000), "no line " + w);
     }
 
     public static Process Start(string file, string args) => Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -80,5 +81,6 @@ sealed class App : IDisposable
     {
         if (!P.HasExited) P.Kill();
         P.WaitForExit();
+        for (int i = 0; i < 50 && Win("EyeMoTMouse_20210422", 1) != ""; i++) Thread.Sleep(100); // 窓が消えてから次へ
     }
 }

@@ -113,7 +113,7 @@ public class EyeMoTMouseTests
         {
             App.Click("Normal");
             App.Click("OnePoint");
-            Assert.Equal(new[] { "TM5 Calibrate", "TM5 CalibrateWithOnePoint" }, new[] { a.Err(), a.Err() });
+            a.ExpectErr("TM5 Calibrate", "TM5 CalibrateWithOnePoint");
         }
     }
 
