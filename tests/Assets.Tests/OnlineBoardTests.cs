@@ -9,6 +9,7 @@ using System.Threading;
 using ExitGames.Client.Photon;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -210,6 +211,8 @@ public class OnlineBoardTests : IDisposable
     // オンラインのカード盤: カードのプレハブ (OnlinePortPanel_Manager)、ハブ (VibeManStates・カメラ・パーティクル)
     static OnlinePortPanelStates Board()
     {
+        SceneManager.LoadScene(1);
+        StandIn.Tick();
         OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile>();
         StandIn.webCams = new[] { "cam0" };
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
@@ -219,15 +222,26 @@ public class OnlineBoardTests : IDisposable
         Wire<VibeManStates>(hub);
         Wire<PhotonVideoChatManager>(hub);
         Wire<ParticleManager>(hub);
-        var card = new GameObject("card", typeof(RectTransform), typeof(Image), typeof(Button));
-        card.SetActive(false);
-        card.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
-        var set = (GameObject)Part(typeof(GameObject), card.transform);
-        set.AddComponent<PanelSetting_OnEnableCheck>();
-        Wire<OnlinePortPanel_Manager>(card, ("parent_obj", card), ("setting_buttons", set));
+        // カードとミックスカードのプレハブ (ミックスカードは4つの窓それぞれに当たり判定)
+        GameObject Prefab<T>() where T : Component
+        {
+            var card = new GameObject(typeof(T).Name, typeof(RectTransform), typeof(Image), typeof(Button), typeof(BoxCollider2D));
+            card.SetActive(false);
+            card.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+            var setting = (GameObject)Part(typeof(GameObject), card.transform);
+            setting.AddComponent<PanelSetting_OnEnableCheck>();
+            bool mix = typeof(T) == typeof(Mix_LocalPortPanel_Manager);
+            var slots = Enumerable.Range(0, mix ? 4 : 0).Select(i => (GameObject)Part(typeof(GameObject), card.transform)).ToArray();
+            foreach (var s in slots) { s.AddComponent<BoxCollider2D>(); Part(typeof(RawImage), s.transform); }
+            Wire<T>(card, mix ? new[] { ("parent_obj", card), ("setting_buttons", setting), ("image_clone", (object)slots) } : new[] { ("parent_obj", (object)card), ("setting_buttons", setting) });
+            Wire<ButtonMouseOver>(card);
+            if (!mix) Wire<ButtonConbine>(card, ("DMB", Wire<DragMoveButton>((GameObject)Part(typeof(GameObject), card.transform), ("target_tf", card.transform))));
+            return StandIn.Prefab(card);
+        }
         var parent = (RectTransform)Part(typeof(RectTransform), null);
         parent.sizeDelta = new Vector2(1000, 500);
-        var opps = Wire<OnlinePortPanelStates>(new GameObject("board"), ("panel_prefab", StandIn.Prefab(card)), ("panel_parent", parent.gameObject));
+        var opps = Wire<OnlinePortPanelStates>(new GameObject("board"), ("panel_prefab", Prefab<OnlinePortPanel_Manager>()), ("panel_parent", parent.gameObject),
+            ("mixing_panel_prefab", Prefab<Mix_LocalPortPanel_Manager>()));
         Assert.True(StandIn.RunUntil(() => opps.directory_download_complete_flag));
         StandIn.Tick();
         return opps;
@@ -286,4 +300,21 @@ public class OnlineBoardTests : IDisposable
     }
 
     static object Last(System.Collections.IEnumerator e) { object c = null; while (e.MoveNext()) c = e.Current; return c; }
+
+    [Fact]
+    public void Mix_card_kept_in_the_online_xml_fires_its_cards_through_the_master_and_is_removed()
+    {
+        var mcs = new XMLManager.MixCardSetting { FourNumber = new[] { "1", "2", "9", "9" } };
+        XMLManager.XML_MixCard_AddWrite(11, 3, 5, mcs);
+        var opps = Board();
+        var mix = opps.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
+        mix.ClickPinButton(mix.parent_obj);
+        Assert.Equal("7:2\n7:3\n", Box("7:3\n"));
+        opps.MixingPanelCreating_Button();
+        StandIn.Tick();
+        Assert.Equal(new[] { 5, 6 }, XMLManager.XML_MixCard_Read(11, 3).Select(m => m.Pin_Number));
+        mix.DeleteObject();
+        Assert.Equal((6, 5), (XMLManager.XML_MixCard_Read(11, 3).Single().Pin_Number, opps.panel_objs.Count));
+        Assert.Empty(StandIn.exceptions);
+    }
 }
