@@ -213,6 +213,7 @@ public class OnlineBoardTests : IDisposable
     {
         SceneManager.LoadScene(1);
         StandIn.Tick();
+        typeof(OnlinePortPanelStates).GetField("keep_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // 起動ごとの static の初期値
         OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile>();
         StandIn.webCams = new[] { "cam0" };
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
@@ -222,6 +223,7 @@ public class OnlineBoardTests : IDisposable
         Wire<VibeManStates>(hub);
         Wire<PhotonVideoChatManager>(hub);
         Wire<ParticleManager>(hub);
+        Wire<BackGroundChange>(hub);
         // カードとミックスカードのプレハブ (ミックスカードは4つの窓それぞれに当たり判定)
         GameObject Prefab<T>() where T : Component
         {
@@ -316,5 +318,48 @@ public class OnlineBoardTests : IDisposable
         mix.DeleteObject();
         Assert.Equal((6, 5), (XMLManager.XML_MixCard_Read(11, 3).Single().Pin_Number, opps.panel_objs.Count));
         Assert.Empty(StandIn.exceptions);
+    }
+
+    [Fact]
+    public void Presets_and_card_counts_switch_by_dropdown_and_each_keeps_its_background()
+    {
+        var opps = Board();
+        StandIn.Seconds(1.3f);
+        var bg = F<TMP_Dropdown>(Object.FindObjectOfType<BackGroundChange>(), "image_dropdown");
+        bg.value = 1;
+        opps.preset_dropdown.value = 1;
+        StandIn.Seconds(0.5f);
+        Assert.Equal(("デフォルト", "04枚モード: プリセット2"), (bg.captionText.text, Text(opps, "preset_text_tmp")));
+        var count = F<TMP_Dropdown>(opps, "createpanel_dropdown");
+        count.value = 1;
+        Assert.True(F<GameObject>(opps, "preset_changepanel").activeSelf);
+        opps.CreatePanelDropDown_Change(true);
+        StandIn.Seconds(0.5f);
+        bg.value = 2;
+        Assert.Equal((8, "08枚モード: プリセット1", "白"), (opps.panel_objs.Count, Text(opps, "preset_text_tmp"), XMLManager.XML_BackGround_Read(11, 5)));
+        count.value = 0;
+        opps.CreatePanelDropDown_Change(true);
+        StandIn.Seconds(0.5f);
+        Assert.Equal((4, "黒", "黒"), (opps.panel_objs.Count, bg.captionText.text, XMLManager.XML_BackGround_Read(11, 3)));
+    }
+
+    [Fact]
+    public void Input_mode_dwell_cool_time_and_the_settings_mode_are_set_and_saved()
+    {
+        var opps = Board();
+        opps.SelectModeButton(3);
+        opps.DwellTimeChange(1);
+        opps.CoolTimeDropDown_First();
+        F<TMP_Dropdown>(opps, "cooltime_dropdown").value = 2;
+        opps.CoolTimeDropDown_Change();
+        F<Toggle>(opps, "cooltime_toggle").isOn = false;
+        opps.CoolTimeManager();
+        Assert.Equal((true, 3, "2.1s", 5f, false, true), (Object.FindObjectOfType<OnlineMouseMoveInputManager>().IsMouseMoveInput, BayatGames.SaveGameFree.SaveGame.Load<int>("select_mode_enter"),
+            Text(opps, "dwelltime_tmp"), BayatGames.SaveGameFree.SaveGame.Load<float>("cooltime_time"), BayatGames.SaveGameFree.SaveGame.Load<bool>("coolime_flag"), F<GameObject>(opps, "cooltime_raycast").activeSelf));
+        opps.SettingButton();
+        opps.panel_objs[1].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal((true, true, false, ""), (F<GameObject>(opps, "cooltime_obj").activeSelf, opps.panelsettings_list[1].activeSelf, opps.panelsettings_list[0].activeSelf, Box("\n")));
+        opps.SettingButton();
+        Assert.False(opps.panelsetting_flag || opps.panelsettings_list[1].activeSelf);
     }
 }

@@ -162,7 +162,7 @@ public class BackGroundChange : MonoBehaviour
 
         Debug.Log("DATA_"+ online_key_num.ToString() + SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1") + "::" + SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3));
 
-        string name = XMLManager.XML_BackGround_Read(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3));
+        string name = XMLManager.XML_BackGround_Read(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)]);
 
         yield return name;
 
@@ -308,7 +308,7 @@ public class BackGroundChange : MonoBehaviour
 
 
 
-				if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3), name_list[true_value]);
+				if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)], name_list[true_value]);
 
 
 
@@ -337,7 +337,7 @@ public class BackGroundChange : MonoBehaviour
                 int true_value = drp.value;
 
 
-				if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3), name_list[true_value]);
+				if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)], name_list[true_value]);
 
             }
             else
@@ -393,7 +393,7 @@ public class BackGroundChange : MonoBehaviour
 
 				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * test5, firstscale_parentimage_obj.y * test5, 1);
 
-                if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3), name_list[true_value]);
+                if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)], name_list[true_value]);
 
                 Debug.Log("drp"+ drp.value);
 			}
@@ -666,7 +666,7 @@ public class BackGroundChange : MonoBehaviour
 
         if (PhotonNetwork.connected)
         {
-            name = XMLManager.XML_BackGround_Read(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), SaveGame.Load<int>(PANEL_CREATE_ONLINE, 3));
+            name = XMLManager.XML_BackGround_Read(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)]);
         }
         else
         {
