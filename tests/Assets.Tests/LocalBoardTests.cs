@@ -42,7 +42,7 @@ public class LocalBoardTests : IDisposable
         c.transform.SetParent(go.transform, false);
         var comp = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
         if (comp is TMP_Dropdown d) (d.captionText, d.captionImage) = (go.AddComponent<TextMeshProUGUI>(), go.GetComponent<Image>());
-        if (comp is Slider) Fill(go.AddComponent<EnableSlider_Management>(), ("enable_Slider", comp));
+        if (comp is Slider && name.Contains("Enable")) Fill(go.AddComponent<EnableSlider_Management>(), ("enable_Slider", comp));
         if (comp) Fill(comp);
         go.SetActive(true);
         return (object)comp ?? go;
@@ -77,13 +77,14 @@ public class LocalBoardTests : IDisposable
     static GroupSessionLocal Board(string dir = null)
     {
         Scene.Reset();
+        GroupSessionLocal.GroupSeccionLocal_TimerFlag = false; // 再起動で static も初期値に
         if (dir == null)
         {
             Directory.SetCurrentDirectory(dir = Scene.Dir);
             foreach (var d in new[] { "絵カード", "SOUND_BOX/sub", "JUKE_BOX/sub" }) Directory.CreateDirectory("YOUR_RESOURCES/" + d);
             File.WriteAllBytes("YOUR_RESOURCES/絵カード/my cat.png", new Texture2D(8, 4).EncodeToPNG());
             File.WriteAllText("YOUR_RESOURCES/絵カード/note.txt", "");
-            foreach (var w in new[] { "SOUND_BOX/sub/ring.wav", "JUKE_BOX/sub/tune.wav" })
+            foreach (var w in new[] { "SOUND_BOX/sub/ring.wav", "JUKE_BOX/sub/my cat.wav" })
                 File.WriteAllBytes("YOUR_RESOURCES/" + w, Encoding.ASCII.GetBytes("RIFF\x2C\0\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1F\0\0\x80\x3E\0\0\x02\0\x10\0data\x08\0\0\0").Concat(new byte[8]).ToArray());
         }
         Directory.SetCurrentDirectory(dir);
@@ -120,6 +121,7 @@ public class LocalBoardTests : IDisposable
     static LocalPortPanel_Manager Card(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<LocalPortPanel_Manager>();
     static TMP_Dropdown Drop(GroupSessionLocal gsl, int i, string f) => F<TMP_Dropdown>(Card(gsl, i), f);
     static void Choose(TMP_Dropdown d, string text) => d.value = d.options.FindIndex(o => o.text == text);
+    static Button Btn(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<Button>();
 
     [Fact]
     public void Start_up_loads_pictures_sounds_jingles_from_subfolders_builds_the_grid_and_refuses_other_extensions()
@@ -128,7 +130,7 @@ public class LocalBoardTests : IDisposable
         Assert.Empty(StandIn.exceptions);
         Assert.Equal(4, gsl.panel_objs.Count);
         Assert.Equal(new[] { "my cat", "ring", "ボタン" }, gsl.op_data.Select(o => o.text).OrderBy(t => t, StringComparer.Ordinal));
-        Assert.Equal(("ring", "tune"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["tune"].name));
+        Assert.Equal(("ring", "my cat"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["my cat"].name));
         Assert.EndsWith("note.txt\"\nは、対応していない拡張子です。", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>(true).text);
     }
 
@@ -256,5 +258,79 @@ public class LocalBoardTests : IDisposable
         StandIn.KeyDown(KeyCode.F5);
         StandIn.Frames(6);
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+    }
+
+    [Fact]
+    public void Reset_dialog_brings_back_positions_sizes_and_hidden_cards_and_exit_saves_and_quits()
+    {
+        var gsl = Board();
+        var x = gsl.panel_objs[0].transform.localPosition.x;
+        Card(gsl, 0).MovePanel(0); Drop(gsl, 0, "scale_dropdown").value = 4;
+        var dialog = F<GameObject>(gsl, "defaltbutton_dialog");
+        foreach (var (i, q) in new[] { (0, "位置"), (1, "サイズ"), (2, "カード") })
+        {
+            gsl.panel_objs[1].SetActive(i < 2);
+            gsl.DefaultButton_DialogOpen(i);
+            Assert.StartsWith(q, dialog.GetComponentInChildren<TextMeshProUGUI>().text);
+            gsl.DefaultButton(true);
+        }
+        Assert.Equal((x, 2, true, false), (gsl.panel_objs[0].transform.localPosition.x, Drop(gsl, 0, "scale_dropdown").value, gsl.panel_objs[1].activeSelf, dialog.activeSelf));
+        Assert.Equal(0, SaveGame.Load("titlemanager_createnumber", 0));
+        gsl.ExitButton();
+        Assert.True(StandIn.RunUntil(() => StandIn.quitRequested));
+        Assert.Equal((3, "1"), (SaveGame.Load("titlemanager_createnumber", 0), SaveGame.Load<string>("preset_number")));
+    }
+
+    [Fact]
+    public void A_latch_card_locks_the_others_until_released_and_a_jukebox_card_plays_and_pauses_its_jingle()
+    {
+        var gsl = Board();
+        Drop(gsl, 0, "work_dropdown").value = 1; Drop(gsl, 2, "work_dropdown").value = 3;
+        Box();
+        Card(gsl, 0).ClickPinButton(); StandIn.Seconds(0.1f);
+        Assert.Equal(("7:2\n", true, false, true), (Box(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable, Btn(gsl, 2).interactable));
+        Card(gsl, 0).ClickPinButton(); StandIn.Seconds(1.1f);
+        Assert.Equal(("7:2\n", false, true), (Box(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable));
+        Choose(Drop(gsl, 3, "image_dropdown"), "my cat"); Drop(gsl, 3, "work_dropdown").value = 4;
+        var jingle = F<AudioSource>(Card(gsl, 3), "jingleAudioSource");
+        Card(gsl, 3).ClickPinButton();
+        Assert.Equal(("", "my cat", true), (Box(), jingle.clip.name, jingle.isPlaying));
+        Card(gsl, 3).ClickPinButton();
+        Assert.False(jingle.isPlaying);
+    }
+
+    [Fact]
+    public void A_board_card_fires_after_the_dwell_and_in_hand_mode_on_mouse_over()
+    {
+        var gsl = Board();
+        gsl.SelectModeChange(0); gsl.DwellTimeChange(-15);
+        var bmo = gsl.panel_objs[0].GetComponent<ButtonMouseOver>();
+        Box();
+        bmo.OnPointerEnter(null);
+        StandIn.Seconds(0.4f);
+        Assert.Equal("", Box());
+        StandIn.Seconds(0.2f);
+        Assert.Equal("8:2:100\n", Box());
+        bmo.OnPointerExit(null);
+        gsl.SelectModeChange(1);
+        StandIn.Seconds(0.2f);
+        gsl.panel_objs[1].GetComponent<ButtonMouseOver>().OnPointerEnter(null);
+        Assert.Equal("8:3:100\n", Box());
+    }
+
+    [Fact]
+    public void Options_set_the_cursor_image_and_size_and_turn_an_image_folder_off_after_a_restart()
+    {
+        var gsl = Board();
+        var om = UnityEngine.Object.FindObjectOfType<OptionManager>();
+        Assert.Equal(96, Cursor.texture.width);
+        F<Button[]>(om, "cursor_button")[1].onClick.Invoke();
+        F<Slider>(om, "cursor_size_slider").value = 4;
+        Assert.Equal((160, 160), (Cursor.texture.width, Cursor.texture.height));
+        F<Transform>(om, "file_directory_parent").Cast<Transform>().Single(t => t.GetComponentInChildren<TextMeshProUGUI>().text == "絵カード").GetComponentInChildren<Toggle>().isOn = false;
+        gsl = Board(Directory.GetCurrentDirectory());
+        om = UnityEngine.Object.FindObjectOfType<OptionManager>();
+        Assert.Equal((160, Color.white, 4f), (Cursor.texture.width, F<Button[]>(om, "cursor_button")[1].GetComponent<Image>().color, F<Slider>(om, "cursor_size_slider").value));
+        Assert.DoesNotContain("my cat", gsl.op_data.Select(o => o.text));
     }
 }

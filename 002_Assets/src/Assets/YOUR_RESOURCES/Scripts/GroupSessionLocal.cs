@@ -1098,13 +1098,13 @@ public class GroupSessionLocal : MonoBehaviour
         switch (select)
         {
             case 0:
-                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>().text = "位置 を全てリセットしますか？";
+                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>(true).text = "位置 を全てリセットしますか？";
                 break;
             case 1:
-                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>().text = "サイズ を全てリセットしますか？";
+                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>(true).text = "サイズ を全てリセットしますか？";
                 break;
             case 2:
-                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>().text = "カード を全て復活させますか？";
+                defaltbutton_dialog.GetComponentInChildren<TextMeshProUGUI>(true).text = "カード を全て復活させますか？";
                 break;
         }
         if (!defaltbutton_dialog.activeSelf)
