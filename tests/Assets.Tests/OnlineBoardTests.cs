@@ -362,4 +362,27 @@ public class OnlineBoardTests : IDisposable
         opps.SettingButton();
         Assert.False(opps.panelsetting_flag || opps.panelsettings_list[1].activeSelf);
     }
+
+    [Fact]
+    public void Gaze_dwells_an_online_card_to_fire_and_the_measurement_gives_each_card_its_path_and_time()
+    {
+        BayatGames.SaveGameFree.SaveGame.Save("select_mode_enter", 0);
+        BayatGames.SaveGameFree.SaveGame.Save("dwell_time", 0.5f);
+        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        GazeManager.gazecontrol_process = 0;
+        var opps = Board();
+        var gm = Wire<GazeManager>(new GameObject("gaze"));
+        var hm = F<GameObject>(Wire<GazeView>(gm.gameObject), "hm_canvas");
+        gm.GazeControlButton();
+        StandIn.Seconds(3.1f);
+        var card = opps.panel_objs[1];
+        card.GetComponent<ButtonMouseOver>().OnPointerEnter(null);
+        foreach (var x in new[] { 100, 106 }) { StandIn.mousePosition = new Vector3(x, 100); StandIn.Tick(0.3f); }
+        Assert.Equal("8:3:100\n", Box("\n"));
+        gm.GazeControlButton();
+        Assert.Equal(("6 px\n0.6 s", 4), (Text(card.GetComponent<OnlinePortPanel_Manager>(), "px_time_tmp"), gm.px_time_list.Count));
+        Assert.True(StandIn.RunUntil(() => hm.activeSelf, 20000));
+        gm.GazeControlButton();
+        Assert.Equal(("", false), (Text(card.GetComponent<OnlinePortPanel_Manager>(), "px_time_tmp"), hm.activeSelf));
+    }
 }
