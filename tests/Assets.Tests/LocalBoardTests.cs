@@ -38,8 +38,9 @@ public class LocalBoardTests : IDisposable
         go.SetActive(false);
         go.transform.SetParent(parent, false);
         go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<Canvas>(); go.AddComponent<SpriteRenderer>();
-        var c = new GameObject("c", typeof(RectTransform), typeof(Image), typeof(RawImage), typeof(Button), typeof(Toggle), typeof(TextMeshProUGUI), typeof(BoxCollider2D));
+        var c = new GameObject("c", typeof(RectTransform), typeof(Image), typeof(RawImage), typeof(Button), typeof(Toggle), typeof(TextMeshProUGUI));
         c.transform.SetParent(go.transform, false);
+        if (name.StartsWith("image_clone")) { c.AddComponent<BoxCollider2D>(); go.transform.localPosition = new Vector3(name[11] % 2 * 400 - 200, name[11] / 2 % 2 * 400 - 200); } // ミックスカードの枠 2x2
         var comp = t == typeof(GameObject) ? null : go.GetComponent(t) ?? go.AddComponent(t);
         if (comp is TMP_Dropdown d) (d.captionText, d.captionImage) = (go.AddComponent<TextMeshProUGUI>(), go.GetComponent<Image>());
         if (comp is Slider && name.Contains("Enable")) Fill(go.AddComponent<EnableSlider_Management>(), ("enable_Slider", comp));
@@ -68,7 +69,7 @@ public class LocalBoardTests : IDisposable
         ((RectTransform)go.transform).sizeDelta = new Vector2(300, 300);
         foreach (var tag in new[] { "hidepanel", "imagewaku" }) Scene.Ui<Image>(tag, go.transform).gameObject.tag = tag;
         var m = Add<T>(go, ("parent_obj", go));
-        Add<ButtonMouseOver>(go); Add<ButtonConbine>(go);
+        Add<ButtonMouseOver>(go); Add<ButtonConbine>(go, ("DMB", Add<DragMoveButton>(go, ("target_tf", go.transform), ("action_tf", go.transform))));
         ((GameObject)m.GetType().GetField("setting_buttons").GetValue(m)).AddComponent<PanelSetting_OnEnableCheck>();
         return StandIn.Prefab(go);
     }
@@ -205,19 +206,29 @@ public class LocalBoardTests : IDisposable
         Assert.Equal((4, "朝の会", "my cat"), (gsl.panel_objs.Count, gsl.preset_dropdown.options[1].text, Drop(gsl, 0, "image_dropdown").captionText.text));
     }
 
+    // カードをつかんで (DragMoveButton) to まで動かし、離す
+    static void Drag(GameObject card, Vector2 to)
+    {
+        var (d, e) = (card.GetComponent<DragMoveButton>(), new UnityEngine.EventSystems.PointerEventData { position = card.transform.position });
+        d.OnPointerDown(e); d.OnBeginDrag(e); d.OnDrag(new UnityEngine.EventSystems.PointerEventData { position = to });
+        StandIn.Seconds(1.1f);
+        d.OnPointerUp(e); StandIn.Frames(2);
+    }
+
     [Fact]
-    public void Mix_card_is_created_kept_in_the_xml_fires_its_cards_draws_link_lines_and_is_removed()
+    public void Cards_dropped_on_mix_card_slots_join_it_are_kept_in_the_xml_fire_together_draw_link_lines_and_the_mix_card_is_removed()
     {
         var gsl = Board();
+        Choose(Drop(gsl, 1, "image_dropdown"), "my cat");
         gsl.MixingPanelCreating_Button();
-        StandIn.Tick();
-        var mcs = XMLManager.XML_MixCard_Read(1, 3).Single();
-        (mcs.FourNumber[0], mcs.FourNumber[1], mcs.FourImageName[0]) = ("1", "2", Path.GetFullPath("YOUR_RESOURCES/絵カード/my cat.png"));
-        XMLManager.XML_MixCard_Write(1, 3, mcs.Pin_Number, mcs);
+        StandIn.Frames(2);
+        var x = gsl.panel_objs[1].transform.localPosition.x;
+        foreach (var i in new[] { 0, 1 }) Drag(gsl.panel_objs[i], F<GameObject[]>(gsl.mixing_obj_list[0].GetComponent<Mix_LocalPortPanel_Manager>(), "image_clone")[i].transform.position);
+        Assert.Equal((x, 2), (gsl.panel_objs[1].transform.localPosition.x, UnityEngine.Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "linkline_obj(Clone)")));
         gsl = Board(Directory.GetCurrentDirectory());
         var mix = gsl.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
-        var slot = F<GameObject[]>(mix, "image_clone")[0];
-        Assert.Equal(("No.1", gsl.texture_dic[mcs.FourImageName[0]]), (slot.GetComponentInChildren<TextMeshProUGUI>().text, slot.GetComponentsInChildren<Image>()[0].sprite));
+        var slot = F<GameObject[]>(mix, "image_clone")[1];
+        Assert.Equal(("No.2", gsl.texture_dic[Path.GetFullPath("YOUR_RESOURCES/絵カード/my cat.png")]), (slot.GetComponentInChildren<TextMeshProUGUI>().text, slot.GetComponentsInChildren<Image>()[0].sprite));
         Box();
         mix.ClickPinButton(mix.parent_obj);
         Assert.StartsWith("7:2\n7:3\n", Box());
@@ -227,6 +238,16 @@ public class LocalBoardTests : IDisposable
         Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "linkline_obj(Clone)"));
         mix.DeleteObject();
         Assert.Empty(XMLManager.XML_MixCard_Read(1, 3));
+    }
+
+    [Fact]
+    public void A_dragged_card_keeps_its_new_place_after_a_restart()
+    {
+        var gsl = Board();
+        Drag(gsl.panel_objs[2], new Vector2(700, -600));
+        var moved = (Vector2)gsl.panel_objs[2].transform.localPosition;
+        gsl = Board(Directory.GetCurrentDirectory());
+        Assert.Equal(moved, (Vector2)gsl.panel_objs[2].transform.localPosition);
     }
 
     [Fact]

@@ -280,6 +280,7 @@ public class GroupSessionLocal : MonoBehaviour
             yield return StartCoroutine(SerchDirectory_JINGLE_AudioClip());
             yield return StartCoroutine(PreSetSample_First(int.Parse(start_preset) - 1));
             CreatePanelDropDown_First();
+            Panel_LinkLine_Manager.ResetDataList();//前のシーンのミックスカードを残さない
             yield return StartCoroutine(CreatePanel(x_, y_));        
         SelectModeChange(SaveGameFree.SaveGame.Load<int>(selectmode_, 2));
         directory_download_complete_flag = true;
