@@ -226,7 +226,7 @@ public class KeyboardTests : IDisposable
         enter.Clicked();
         Assert.Equal((size, false, false, "ファイルの作成に成功しました!"), (new FileInfo(Box + "neko.wav").Length, File.Exists(Box + "test.wav"), pad.activeSelf, toast.text));
         StandIn.Seconds(1.7f);
-        Assert.Equal((false, true), (toast.transform.parent.gameObject.activeSelf, cards.op_data != null)); // 一覧を作り直した
+        Assert.Equal((false, true), (toast.transform.parent.gameObject.activeSelf, cards.op_data.Any(o => o.text == "neko"))); // 保存した音がカードの選択肢に
 
         Record(r);
         pad.SetActive(true);
