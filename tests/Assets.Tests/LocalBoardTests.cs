@@ -84,7 +84,7 @@ public class LocalBoardTests : IDisposable
             Directory.SetCurrentDirectory(dir = Scene.Dir);
             foreach (var d in new[] { "絵カード", "SOUND_BOX/sub", "JUKE_BOX/sub" }) Directory.CreateDirectory("YOUR_RESOURCES/" + d);
             File.WriteAllBytes("YOUR_RESOURCES/絵カード/my cat.png", new Texture2D(8, 4).EncodeToPNG());
-            File.WriteAllText("YOUR_RESOURCES/絵カード/note.txt", "");
+            foreach (var f in new[] { "note.txt", "memo.doc" }) File.WriteAllText("YOUR_RESOURCES/絵カード/" + f, "");
             foreach (var w in new[] { "SOUND_BOX/sub/ring.wav", "JUKE_BOX/sub/my cat.wav" })
                 File.WriteAllBytes("YOUR_RESOURCES/" + w, Encoding.ASCII.GetBytes("RIFF\x2C\0\0\0WAVEfmt \x10\0\0\0\x01\0\x01\0\x40\x1F\0\0\x80\x3E\0\0\x02\0\x10\0data\x08\0\0\0").Concat(new byte[8]).ToArray());
         }
@@ -128,11 +128,12 @@ public class LocalBoardTests : IDisposable
     public void Start_up_loads_pictures_sounds_jingles_from_subfolders_builds_the_grid_and_refuses_other_extensions()
     {
         var gsl = Board();
+        StandIn.Seconds(1f); // 二つ目の拒否ダイアログまで
         Assert.Empty(StandIn.exceptions);
         Assert.Equal(4, gsl.panel_objs.Count);
         Assert.Equal(new[] { "my cat", "ring", "ボタン" }, gsl.op_data.Select(o => o.text).OrderBy(t => t, StringComparer.Ordinal));
         Assert.Equal(("ring", "my cat"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["my cat"].name));
-        Assert.EndsWith("note.txt\"\nは、対応していない拡張子です。", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>(true).text);
+        Assert.Matches("(note.txt|memo.doc)\"\nは、対応していない拡張子です。$", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>(true).text);
     }
 
     [Fact]

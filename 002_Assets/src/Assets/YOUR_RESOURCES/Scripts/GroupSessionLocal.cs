@@ -346,7 +346,7 @@ public class GroupSessionLocal : MonoBehaviour
     {
         foreach (string text in name_list)
         {
-            fileloadfaild_dialogpanel.GetComponentInChildren<TextMeshProUGUI>().text = "\"" + text + "\"\nは、対応していない拡張子です。";
+            fileloadfaild_dialogpanel.GetComponentInChildren<TextMeshProUGUI>(true).text = "\"" + text + "\"\nは、対応していない拡張子です。";
             fileloadfaild_dialogpanel.SetActive(true);
             yield return new WaitForSeconds(1f);
             fileloadfaild_dialogpanel.SetActive(false);
