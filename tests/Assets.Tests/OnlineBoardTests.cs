@@ -385,4 +385,17 @@ public class OnlineBoardTests : IDisposable
         gm.GazeControlButton();
         Assert.Equal(("", false), (Text(card.GetComponent<OnlinePortPanel_Manager>(), "px_time_tmp"), hm.activeSelf));
     }
+
+    [Fact]
+    public void A_guest_fires_its_cards_toward_the_master_and_the_master_writes_what_guests_send()
+    {
+        var opps = Board();
+        Object.FindObjectOfType<VibeManStates>().GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_VibeWrite", "8:5:100\n", "guest", "ワンショット", "100", "5", "12:00:00");
+        Assert.Equal("8:5:100\n", Box("\n"));
+        PhotonNetwork.SetMasterClient(guest);
+        var card = opps.CardNumber_CardObject_Dic["No.1"];
+        OnlinePortPanel_Manager.GeneralButtonIS_Playing = false;
+        card.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal((true, ""), (OnlinePortPanel_Manager.GeneralButtonIS_Playing, Box("\n")));
+    }
 }

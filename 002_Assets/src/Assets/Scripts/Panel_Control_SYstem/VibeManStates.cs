@@ -9,7 +9,8 @@ public class VibeManStates : MonoBehaviour
 {
     public static bool VibeManSceneOnline_TimerFlag = false;
     public bool RatchButtonIS_Playing { get; private set; }
-    public bool master_is_me { get { return PhotonNetwork.isMasterClient; } }
+    //カードを押してよいか: 部屋にいれば命令はマスターへ届く (ゲストもマスターも送る。ミックスカードと同じ)
+    public bool master_is_me { get { return PhotonNetwork.inRoom; } }
 
     public TextMeshProUGUI playerlist_tmp; //ルームにいるプレイヤーの名前
 
