@@ -235,7 +235,9 @@ public class OnlineBoardTests : IDisposable
             bool mix = typeof(T) == typeof(Mix_LocalPortPanel_Manager);
             var slots = Enumerable.Range(0, mix ? 4 : 0).Select(i => (GameObject)Part(typeof(GameObject), card.transform)).ToArray();
             foreach (var s in slots) { s.AddComponent<BoxCollider2D>(); Part(typeof(RawImage), s.transform); }
-            Wire<T>(card, mix ? new[] { ("parent_obj", card), ("setting_buttons", setting), ("image_clone", (object)slots) } : new[] { ("parent_obj", (object)card), ("setting_buttons", setting) });
+            var user_image = (GameObject)Part(typeof(GameObject), card.transform); // 一枚絵とカメラの窓
+            Part(typeof(RawImage), user_image.transform);
+            Wire<T>(card, mix ? new[] { ("parent_obj", card), ("setting_buttons", setting), ("image_clone", (object)slots), ("user_image_obj", user_image) } : new[] { ("parent_obj", (object)card), ("setting_buttons", setting) });
             Wire<ButtonMouseOver>(card);
             if (!mix) Wire<ButtonConbine>(card, ("DMB", Wire<DragMoveButton>((GameObject)Part(typeof(GameObject), card.transform), ("target_tf", card.transform))));
             return StandIn.Prefab(card);
@@ -315,6 +317,9 @@ public class OnlineBoardTests : IDisposable
         opps.MixingPanelCreating_Button();
         StandIn.Tick();
         Assert.Equal(new[] { 5, 6 }, XMLManager.XML_MixCard_Read(11, 3).Select(m => m.Pin_Number));
+        var drp = (TMP_Dropdown)typeof(Mix_LocalPortPanel_Manager).GetField("image_dropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mix);
+        drp.value = drp.options.Count - 1; // 絵カード一枚を選ぶ (オンラインでは GSL が無い)
+        Assert.Equal("Mix:" + drp.captionText.text, ((TextMeshProUGUI)typeof(Mix_LocalPortPanel_Manager).GetField("name_tmp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mix)).text);
         mix.DeleteObject();
         Assert.Equal((6, 5), (XMLManager.XML_MixCard_Read(11, 3).Single().Pin_Number, opps.panel_objs.Count));
         Assert.Empty(StandIn.exceptions);

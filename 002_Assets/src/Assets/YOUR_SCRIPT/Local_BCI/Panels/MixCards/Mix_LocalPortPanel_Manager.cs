@@ -481,7 +481,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                 Image scaleimage = user_image_obj.GetComponentInChildren<Image>();
 
                 scaleimage.enabled = true;
-                foreach (var key in GSL.texture_dic.Keys) {
+                if (localscene_flag) foreach (var key in GSL.texture_dic.Keys) { // オンラインでは GSL が無い
                     Debug.Log(key + "：" + GSL.texture_dic[key].name);
                 }
                 foreach (var item in name_list) {
