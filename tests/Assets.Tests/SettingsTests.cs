@@ -57,4 +57,21 @@ public class SettingsTests
         Assert.Equal(1, m.value);
         Assert.Equal("On", text.text);
     }
+    [Fact]
+    public void Panel_settings_are_written_to_the_ini_file_and_read_back()
+    {
+        var home = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Scene.Dir); // RemoteVibeman.ini はカレントフォルダ
+        try
+        {
+            IniFileManager.SetIniValue("2", new IniFileManager.PanelSettingInfo { CreatePanelNumber = "4", ImageName = new[] { "ねこ", "ボタン" }, WorkNumber = new[] { "0", "1" }, ScaleNumber = new[] { "2", "3" }, RotateNumber = new[] { "0", "5" }, MoveNumber_X = new[] { "10", "-5" }, MoveNumber_Y = new[] { "0", "7" } });
+            IniFileManager.SetIniValue("2", new IniFileManager.PanelSettingInfo { CreatePanelNumber = "6", ImageName = new[] { "いぬ" }, WorkNumber = new[] { "1" }, ScaleNumber = new[] { "2" }, RotateNumber = new[] { "0" }, MoveNumber_X = new[] { "1" }, MoveNumber_Y = new[] { "2" } });
+            object last = null;
+            for (var e = IniFileManager.GetPanelSettingValue("2"); e.MoveNext();) last = e.Current;
+            var psi = (IniFileManager.PanelSettingInfo)last;
+            Assert.Equal(("6", "いぬ", "2"), (psi.CreatePanelNumber, string.Join(",", psi.ImageName), string.Join(",", psi.MoveNumber_Y)));
+            Assert.Equal("", IniFileManager.GetIniValue("[section_3]", "CreatePanelNumber"));
+        }
+        finally { Directory.SetCurrentDirectory(home); }
+    }
 }
