@@ -16,7 +16,6 @@ namespace UnityEngine
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 
-    public enum TextureFormat { RGBA32 = 4, RGB24 = 3, ARGB32 = 5 }
     public enum FilterMode { Point, Bilinear, Trilinear }
 
     public abstract class Texture : Object
@@ -33,7 +32,6 @@ namespace UnityEngine
         Color32[] pixels;
         bool readable = true;
         public Texture2D(int width, int height) { w = width; h = height; pixels = new Color32[w * h]; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         public override int width => w;
         public override int height => h;
 
@@ -89,9 +87,8 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
         public Vector4 border { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture?.name };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture?.name };
     }
 
     public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
@@ -128,7 +125,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public AudioClip lastOneShot { get; private set; }
         float Elapsed => paused ? pausedAt : Time.time - started;
         public bool isPlaying => playing && !paused && clip != null && (loop || Elapsed < clip.length);
@@ -224,7 +220,6 @@ namespace UnityEngine
         public static WebCamDevice[] devices => StandIn.webCams.Select(n => new WebCamDevice { name = n }).ToArray();
         public string deviceName { get; set; }
         public bool isPlaying { get; private set; }
-        public WebCamTexture() : this(StandIn.webCams.FirstOrDefault()) { }
         public WebCamTexture(string deviceName) { this.deviceName = deviceName; }
         public override int width => isPlaying ? 640 : 16;
         public override int height => isPlaying ? 480 : 16;

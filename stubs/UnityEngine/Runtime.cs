@@ -15,7 +15,7 @@ namespace UnityEngine
     public enum KeyCode { None, Space, Return, Escape, LeftControl, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, Mouse0, Mouse1, Mouse2 }
 
-    // 入力はホスト側が StandIn.KeyDown/KeyUp/mousePosition で与える
+    // 入力はホスト側が StandIn.KeyDown/mousePosition で与える
     public static class Input
     {
         internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
@@ -63,11 +63,10 @@ namespace UnityEngine
         public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode mode) => texture = tex;
     }
 
-    // アセットはホスト側が StandIn.Prefab / Resources.Add で登録する
+    // アセットはホスト側が StandIn.Prefab で登録する
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
-        public static void Add(string path, Object asset) => assets[path] = asset;
         public static Object Load(string path) => assets.TryGetValue(path, out var o) ? o : null;
         public static T Load<T>(string path) where T : Object => Load(path) as T;
     }

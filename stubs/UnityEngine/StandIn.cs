@@ -12,7 +12,7 @@
  *    StandIn.microphones, StandIn.webCams    device names Microphone.devices / WebCamTexture.devices list
  *    StandIn.micSound                        the samples a microphone hears from the start of a recording (then silence)
  *    StandIn.Prefab(root, resourcePath)      makes a built tree (root kept inactive while built) an asset outside the scene;
- *                                            with a path, Resources.Load(path) returns it; Resources.Add(path, obj) for other assets
+ *                                            with a path, Resources.Load(path) returns it
  *    StandIn.sceneNames, StandIn.SceneLoading   names by build index; called with the new Scene to create its objects
  *    StandIn.quitRequested                   set by Application.Quit();  StandIn.exceptions: script exceptions logged by the loop
  */
@@ -247,7 +247,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
         {
-            var g = new GameObject(src.name) { asset = true, tag = src.tag, layer = src.layer, activeSelfField = src.activeSelfField };
+            var g = new GameObject(src.name) { asset = true, tag = src.tag, activeSelfField = src.activeSelfField };
             map[src] = g;
             if (src.transform is RectTransform) g.AddComponent<RectTransform>();
             map[src.transform] = g.transform;

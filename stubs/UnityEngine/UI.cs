@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
 
@@ -66,7 +65,6 @@ namespace UnityEngine.UI
     }
     public class RawImage : MaskableGraphic { public Texture texture { get; set; } }
     public class Text : MaskableGraphic { public string text { get; set; } = ""; }
-    public class Mask : UIBehaviour { }
     public class GraphicRaycaster : UIBehaviour { }
     public class ContentSizeFitter : UIBehaviour { public void SetLayoutVertical() { } }
 
