@@ -1,4 +1,3 @@
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -23,13 +22,12 @@ public class AudioMuteTests
     [Fact]
     public void Mute_button_mutes_BGM_first_and_shows_the_state_icon()
     {
-        Sprite[] Sprites() => Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
         var mixer = new AudioMixer();
         GameObject bgm = Panel("bgm"), se = Panel("se");
-        Scene.Make<AudioSetting_Canvas>(("volume_panels", new[] { bgm, se }), ("aud_mixer", mixer), ("vol_images", Sprites()), ("mix_name", new[] { "BGM", "SE" }));
+        Scene.Make<AudioSetting_Canvas>(("volume_panels", new[] { bgm, se }), ("aud_mixer", mixer), ("vol_images", Scene.Sprites(4)), ("mix_name", new[] { "BGM", "SE" }));
         var button = Scene.Ui<Button>("mute");
         var image = button.gameObject.AddComponent<Image>();
-        var icons = Sprites();
+        var icons = Scene.Sprites(4);
         Scene.Make<BGM_SE_MuteManagement>(("selectSE", new GameObject("click").AddComponent<AudioSource>()), ("muteState_Button", button), ("muteState_Sprite", icons));
         StandIn.Seconds(0.3f);
         Assert.Same(icons[0], image.sprite);

@@ -5,7 +5,6 @@ using NAudio.Wave;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // issue 3: BGM フォルダの曲をシーンごとに選び、そのシーンで SetBGM が流す
@@ -16,7 +15,7 @@ public class BgmTests
     [Fact]
     public void Selected_BGM_lists_the_folder_per_scene_keeps_the_choice_and_SetBGM_plays_it_in_that_scene()
     {
-        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        Scene.Data();
         var folder = Directory.CreateDirectory(Path.Combine(Scene.Dir, "YOUR_RESOURCES", "BGM")).FullName;
         foreach (var n in new[] { "b,gm", "a" })
             using (var w = new WaveFileWriter(Path.Combine(folder, n + ".wav"), new WaveFormat(8000, 16, 1))) w.Write(new byte[16000], 0, 16000);
@@ -47,8 +46,7 @@ public class BgmTests
 
         AudioSource music = null;
         StandIn.SceneLoading = s => { var go = new GameObject("BGM", typeof(AudioSource)); music = go.GetComponent<AudioSource>(); go.AddComponent<SetBGM>(); };
-        SceneManager.LoadScene(2); // ローカルのゲーム画面はシーン欄 1 (ゲーム)
-        StandIn.Tick();
+        Scene.Load(2); // ローカルのゲーム画面はシーン欄 1 (ゲーム)
         Assert.True(music.isPlaying && music.clip.name == "a");
         Assert.Null(Selected_BGM.SetAudioClip(5));
     }

@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -11,30 +9,14 @@ using Xunit;
 public class DeviceLinkTests
 {
     [Fact]
-    public async Task Serial_command_line_arrives_at_the_other_end_of_a_pty_pair()
+    public void Serial_command_line_arrives_at_the_other_end_of_a_pty_pair()
     {
-        var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0") { RedirectStandardError = true, UseShellExecute = false });
-        try
+        Scene.Reset();
+        using (var box = new VibeBox())
         {
-            string pty() { var l = socat.StandardError.ReadLine(); return l.Substring(l.IndexOf("/dev/")); }
-            string a = pty(), b = pty();
-            Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", a);
-            SerialManager.PortReset();
-            Assert.Equal((a, int.Parse(a.Substring(9))), (SerialManager.comPortStr, SerialManager.Decport));
-            using (var other = new FileStream(b, FileMode.Open, FileAccess.Read))
-            {
-                var buf = new byte[8];
-                var read = Task.Run(() => { int n = 0; while (n < 8) n += other.Read(buf, n, 8 - n); });
-                SerialManager.Write("8:2:100\n");
-                Assert.Same(read, await Task.WhenAny(read, Task.Delay(3000)));
-                Assert.Equal("8:2:100\n", Encoding.ASCII.GetString(buf));
-            }
-        }
-        finally
-        {
-            socat.Kill();
-            Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", "/dev/null/none");
-            SerialManager.PortReset();
+            Assert.Equal((box.Port, int.Parse(box.Port.Substring(9))), (SerialManager.comPortStr, SerialManager.Decport));
+            SerialManager.Write("8:2:100\n");
+            Assert.Equal("8:2:100\n", box.Take("\n"));
         }
         Assert.Equal((-1, "未接続"), (SerialManager.Decport, SerialManager.comPortStr));
     }

@@ -21,12 +21,11 @@ public class FirstSceneTests : IDisposable
         var mouse = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoTMouse")).FullName;
         foreach (var f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Assets.Tests"), "001_part")))
             File.Copy(f, Path.Combine(mouse, Path.GetFileName(f)));
-        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        Scene.Data();
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Scene.Dir);
         Environment.SetEnvironmentVariable("EYEMOT_TOBII_DEVICE", "Tobii Large_Eyetracker_5");
         Exe_Awake.process_flag = false; // 新しい起動
-        StandIn.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "eyemot-licence");
-        File.WriteAllText(StandIn.streamingAssetsPath + @"\LicenceAccept.txt", "OK\n"); // 利用許諾は承諾済み (スクリプトが書く形)
+        File.WriteAllText(SettingsTests.LicenceFile, "OK\n"); // 利用許諾は承諾済み (スクリプトが書く形)
         Console.SetOut(TextWriter.Synchronized(log));
     }
 
@@ -47,8 +46,7 @@ public class FirstSceneTests : IDisposable
         Image image = null; TextMeshProUGUI device = null;
         StandIn.SceneLoading = s =>
         {
-            licence = new GameObject("LicenceCanvas").AddComponent<Canvas>();
-            Scene.Make<LicenceAcseptManager>(("LicenceCanvas", licence), ("Y_Btn", Scene.Ui<Button>("Y")), ("N_Btn", Scene.Ui<Button>("N")));
+            licence = SettingsTests.Licence().Item2;
             var button = Scene.Ui<Button>("EyeMoTMouse");
             button.gameObject.tag = "exe_awake";
             image = button.gameObject.AddComponent<Image>();

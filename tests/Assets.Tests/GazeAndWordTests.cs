@@ -45,8 +45,7 @@ public class GazeAndWordTests
     public void Loading_scene_goes_back_to_the_title_scene()
     {
         Scene.Reset();
-        SceneManager.LoadScene(2);
-        StandIn.Tick();
+        Scene.Load(2);
         new GameObject("loading").AddComponent<LoadingScene>().LoadTitleScene();
         StandIn.Tick();
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);

@@ -4,16 +4,14 @@ using System.Linq;
 using BayatGames.SaveGameFree;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // issue 7: 注視・クリックでのカード選択、視線計測とヒートマップ、視線の軌跡
 public class GazeTests
 {
     public GazeTests() => Scene.Reset();
-
-    static void Load(int scene) { SceneManager.LoadScene(scene); StandIn.Tick(); }
 
     // 注視で押すカード (ButtonMouseOver) と押された回数
     static (Button card, Image dwell, ButtonMouseOver bmo, int[] clicks) Card(Action<GameObject> managers = null, params (string, object)[] more)
@@ -113,18 +111,12 @@ public class GazeTests
     [Fact]
     public void Gaze_measurement_counts_down_records_the_CSV_and_shows_the_heat_map_then_resets()
     {
-        var cwd = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Scene.Dir;
-        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        Data();
         try
         {
             Load(3);
-            var gsl = new GameObject("board");
-            gsl.SetActive(false);
-            var board = Scene.Add<GroupSessionLocal>(gsl, ("selectSE", gsl.AddComponent<AudioSource>()), ("donttouchpanel_obj", new GameObject()),
-                ("hideobject", new GameObject[0]), ("hideobject_local", new GameObject[0]));
-            board.enabled = false;
-            gsl.SetActive(true);
+            var board = IdleBoard();
             var px = Scene.Ui<TextMeshProUGUI>("px");
             var setting = new GameObject("setting"); setting.SetActive(false); setting.AddComponent<PanelSetting_OnEnableCheck>();
             var (card, _, bmo, _) = Card(g => Scene.Add<LocalPortPanel_Manager>(g, ("px_time_tmp", px), ("movereset_button", Scene.Ui<Button>("reset").gameObject), ("setting_buttons", setting)).enabled = false);
@@ -161,7 +153,7 @@ public class GazeTests
             gm.GazeControlButton();
             Assert.Equal((false, false, "0s", "", sprites[0]), (hm.gameObject.activeSelf, line.gameObject.activeSelf, timer.text, px.text, control.sprite));
         }
-        finally { Environment.CurrentDirectory = cwd; GazeManager.gazecontrol_process = 0; }
+        finally { Environment.CurrentDirectory = Home; GazeManager.gazecontrol_process = 0; }
     }
 
     [Fact]

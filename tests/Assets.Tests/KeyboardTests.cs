@@ -6,18 +6,17 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // issue 8: 視線の文字盤 (通常と AR) と AR の録音 (AudioRecoder)
 public class KeyboardTests : IDisposable
 {
-    readonly string cwd = Directory.GetCurrentDirectory();
     const string Box = "YOUR_RESOURCES/SOUND_BOX/";
     public KeyboardTests() { Scene.Reset(); Directory.SetCurrentDirectory(Scene.Dir); }
-    public void Dispose() { PhotonNetwork.Disconnect(); Directory.SetCurrentDirectory(cwd); StandIn.microphones = new string[0]; StandIn.micSound = new float[0]; PlayerNameManager.NameList?.Clear(); PhotonNetwork.player.NickName = ""; }
+    public void Dispose() { PhotonNetwork.Disconnect(); Directory.SetCurrentDirectory(Home); StandIn.microphones = new string[0]; StandIn.micSound = new float[0]; PlayerNameManager.NameList?.Clear(); PhotonNetwork.player.NickName = ""; }
 
     public class PinRoom : MonoBehaviour { public int pins; [PunRPC] void PunRPC_RecivePinChange() => pins++; }
 
-    static Sprite Sp() => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
     static GameObject Key<T>(bool word = false) where T : Component
     {
         var root = new GameObject("key", typeof(RectTransform));
@@ -31,8 +30,9 @@ public class KeyboardTests : IDisposable
     static GameObject Build<TPad, TWord, TSp, TEnter>(string tag) where TPad : Component where TWord : Component where TSp : Component where TEnter : Component
     {
         var pad = new GameObject("pad") { tag = tag };
+        var sp = Sprites(3);
         Scene.Make<TPad>(("wordPadParent", pad), ("wordPad", Key<TWord>(true)), ("spetialPad", Key<TSp>()), ("enterPad", Key<TEnter>()),
-            ("upArrowImage", Sp()), ("leftArrowImage", Sp()), ("enterArrowImage", Sp()));
+            ("upArrowImage", sp[0]), ("leftArrowImage", sp[1]), ("enterArrowImage", sp[2]));
         StandIn.Frames(2);
         return pad;
     }
@@ -172,7 +172,6 @@ public class KeyboardTests : IDisposable
         StandIn.Tick();
         return r;
     }
-    static T F<T>(AudioRecoder r, string f) => (T)typeof(AudioRecoder).GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(r);
     static void Record(AudioRecoder r) { r.RecordButton(); StandIn.Frames(4, 0.1f); r.RecordButton(); StandIn.Frames(2); }
 
     [Fact]
@@ -211,13 +210,8 @@ public class KeyboardTests : IDisposable
         dialog.SetActive(false);
         var toast = F<GameObject>(r, "Success_File_Save_Panel").GetComponentInChildren<TextMeshProUGUI>(true);
         var enter = pad.GetComponentInChildren<EnterPanelController_AR>();
-        var g = new GameObject("cards");
-        g.SetActive(false);
-        var cards = g.AddComponent<GroupSessionLocal>(); // カード一覧 (Start は走らせない)
-        foreach (var (f, v) in new (string, object)[] { ("selectSE", g.AddComponent<AudioSource>()), ("hideobject", new GameObject[0]), ("hideobject_local", new GameObject[0]), ("donttouchpanel_obj", new GameObject()) }) Scene.Set(cards, f, v);
+        var cards = IdleBoard(); // カード一覧 (Start は走らせない)
         foreach (var n in new[] { "texturename_dic", "texture_dic", "textureaudio_dic", "panel_objs", "mixing_obj_list" }) { var p = typeof(GroupSessionLocal).GetProperty(n); p.SetValue(cards, Activator.CreateInstance(p.PropertyType)); }
-        cards.enabled = false;
-        g.SetActive(true);
         Record(r);
         F<Button>(r, "filesave_open_button").onClick.Invoke();
         input.text = "neko";

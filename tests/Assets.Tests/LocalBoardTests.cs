@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using BayatGames.SaveGameFree;
 using TMPro;
@@ -10,17 +8,13 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Scene;
 
 // issue 5: ローカル(オフライン)のカードボード。振動箱は socat の疑似端末
 public class LocalBoardTests : IDisposable
 {
-    static readonly string home = Directory.GetCurrentDirectory();
-    static string pty;
-    static readonly StringBuilder box = new StringBuilder();
-    public void Dispose() => Directory.SetCurrentDirectory(home);
-
-    // 箱の向こう側に届いた行 (読んだ分は消す)
-    static string Box() { System.Threading.Thread.Sleep(150); lock (box) { var s = box.ToString(); box.Clear(); return s; } }
+    readonly VibeBox box = new VibeBox(); // 箱の向こう側に届いた行は box.Take() (読んだ分は消す)
+    public void Dispose() { box.Dispose(); Directory.SetCurrentDirectory(Home); }
 
     static object Make(Type t, string name, Transform parent)
     {
@@ -53,10 +47,7 @@ public class LocalBoardTests : IDisposable
     static T Fill<T>(T c, params (string f, object v)[] set) where T : Component
     {
         foreach (var (f, v) in set) Scene.Set(c, f, v);
-        for (var t = c.GetType(); t.Assembly == typeof(GroupSessionLocal).Assembly; t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType))
-                    f.SetValue(c, Make(f.FieldType, f.Name, c.transform));
+        foreach (var f in Empty(c)) f.SetValue(c, Make(f.FieldType, f.Name, c.transform));
         return c;
     }
 
@@ -70,12 +61,12 @@ public class LocalBoardTests : IDisposable
         foreach (var tag in new[] { "hidepanel", "imagewaku" }) Scene.Ui<Image>(tag, go.transform).gameObject.tag = tag;
         var m = Add<T>(go, ("parent_obj", go));
         Add<ButtonMouseOver>(go); Add<ButtonConbine>(go, ("DMB", Add<DragMoveButton>(go, ("target_tf", go.transform), ("action_tf", go.transform))));
-        ((GameObject)m.GetType().GetField("setting_buttons").GetValue(m)).AddComponent<PanelSetting_OnEnableCheck>();
+        F<GameObject>(m, "setting_buttons").AddComponent<PanelSetting_OnEnableCheck>();
         return StandIn.Prefab(go);
     }
 
     // ボードを起動する (同じフォルダで呼べば再起動)
-    static GroupSessionLocal Board(string dir = null)
+    GroupSessionLocal Board(string dir = null)
     {
         Scene.Reset();
         GroupSessionLocal.GroupSeccionLocal_TimerFlag = false; // 再起動で static も初期値に
@@ -90,18 +81,8 @@ public class LocalBoardTests : IDisposable
         }
         Directory.SetCurrentDirectory(dir);
         (StandIn.dataPath, StandIn.persistentDataPath) = (Path.Combine(dir, "EyeMoT_Data"), dir);
-        if (pty == null)
-        {
-            var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0") { RedirectStandardError = true, UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => socat.Kill();
-            string p() { var l = socat.StandardError.ReadLine(); return l.Substring(l.IndexOf("/dev/")); }
-            pty = p();
-            var other = new FileStream(p(), FileMode.Open, FileAccess.Read);
-            new System.Threading.Thread(() => { int b; while ((b = other.ReadByte()) >= 0) lock (box) box.Append((char)b); }) { IsBackground = true }.Start();
-        }
-        Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", pty);
-        SerialManager.PortReset();
-        SceneManager.LoadScene(3); StandIn.Tick();
+        box.Use();
+        Load(3);
         foreach (var n in new[] { "ClickSE", "Button_SE" }) { var se = new GameObject(n); se.AddComponent<AudioSource>(); se.tag = n; }
         foreach (var t in new[] { typeof(PhotonVideoChatManager), typeof(ParticleManager), typeof(MouseMoveInputManager), typeof(VibeManUIDisplayController), typeof(Panel_LinkLine_Manager), typeof(OptionManager), typeof(BackGroundChange), typeof(AudioRecoder), typeof(GazeLinkLine_Create) })
         {
@@ -111,14 +92,13 @@ public class LocalBoardTests : IDisposable
         var parent = (GameObject)Make(typeof(GameObject), "panel_parent", null);
         ((RectTransform)parent.transform).sizeDelta = new Vector2(1600, 800);
         var gsl = Add<GroupSessionLocal>(gslo, ("panel_parent", parent), ("panel_prefab", Card<LocalPortPanel_Manager>()), ("mixing_panel_prefab", Card<Mix_LocalPortPanel_Manager>()));
-        Scene.Set(UnityEngine.Object.FindObjectOfType<Preset_Setting_Manager>() ?? (Preset_Setting_Manager)typeof(GroupSessionLocal).GetField("PSM", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gsl), "Local_Preset_Flag", true);
+        Scene.Set(UnityEngine.Object.FindObjectOfType<Preset_Setting_Manager>() ?? F<Preset_Setting_Manager>(gsl, "PSM"), "Local_Preset_Flag", true);
         gslo.SetActive(true);
         Assert.True(StandIn.RunUntil(() => gsl.directory_download_complete_flag));
         StandIn.Seconds(1.2f);
         return gsl;
     }
 
-    static T F<T>(object o, string f) => (T)o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
     static LocalPortPanel_Manager Card(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<LocalPortPanel_Manager>();
     static TMP_Dropdown Drop(GroupSessionLocal gsl, int i, string f) => F<TMP_Dropdown>(Card(gsl, i), f);
     static void Choose(TMP_Dropdown d, string text) => d.value = d.options.FindIndex(o => o.text == text);
@@ -140,10 +120,10 @@ public class LocalBoardTests : IDisposable
     public void Card_fired_writes_its_line_locks_the_others_and_plays_its_sound_and_particle()
     {
         var gsl = Board();
-        Box();
+        box.Take();
         Choose(Drop(gsl, 0, "image_dropdown"), "ring");
         gsl.panel_objs[0].GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("8:2:100\n", Box());
+        Assert.Equal("8:2:100\n", box.Take());
         Assert.Equal((false, "ring", true), (gsl.panel_objs[1].GetComponent<Button>().interactable, F<AudioSource>(gsl, "audiorecorder_audiosource").clip.name, GameObject.Find("particle_prefabs0(Clone)") != null));
         StandIn.Seconds(0.2f);
         Assert.True(gsl.panel_objs[1].GetComponent<Button>().interactable);
@@ -156,10 +136,10 @@ public class LocalBoardTests : IDisposable
         foreach (var (kind, line) in new[] { (1, "7:2\n"), (3, "7:2\n"), (5, "8:2:3000\n"), (6, "8:2:1000\n"), (10, "8:2:60000\n"), (2, "7:2\n") })
         {
             Drop(gsl, 0, "work_dropdown").value = kind;
-            Box();
+            box.Take();
             Card(gsl, 0).ClickPinButton();
             StandIn.Tick();
-            Assert.Equal(line, Box());
+            Assert.Equal(line, box.Take());
             Card(gsl, 0).ClickPinButton();
             StandIn.Seconds(0.6f);
         }
@@ -230,9 +210,9 @@ public class LocalBoardTests : IDisposable
         var mix = gsl.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
         var slot = F<GameObject[]>(mix, "image_clone")[1];
         Assert.Equal(("No.2", gsl.texture_dic[Path.GetFullPath("YOUR_RESOURCES/絵カード/my cat.png")]), (slot.GetComponentInChildren<TextMeshProUGUI>().text, slot.GetComponentsInChildren<Image>()[0].sprite));
-        Box();
+        box.Take();
         mix.ClickPinButton(mix.parent_obj);
-        Assert.StartsWith("7:2\n7:3\n", Box());
+        Assert.StartsWith("7:2\n7:3\n", box.Take());
         gsl.SettingButton();
         Card(gsl, 0).ClickPinButton();
         StandIn.Tick();
@@ -272,9 +252,9 @@ public class LocalBoardTests : IDisposable
         gsl.CoolTimeDropDown_Change();
         gsl.PortReset_Button();
         StandIn.Seconds(1.5f);
-        Box();
+        box.Take();
         Card(gsl, 1).ClickPinButton();
-        Assert.Equal("8:3:100\n", Box());
+        Assert.Equal("8:3:100\n", box.Take());
         gsl = Board(Directory.GetCurrentDirectory());
         Assert.Equal((3, true, "2.1s", 2, 5f), (LocalPortPanel_Manager.modeselect_flag, UnityEngine.Object.FindObjectOfType<MouseMoveInputManager>().IsMouseMoveInput, F<TextMeshProUGUI>(gsl, "dwelltime_tmp").text, F<TMP_Dropdown>(gsl, "cooltime_dropdown").value, SaveGame.Load<float>("cooltime_time")));
         StandIn.KeyDown(KeyCode.F5);
@@ -308,15 +288,15 @@ public class LocalBoardTests : IDisposable
     {
         var gsl = Board();
         Drop(gsl, 0, "work_dropdown").value = 1; Drop(gsl, 2, "work_dropdown").value = 3;
-        Box();
+        box.Take();
         Card(gsl, 0).ClickPinButton(); StandIn.Seconds(0.1f);
-        Assert.Equal(("7:2\n", true, false, true), (Box(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable, Btn(gsl, 2).interactable));
+        Assert.Equal(("7:2\n", true, false, true), (box.Take(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable, Btn(gsl, 2).interactable));
         Card(gsl, 0).ClickPinButton(); StandIn.Seconds(1.1f);
-        Assert.Equal(("7:2\n", false, true), (Box(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable));
+        Assert.Equal(("7:2\n", false, true), (box.Take(), gsl.RatchButtonIS_Playing, Btn(gsl, 1).interactable));
         Choose(Drop(gsl, 3, "image_dropdown"), "my cat"); Drop(gsl, 3, "work_dropdown").value = 4;
         var jingle = F<AudioSource>(Card(gsl, 3), "jingleAudioSource");
         Card(gsl, 3).ClickPinButton();
-        Assert.Equal(("", "my cat", true), (Box(), jingle.clip.name, jingle.isPlaying));
+        Assert.Equal(("", "my cat", true), (box.Take(), jingle.clip.name, jingle.isPlaying));
         Card(gsl, 3).ClickPinButton();
         Assert.False(jingle.isPlaying);
     }
@@ -327,17 +307,17 @@ public class LocalBoardTests : IDisposable
         var gsl = Board();
         gsl.SelectModeChange(0); gsl.DwellTimeChange(-15);
         var bmo = gsl.panel_objs[0].GetComponent<ButtonMouseOver>();
-        Box();
+        box.Take();
         bmo.OnPointerEnter(null);
         StandIn.Seconds(0.4f);
-        Assert.Equal("", Box());
+        Assert.Equal("", box.Take());
         StandIn.Seconds(0.2f);
-        Assert.Equal("8:2:100\n", Box());
+        Assert.Equal("8:2:100\n", box.Take());
         bmo.OnPointerExit(null);
         gsl.SelectModeChange(1);
         StandIn.Seconds(0.2f);
         gsl.panel_objs[1].GetComponent<ButtonMouseOver>().OnPointerEnter(null);
-        Assert.Equal("8:3:100\n", Box());
+        Assert.Equal("8:3:100\n", box.Take());
     }
 
     [Fact]

@@ -1,25 +1,20 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using ExitGames.Client.Photon;
 using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Scene;
 
 // issue 6: オンラインのバイブマン (グループセッション・オンラインカード) を Photon の代役の部屋で
 public class OnlineBoardTests : IDisposable
 {
-    readonly Process socat;
-    readonly StringBuilder box = new StringBuilder();
-    readonly string cwd = Directory.GetCurrentDirectory();
+    readonly VibeBox box;
     PhotonPlayer guest;
 
     // 部屋 (自分がマスター + guest) と、箱 (socat の疑似端末の向こう側)
@@ -28,12 +23,7 @@ public class OnlineBoardTests : IDisposable
         Scene.Reset();
         Directory.SetCurrentDirectory(Scene.Dir);
         Environment.SetEnvironmentVariable("EYEMOT_NTP_SERVER", "127.0.0.1:9");
-        socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0") { RedirectStandardError = true, UseShellExecute = false });
-        string pty() { var l = socat.StandardError.ReadLine(); return l.Substring(l.IndexOf("/dev/")); }
-        string a = pty(), b = pty();
-        Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", a);
-        SerialManager.PortReset();
-        new Thread(() => { try { using (var s = new FileStream(b, FileMode.Open, FileAccess.Read)) for (int c; (c = s.ReadByte()) >= 0;) lock (box) box.Append((char)c); } catch { } }) { IsBackground = true }.Start();
+        box = new VibeBox();
         PhotonNetwork.ConnectUsingSettings("1");
         PhotonNetwork.JoinOrCreateRoom("部屋", new RoomOptions { CustomRoomProperties = new Hashtable { { "Tenpo_Value", 120 } } }, TypedLobby.Default);
         guest = PhotonNetwork.AddRemotePlayer("guest");
@@ -42,16 +32,8 @@ public class OnlineBoardTests : IDisposable
     public void Dispose()
     {
         PhotonNetwork.Disconnect();
-        socat.Kill();
-        Environment.SetEnvironmentVariable("EYEMOT_SERIAL_PORT", "/dev/null/none");
-        SerialManager.PortReset();
-        Directory.SetCurrentDirectory(cwd);
-    }
-
-    string Box(string until)
-    {
-        StandIn.RunUntil(() => { lock (box) return box.ToString().EndsWith(until); }, 3000);
-        lock (box) { var s = box.ToString(); box.Clear(); return s; }
+        box.Dispose();
+        Directory.SetCurrentDirectory(Home);
     }
 
     // シーンのローダーの代わり: シリアライズされるフィールドで空いているものを部品 (Image・Button、子に Image/TMP/Text ×5) で埋める
@@ -59,19 +41,16 @@ public class OnlineBoardTests : IDisposable
     {
         bool on = go.activeSelf;
         go.SetActive(false);
-        var c = go.AddComponent<T>();
-        foreach (var (f, v) in set) Scene.Set(c, f, v);
-        for (var t = typeof(T); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                var e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-                if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || !typeof(Object).IsAssignableFrom(e) || f.GetValue(c) != null) continue;
-                object Make() => e == typeof(Sprite) ? Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) : Part(e, go.transform);
-                if (!f.FieldType.IsArray) { f.SetValue(c, Make()); continue; }
-                var a = Array.CreateInstance(e, 5);
-                for (int i = 0; i < 5; i++) a.SetValue(Make(), i);
-                f.SetValue(c, a);
-            }
+        var c = Scene.Add<T>(go, set);
+        foreach (var f in Empty(c))
+        {
+            var e = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+            object Make() => e == typeof(Sprite) ? Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) : Part(e, go.transform);
+            if (!f.FieldType.IsArray) { f.SetValue(c, Make()); continue; }
+            var a = Array.CreateInstance(e, 5);
+            for (int i = 0; i < 5; i++) a.SetValue(Make(), i);
+            f.SetValue(c, a);
+        }
         go.SetActive(on);
         return c;
     }
@@ -95,7 +74,6 @@ public class OnlineBoardTests : IDisposable
         return gss;
     }
 
-    static T F<T>(object o, string f) => (T)o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
     static Transform[] Kids(object g, string f) => F<GameObject>(g, f).transform.Cast<Transform>().Where(t => t.name.EndsWith("(Clone)")).ToArray();
     static string Log(GroupSessionScene g) => string.Join("|", Kids(g, "loglist_content").Select(t => t.GetComponentInChildren<TextMeshProUGUI>().text.Replace(" ", "")));
     static Transform Row(GroupSessionScene g, int pin) => Kids(g, "pinlist_content")[pin - 2];
@@ -108,9 +86,9 @@ public class OnlineBoardTests : IDisposable
         Assert.Equal(("- 受信(Master) -", "ConnectingPlayer : 2", "部屋", SerialManager.comPortStr), (F<TMP_Text>(gss, "mineStates").text, F<TextMeshProUGUI>(gss, "connectingplayer_tmp").text, F<TextMeshProUGUI>(gss, "roomname_tmp").text, F<TextMeshProUGUI>(gss, "portname_tmp").text));
         Assert.Matches("^(Dog|Cat|Lion|Mouse|Rabbit|Penguin|Panda|Hamster)[0-9]+$", PhotonNetwork.player.NickName);
         gss.m_photonView.RpcFrom(guest, "PunRPC_WriteMessages", "9", "0", "guest", "3");
-        Assert.Equal("9:3\n", Box("\n"));
+        Assert.Equal("9:3\n", box.Take("\n"));
         gss.m_photonView.RpcFrom(guest, "PunRPC_WriteMessages", "8", "500", "guest", "9");
-        Assert.Equal("8:9:500\n", Box("\n"));
+        Assert.Equal("8:9:500\n", box.Take("\n"));
         Assert.Equal("guestレ0|guestド500", Log(gss));
         gss.ResetLogList();
         StandIn.Tick();
@@ -193,7 +171,7 @@ public class OnlineBoardTests : IDisposable
         var gss = Session();
         foreach (var (pin, time) in new[] { ("1", "0"), ("10", "0"), ("x", "0"), ("3", "abc"), ("3", null), ("2", "0") })
             gss.m_photonView.RpcFrom(guest, "PunRPC_WriteMessages", "9", time, "guest", pin);
-        Assert.Equal("9:2\n", Box("\n"));
+        Assert.Equal("9:2\n", box.Take("\n"));
         Assert.Equal("guestド0", Log(gss));
     }
 
@@ -211,8 +189,7 @@ public class OnlineBoardTests : IDisposable
     // オンラインのカード盤: カードのプレハブ (OnlinePortPanel_Manager)、ハブ (VibeManStates・カメラ・パーティクル)
     static OnlinePortPanelStates Board()
     {
-        SceneManager.LoadScene(1);
-        StandIn.Tick();
+        Load(1);
         typeof(OnlinePortPanelStates).GetField("keep_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // 起動ごとの static の初期値
         OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile>();
         StandIn.webCams = new[] { "cam0" };
@@ -260,13 +237,13 @@ public class OnlineBoardTests : IDisposable
         var oppm = card.GetComponent<OnlinePortPanel_Manager>();
         Assert.Equal(("No.2:ボタン", "04枚モード: プリセット1"), (Text(oppm, "name_tmp"), Text(opps, "preset_text_tmp")));
         card.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("8:3:100\n", Box("\n"));
+        Assert.Equal("8:3:100\n", box.Take("\n"));
         F<TMP_Dropdown>(oppm, "work_dropdown").value = 5;
         card.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("8:3:1000\n", Box("\n"));
+        Assert.Equal("8:3:1000\n", box.Take("\n"));
         F<TMP_Dropdown>(oppm, "work_dropdown").value = 1;
         card.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal("7:3\n", Box("\n"));
+        Assert.Equal("7:3\n", box.Take("\n"));
     }
 
     [Fact]
@@ -303,8 +280,6 @@ public class OnlineBoardTests : IDisposable
         Assert.Equal(("朝の会", "朝の会"), (((List<string>)Last(XMLManager.NextXML_PreSetNameRead_First("3", false)))[0], opps.preset_dropdown.captionText.text));
     }
 
-    static object Last(System.Collections.IEnumerator e) { object c = null; while (e.MoveNext()) c = e.Current; return c; }
-
     [Fact]
     public void Mix_card_kept_in_the_online_xml_fires_its_cards_through_the_master_and_is_removed()
     {
@@ -313,13 +288,13 @@ public class OnlineBoardTests : IDisposable
         var opps = Board();
         var mix = opps.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
         mix.ClickPinButton(mix.parent_obj);
-        Assert.Equal("7:2\n7:3\n", Box("7:3\n"));
+        Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
         opps.MixingPanelCreating_Button();
         StandIn.Tick();
         Assert.Equal(new[] { 5, 6 }, XMLManager.XML_MixCard_Read(11, 3).Select(m => m.Pin_Number));
-        var drp = (TMP_Dropdown)typeof(Mix_LocalPortPanel_Manager).GetField("image_dropdown", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mix);
+        var drp = F<TMP_Dropdown>(mix, "image_dropdown");
         drp.value = drp.options.Count - 1; // 絵カード一枚を選ぶ (オンラインでは GSL が無い)
-        Assert.Equal("Mix:" + drp.captionText.text, ((TextMeshProUGUI)typeof(Mix_LocalPortPanel_Manager).GetField("name_tmp", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mix)).text);
+        Assert.Equal("Mix:" + drp.captionText.text, F<TextMeshProUGUI>(mix, "name_tmp").text);
         mix.DeleteObject();
         Assert.Equal((6, 5), (XMLManager.XML_MixCard_Read(11, 3).Single().Pin_Number, opps.panel_objs.Count));
         Assert.Empty(StandIn.exceptions);
@@ -363,7 +338,7 @@ public class OnlineBoardTests : IDisposable
             Text(opps, "dwelltime_tmp"), BayatGames.SaveGameFree.SaveGame.Load<float>("cooltime_time"), BayatGames.SaveGameFree.SaveGame.Load<bool>("coolime_flag"), F<GameObject>(opps, "cooltime_raycast").activeSelf));
         opps.SettingButton();
         opps.panel_objs[1].GetComponent<Button>().onClick.Invoke();
-        Assert.Equal((true, true, false, ""), (F<GameObject>(opps, "cooltime_obj").activeSelf, opps.panelsettings_list[1].activeSelf, opps.panelsettings_list[0].activeSelf, Box("\n")));
+        Assert.Equal((true, true, false, ""), (F<GameObject>(opps, "cooltime_obj").activeSelf, opps.panelsettings_list[1].activeSelf, opps.panelsettings_list[0].activeSelf, box.Take("\n")));
         opps.SettingButton();
         Assert.False(opps.panelsetting_flag || opps.panelsettings_list[1].activeSelf);
     }
@@ -373,7 +348,7 @@ public class OnlineBoardTests : IDisposable
     {
         BayatGames.SaveGameFree.SaveGame.Save("select_mode_enter", 0);
         BayatGames.SaveGameFree.SaveGame.Save("dwell_time", 0.5f);
-        StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoT_Data")).FullName;
+        Data();
         GazeManager.gazecontrol_process = 0;
         var opps = Board();
         var gm = Wire<GazeManager>(new GameObject("gaze"));
@@ -383,7 +358,7 @@ public class OnlineBoardTests : IDisposable
         var card = opps.panel_objs[1];
         card.GetComponent<ButtonMouseOver>().OnPointerEnter(null);
         foreach (var x in new[] { 100, 106 }) { StandIn.mousePosition = new Vector3(x, 100); StandIn.Tick(0.3f); }
-        Assert.Equal("8:3:100\n", Box("\n"));
+        Assert.Equal("8:3:100\n", box.Take("\n"));
         gm.GazeControlButton();
         Assert.Equal(("6 px\n0.6 s", 4), (Text(card.GetComponent<OnlinePortPanel_Manager>(), "px_time_tmp"), gm.px_time_list.Count));
         Assert.True(StandIn.RunUntil(() => hm.activeSelf, 20000));
@@ -396,11 +371,11 @@ public class OnlineBoardTests : IDisposable
     {
         var opps = Board();
         Object.FindObjectOfType<VibeManStates>().GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_VibeWrite", "8:5:100\n", "guest", "ワンショット", "100", "5", "12:00:00");
-        Assert.Equal("8:5:100\n", Box("\n"));
+        Assert.Equal("8:5:100\n", box.Take("\n"));
         PhotonNetwork.SetMasterClient(guest);
         var card = opps.CardNumber_CardObject_Dic["No.1"];
         OnlinePortPanel_Manager.GeneralButtonIS_Playing = false;
         card.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal((true, ""), (OnlinePortPanel_Manager.GeneralButtonIS_Playing, Box("\n")));
+        Assert.Equal((true, ""), (OnlinePortPanel_Manager.GeneralButtonIS_Playing, box.Take("\n")));
     }
 }

@@ -1,14 +1,13 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using WeltalixClass;
 using Xunit;
 using static XMLManager;
+using static Scene;
 
 // issue 4: プリセットの保存 (XMLManager) とユーザー設定 (XML_Profile_Manager)
 public class PresetStoreTests
 {
-    static object Last(IEnumerator e) { object c = null; while (e.MoveNext()) c = e.Current; return c; }
     static PanelSettingInfo Read(string preset, string count, bool local) => (PanelSettingInfo)Last(NextXMLRead(preset, count, local));
     static void Fresh(int count) => File.Delete("./YOUR_RESOURCES/XML/Preset_" + count + ".xml");
 

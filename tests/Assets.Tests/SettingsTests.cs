@@ -9,7 +9,7 @@ public class SettingsTests
 {
     public SettingsTests() => Scene.Reset();
 
-    static (LicenceAcseptManager, Canvas, Button, Button) Licence()
+    internal static (LicenceAcseptManager, Canvas, Button, Button) Licence()
     {
         StandIn.streamingAssetsPath = Path.Combine(Path.GetTempPath(), "eyemot-licence");
         var canvas = new GameObject("LicenceCanvas").AddComponent<Canvas>();
@@ -17,7 +17,7 @@ public class SettingsTests
         var m = Scene.Make<LicenceAcseptManager>(("LicenceCanvas", canvas), ("Y_Btn", y), ("N_Btn", n), ("selectSE", new GameObject("se").AddComponent<AudioSource>()));
         return (m, canvas, y, n);
     }
-    static string LicenceFile => Path.Combine(Path.GetTempPath(), "eyemot-licence") + @"\LicenceAccept.txt";
+    internal static string LicenceFile => Path.Combine(Path.GetTempPath(), "eyemot-licence") + @"\LicenceAccept.txt";
 
     [Fact]
     public void Licence_is_asked_until_accepted_and_then_no_more()
@@ -60,18 +60,15 @@ public class SettingsTests
     [Fact]
     public void Panel_settings_are_written_to_the_ini_file_and_read_back()
     {
-        var home = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(Scene.Dir); // RemoteVibeman.ini はカレントフォルダ
         try
         {
             IniFileManager.SetIniValue("2", new IniFileManager.PanelSettingInfo { CreatePanelNumber = "4", ImageName = new[] { "ねこ", "ボタン" }, WorkNumber = new[] { "0", "1" }, ScaleNumber = new[] { "2", "3" }, RotateNumber = new[] { "0", "5" }, MoveNumber_X = new[] { "10", "-5" }, MoveNumber_Y = new[] { "0", "7" } });
             IniFileManager.SetIniValue("2", new IniFileManager.PanelSettingInfo { CreatePanelNumber = "6", ImageName = new[] { "いぬ" }, WorkNumber = new[] { "1" }, ScaleNumber = new[] { "2" }, RotateNumber = new[] { "0" }, MoveNumber_X = new[] { "1" }, MoveNumber_Y = new[] { "2" } });
-            object last = null;
-            for (var e = IniFileManager.GetPanelSettingValue("2"); e.MoveNext();) last = e.Current;
-            var psi = (IniFileManager.PanelSettingInfo)last;
+            var psi = (IniFileManager.PanelSettingInfo)Scene.Last(IniFileManager.GetPanelSettingValue("2"));
             Assert.Equal(("6", "いぬ", "2"), (psi.CreatePanelNumber, string.Join(",", psi.ImageName), string.Join(",", psi.MoveNumber_Y)));
             Assert.Equal("", IniFileManager.GetIniValue("[section_3]", "CreatePanelNumber"));
         }
-        finally { Directory.SetCurrentDirectory(home); }
+        finally { Directory.SetCurrentDirectory(Scene.Home); }
     }
 }

@@ -14,7 +14,7 @@ public class SmallUiTests
     public void CloseObject_slides_the_panel_open_and_back_with_the_arrow_sprite()
     {
         var panel = Scene.Ui<Image>("panel");
-        var sprites = Enumerable.Range(0, 4).Select(i => Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+        var sprites = Scene.Sprites(4);
         var co = Scene.Add<CloseObject>(panel.gameObject, ("rt", panel.transform), ("image", panel), ("sprite", sprites));
         co.ObjectMove("x:-300");
         StandIn.Seconds(0.6f);
