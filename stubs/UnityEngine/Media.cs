@@ -49,7 +49,7 @@ namespace UnityEngine
         public bool LoadImage(byte[] data)
         {
             System.Drawing.Bitmap bmp;
-            try { bmp = new System.Drawing.Bitmap(new MemoryStream(data)); } catch (ArgumentException) { return false; }
+            try { bmp = new System.Drawing.Bitmap(new MemoryStream(data)); _ = bmp.Width; } catch (ArgumentException) { return false; } // Mono は最初の使用で投げる
             using (bmp)
             {
                 w = bmp.Width; h = bmp.Height; pixels = new Color32[w * h]; readable = true;
