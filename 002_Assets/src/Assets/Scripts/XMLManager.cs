@@ -88,17 +88,25 @@ public static class XMLManager
         return p;
     }
 
-    public static IEnumerator NextXMLWrite(string presetNo, PanelSettingInfo psi, string createNo, bool local)
+    static PresetData Read(object createNo, int key) => Get(Load(createNo), key, createNo);
+
+    // プリセットを読んで変え、ファイルへ書き戻す
+    static void Edit(object createNo, int key, System.Action<PresetData> change)
     {
         var list = Load(createNo);
-        Get(list, Key(presetNo, local), createNo).PanelSetting = psi;
+        change(Get(list, key, createNo));
         Save(createNo, list);
+    }
+
+    public static IEnumerator NextXMLWrite(string presetNo, PanelSettingInfo psi, string createNo, bool local)
+    {
+        Edit(createNo, Key(presetNo, local), p => p.PanelSetting = psi);
         yield return "XML書き込み: " + XML_Path(createNo) + " プリセット" + presetNo;
     }
 
     public static IEnumerator NextXMLRead(string presetNo, string createNo, bool local)
     {
-        yield return Get(Load(createNo), Key(presetNo, local), createNo).PanelSetting;
+        yield return Read(createNo, Key(presetNo, local)).PanelSetting;
     }
 
     public static IEnumerator NextXML_PreSetNameRead_First(string createNo, bool local)
@@ -109,9 +117,7 @@ public static class XMLManager
 
     public static IEnumerator NextXML_PreSetNameWrite(string presetNo, string newName, string createNo, bool local)
     {
-        var list = Load(createNo);
-        Get(list, Key(presetNo, local), createNo).Name = newName;
-        Save(createNo, list);
+        Edit(createNo, Key(presetNo, local), p => p.Name = newName);
         yield return newName;
     }
 
@@ -141,40 +147,28 @@ public static class XMLManager
 
     public static void XML_ShotTime_Write(int key, string value) => WeltalixClass.XML_Profile_Manager.Save("ShotTime_" + key, value);
 
-    public static string XML_BackGround_Read(int presetKey, int createNo) => Get(Load(createNo), presetKey, createNo).BackGround;
+    public static string XML_BackGround_Read(int presetKey, int createNo) => Read(createNo, presetKey).BackGround;
 
     public static void XML_BackGround_Write(int presetKey, int createNo, string name)
-    {
-        var list = Load(createNo);
-        Get(list, presetKey, createNo).BackGround = name;
-        Save(createNo, list);
-    }
+        => Edit(createNo, presetKey, p => p.BackGround = name);
 
     // 番号が使用中なら空いている次の番号にする
     public static void XML_MixCard_AddWrite(int presetKey, int createNo, int pin, MixCardSetting mcs)
-    {
-        var list = Load(createNo);
-        var cards = Get(list, presetKey, createNo).MixCard;
-        mcs.Pin_Number = cards.Any(c => c.Pin_Number == pin) ? cards.Max(c => c.Pin_Number) + 1 : pin;
-        cards.Add(mcs);
-        Save(createNo, list);
-    }
+        => Edit(createNo, presetKey, p =>
+        {
+            mcs.Pin_Number = p.MixCard.Any(c => c.Pin_Number == pin) ? p.MixCard.Max(c => c.Pin_Number) + 1 : pin;
+            p.MixCard.Add(mcs);
+        });
 
     public static void XML_MixCard_Write(int presetKey, int createNo, int pin, MixCardSetting mcs)
-    {
-        var list = Load(createNo);
-        var cards = Get(list, presetKey, createNo).MixCard;
-        int i = cards.FindIndex(c => c.Pin_Number == pin);
-        if (i < 0) cards.Add(mcs); else cards[i] = mcs;
-        Save(createNo, list);
-    }
+        => Edit(createNo, presetKey, p =>
+        {
+            int i = p.MixCard.FindIndex(c => c.Pin_Number == pin);
+            if (i < 0) p.MixCard.Add(mcs); else p.MixCard[i] = mcs;
+        });
 
     public static void XML_MixCard_Remove(int presetKey, int createNo, int pin)
-    {
-        var list = Load(createNo);
-        Get(list, presetKey, createNo).MixCard.RemoveAll(c => c.Pin_Number == pin);
-        Save(createNo, list);
-    }
+        => Edit(createNo, presetKey, p => p.MixCard.RemoveAll(c => c.Pin_Number == pin));
 
-    public static MixCardSetting[] XML_MixCard_Read(int presetKey, int createNo) => Get(Load(createNo), presetKey, createNo).MixCard.ToArray();
+    public static MixCardSetting[] XML_MixCard_Read(int presetKey, int createNo) => Read(createNo, presetKey).MixCard.ToArray();
 }
