@@ -101,7 +101,6 @@ public class LocalBoardTests : IDisposable
 
     static LocalPortPanel_Manager Card(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<LocalPortPanel_Manager>();
     static TMP_Dropdown Drop(GroupSessionLocal gsl, int i, string f) => F<TMP_Dropdown>(Card(gsl, i), f);
-    static void Choose(TMP_Dropdown d, string text) => d.value = d.options.FindIndex(o => o.text == text);
     static Button Btn(GroupSessionLocal gsl, int i) => gsl.panel_objs[i].GetComponent<Button>();
 
     [Fact]

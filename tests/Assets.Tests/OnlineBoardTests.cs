@@ -256,7 +256,7 @@ public class OnlineBoardTests : IDisposable
         Assert.Equal((true, "cam0"), (((WebCamTexture)F<RawImage>(oppm, "user_rawimage").texture).isPlaying, opps.PSI.ImageName[0]));
         var pvcm = Object.FindObjectOfType<PhotonVideoChatManager>();
         pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveCamera", "guest", 1);
-        image.value = image.options.FindIndex(o => o.text == "guest_0");
+        Choose(image, "guest_0");
         var frame = new Texture2D(8, 6);
         pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveFrame", guest.ID * 10, frame.EncodeToJPG());
         Assert.Equal(("guest_0", 8), (opps.PSI.ImageName[0], F<RawImage>(oppm, "user_rawimage").texture.width));

@@ -45,6 +45,7 @@ static class Scene
                 if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && f.GetValue(c) == null && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType))
                     yield return f;
     }
+    public static void Choose(TMPro.TMP_Dropdown d, string text) => d.value = d.options.FindIndex(o => o.text == text);
     public static void Load(int scene) { SceneManager.LoadScene(scene); StandIn.Tick(); }
     public static void Data() => StandIn.dataPath = Directory.CreateDirectory(Path.Combine(Dir, "EyeMoT_Data")).FullName; // <dataPath>/.. が Dir
     public static object Last(IEnumerator e) { object c = null; while (e.MoveNext()) c = e.Current; return c; }
