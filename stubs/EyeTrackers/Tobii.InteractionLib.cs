@@ -36,7 +36,7 @@ namespace Tobii.InteractionLib
             // デバイスが繋がるまで待つ
             public void WaitForDeviceConnection()
             {
-                while (Environment.GetEnvironmentVariable("EYEMOT_TOBII_DEVICE") == null) Thread.Sleep(1000);
+                while (StreamEngine.Interop.Name == null) Thread.Sleep(1000);
             }
 
             // 1 回の更新で 1 サンプルを届ける; 無ければ少し待つ

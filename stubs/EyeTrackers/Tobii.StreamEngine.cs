@@ -8,7 +8,7 @@ namespace Tobii.StreamEngine
     {
         public enum tobii_field_of_use_t { TOBII_FIELD_OF_USE_INTERACTIVE = 1, TOBII_FIELD_OF_USE_ANALYTICAL = 2 }
 
-        static string Name => Environment.GetEnvironmentVariable("EYEMOT_TOBII_DEVICE");
+        internal static string Name => Environment.GetEnvironmentVariable("EYEMOT_TOBII_DEVICE");
 
         public static void tobii_api_create(out IntPtr apiContext, object customLog) => apiContext = new IntPtr(1);
 
