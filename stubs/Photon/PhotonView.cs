@@ -19,8 +19,6 @@ public struct PhotonMessageInfo
 
 public class PhotonView : UnityEngine.MonoBehaviour
 {
-    public int viewID;
-
     // 部屋の中で、この端末も宛先 (All、自分がマスターなら MasterClient) のときにここで実行する
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
@@ -29,21 +27,20 @@ public class PhotonView : UnityEngine.MonoBehaviour
         RpcFrom(PhotonNetwork.player, methodName, parameters);
     }
 
-    // sender からの RPC を、このビュー (と同じ viewID のビュー) の GameObject の [PunRPC] メソッドで実行する。ホスト側からも呼べる
+    // sender からの RPC を、このビューの GameObject の [PunRPC] メソッドで実行する。ホスト側からも呼べる
     public void RpcFrom(PhotonPlayer sender, string methodName, params object[] parameters)
     {
         var info = new PhotonMessageInfo(sender, PhotonNetwork.ServerTimestamp);
         int called = 0;
-        foreach (var view in FindObjectsOfType<PhotonView>().Where(v => v != this && viewID != 0 && v.viewID == viewID).Prepend(this))
-            foreach (var mb in view.GetComponents<UnityEngine.MonoBehaviour>())
-                foreach (var m in mb.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name == methodName && m.IsDefined(typeof(PunRPC), true)))
-                {
-                    var ps = m.GetParameters();
-                    var args = ps.Length == parameters.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo) ? parameters.Append(info).ToArray() : parameters;
-                    if (ps.Length != args.Length) continue;
-                    m.Invoke(mb, args);
-                    called++;
-                }
-        if (called == 0) Debug.LogError("PhotonView with ID " + viewID + " has no method \"" + methodName + "\" marked with the [PunRPC] property! Args: " + parameters.Length);
+        foreach (var mb in GetComponents<UnityEngine.MonoBehaviour>())
+            foreach (var m in mb.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Where(m => m.Name == methodName && m.IsDefined(typeof(PunRPC), true)))
+            {
+                var ps = m.GetParameters();
+                var args = ps.Length == parameters.Length + 1 && ps[ps.Length - 1].ParameterType == typeof(PhotonMessageInfo) ? parameters.Append(info).ToArray() : parameters;
+                if (ps.Length != args.Length) continue;
+                m.Invoke(mb, args);
+                called++;
+            }
+        if (called == 0) Debug.LogError("PhotonView on " + name + " has no method \"" + methodName + "\" marked with the [PunRPC] property! Args: " + parameters.Length);
     }
 }
