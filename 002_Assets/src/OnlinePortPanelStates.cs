@@ -1276,7 +1276,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         {
             Debug.Log("Here");
             preset_dropdown.value = 0;
-            TitleManager.createnumber_online = createpanel_dropdown.value;
+            TitleManager.createnumber_online = value;
             SaveGame.Save<int>(PANEL_CREATE_ONLINE, TitleManager.createnumber_online);
             StartCoroutine(PreSetSample_First(preset_dropdown.value));
             PresetDropdownChange();

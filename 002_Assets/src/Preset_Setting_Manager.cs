@@ -257,7 +257,7 @@ public class Preset_Setting_Manager : MonoBehaviour
         if (number == -1)
             return;
 
-        if (number == 6)
+        if (number == preset_number_list.Count)
             return;
 
 
@@ -363,9 +363,9 @@ public class Preset_Setting_Manager : MonoBehaviour
     IEnumerator preset_dropdown_name_change_cor(int num)
     {
         if (Local_Preset_Flag)
-            FindObjectOfType<GroupSessionLocal>().PresetDropdownChange();
+            FindObjectOfType<GroupSessionLocal>().preset_dropdown.value = num;
         else
-            FindObjectOfType<OnlinePortPanelStates>().PresetDropdownChange();
+            FindObjectOfType<OnlinePortPanelStates>().preset_dropdown.value = num;
         yield return null;
         //リネームの切り替え
         preset_name_panel_tmp.text = preset_name_list[num];
@@ -604,6 +604,7 @@ public class Preset_Setting_Manager : MonoBehaviour
             yield return null;
         }
 
+        preset_name_string = preset_name_string.ToList();
         int len = preset_name_string.Count();
 
         //前と的の分離用データ

@@ -69,7 +69,7 @@ public class LocalBoardTests : IDisposable
     GroupSessionLocal Board(string dir = null)
     {
         Scene.Reset();
-        GroupSessionLocal.GroupSeccionLocal_TimerFlag = false; // 再起動で static も初期値に
+        (GroupSessionLocal.GroupSeccionLocal_TimerFlag, MovePanel_ButtonClick.can_enter) = (false, true); // 再起動で static も初期値に
         if (dir == null)
         {
             Directory.SetCurrentDirectory(dir = Scene.Dir);
@@ -92,7 +92,11 @@ public class LocalBoardTests : IDisposable
         var parent = (GameObject)Make(typeof(GameObject), "panel_parent", null);
         ((RectTransform)parent.transform).sizeDelta = new Vector2(1600, 800);
         var gsl = Add<GroupSessionLocal>(gslo, ("panel_parent", parent), ("panel_prefab", Card<LocalPortPanel_Manager>()), ("mixing_panel_prefab", Card<Mix_LocalPortPanel_Manager>()));
-        Scene.Set(UnityEngine.Object.FindObjectOfType<Preset_Setting_Manager>() ?? F<Preset_Setting_Manager>(gsl, "PSM"), "Local_Preset_Flag", true);
+        var item = Scene.Ui<Image>("preset"); // プリセット一覧の項目 (Button と名前)
+        item.gameObject.AddComponent<Button>(); Scene.Ui<TextMeshProUGUI>("name", item.transform);
+        var psm = Fill(F<Preset_Setting_Manager>(gsl, "PSM"), ("Local_Preset_Flag", true), ("Preset_panels_parent", new GameObject("presets", typeof(RectTransform))), ("preset_panel_obj", StandIn.Prefab(item.gameObject)));
+        F<GameObject>(psm, "preset_rename_obj").AddComponent<TMP_InputField>();
+        foreach (var a in new[] { "left", "right" }) F<Image>(psm, "preset_movechange_" + a + "_image").gameObject.AddComponent<MovePanel_ButtonClick>();
         gslo.SetActive(true);
         Assert.True(StandIn.RunUntil(() => gsl.directory_download_complete_flag));
         StandIn.Seconds(1.2f);
@@ -242,6 +246,26 @@ public class LocalBoardTests : IDisposable
     }
 
     [Fact]
+    public void Background_shows_a_webcam_with_or_without_its_microphone_and_keeps_it_per_preset()
+    {
+        (StandIn.webCams, StandIn.microphones) = (new[] { "cam0" }, new[] { "マイク (cam0)" });
+        var gsl = Board();
+        var bgc = UnityEngine.Object.FindObjectOfType<BackGroundChange>();
+        var (drop, raw, mic) = (F<TMP_Dropdown>(bgc, "image_dropdown"), F<RawImage>(bgc, "rawimage"), F<AudioSource>(UnityEngine.Object.FindObjectOfType<AudioRecoder>(), "audioSource"));
+        Choose(drop, "音あり:cam0");
+        Assert.Equal((true, true, false, true), (((WebCamTexture)raw.texture).isPlaying, raw.enabled, F<Image>(bgc, "background_image").enabled, mic.isPlaying));
+        Choose(drop, "音なし:cam0");
+        Assert.Equal((false, "音なし:cam0"), (mic.isPlaying, XMLManager.XML_BackGround_Read(1, 3)));
+        gsl.preset_dropdown.value = 1;
+        StandIn.Seconds(1.5f);
+        Assert.Equal(("デフォルト", false, false), (drop.captionText.text, raw.enabled, ((WebCamTexture)raw.texture).isPlaying));
+        gsl.preset_dropdown.value = 0;
+        StandIn.Seconds(1.5f);
+        Assert.Equal(("音なし:cam0", true), (drop.captionText.text, ((WebCamTexture)raw.texture).isPlaying));
+        StandIn.microphones = new string[0];
+    }
+
+    [Fact]
     public void Modes_dwell_and_cool_time_are_saved_and_shown_after_a_restart_and_esc_goes_back_to_the_title()
     {
         var gsl = Board();
@@ -333,5 +357,86 @@ public class LocalBoardTests : IDisposable
         om = UnityEngine.Object.FindObjectOfType<OptionManager>();
         Assert.Equal((160, Color.white, 4f), (Cursor.texture.width, F<Button[]>(om, "cursor_button")[1].GetComponent<Image>().color, F<Slider>(om, "cursor_size_slider").value));
         Assert.DoesNotContain("my cat", gsl.op_data.Select(o => o.text));
+    }
+
+    // プリセット設定パネル (Preset_Setting_Manager) の部品
+    static Preset_Setting_Manager Psm(GroupSessionLocal gsl) => F<Preset_Setting_Manager>(gsl, "PSM");
+    static Button Step(GroupSessionLocal gsl, string panel, int i) => F<GameObject>(Psm(gsl), panel).GetComponentsInChildren<Button>()[i];
+    static string Label(GroupSessionLocal gsl, string panel) => F<GameObject>(Psm(gsl), panel).GetComponentInChildren<TextMeshProUGUI>().text;
+
+    [Fact]
+    public void Preset_panel_steps_the_card_count_after_its_confirmation()
+    {
+        var gsl = Board();
+        Step(gsl, "preset_number_panel", 1).onClick.Invoke();
+        Step(gsl, "preset_change_dialog_panel", 0).onClick.Invoke(); // いいえ
+        StandIn.Seconds(1.5f);
+        Assert.Equal((4, "04"), (gsl.panel_objs.Count, Label(gsl, "preset_number_panel")));
+        Step(gsl, "preset_number_panel", 1).onClick.Invoke();
+        Assert.True(F<GameObject>(Psm(gsl), "preset_change_dialog_panel").activeSelf);
+        Step(gsl, "preset_change_dialog_panel", 1).onClick.Invoke();
+        StandIn.Seconds(1.5f);
+        Assert.Equal((6, "06", "プリセット1", 4), (gsl.panel_objs.Count, Label(gsl, "preset_number_panel"), Label(gsl, "preset_name_panel"), SaveGame.Load("titlemanager_createnumber", 0)));
+    }
+
+    [Fact]
+    public void Preset_panel_steps_through_the_presets_by_name_and_stops_at_the_first()
+    {
+        var gsl = Board();
+        foreach (var i in new[] { 1, 1, 0, 0, 0 }) { Step(gsl, "preset_name_panel", i).onClick.Invoke(); StandIn.Seconds(1.5f); }
+        Assert.Equal(("1", "プリセット1"), (SaveGame.Load<string>("preset_number"), Label(gsl, "preset_name_panel")));
+        Choose(Drop(gsl, 0, "image_dropdown"), "my cat");
+        Step(gsl, "preset_name_panel", 1).onClick.Invoke(); StandIn.Seconds(1.5f);
+        Assert.Equal(("プリセット2", "ボタン", "プリセット2"), (gsl.preset_dropdown.captionText.text, Drop(gsl, 0, "image_dropdown").captionText.text, Label(gsl, "preset_name_panel")));
+    }
+
+    [Fact]
+    public void Preset_list_swaps_two_presets_names_and_cards_and_the_board_follows()
+    {
+        var gsl = Board();
+        var psm = Psm(gsl);
+        Choose(Drop(gsl, 0, "image_dropdown"), "my cat");
+        F<GameObject>(psm, "Preset_panels_parent").GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        F<Button>(psm, "downer_button").onClick.Invoke();
+        StandIn.Tick();
+        F<Button>(psm, "excahange_complete_button").onClick.Invoke();
+        StandIn.Seconds(1f);
+        Assert.Equal((1, "プリセット1"), (gsl.preset_dropdown.value, gsl.preset_dropdown.captionText.text));
+        gsl = Board(Directory.GetCurrentDirectory());
+        Assert.Equal(("プリセット2", "ボタン"), (gsl.preset_dropdown.options[0].text, Drop(gsl, 0, "image_dropdown").captionText.text));
+        gsl.preset_dropdown.value = 1;
+        StandIn.Seconds(1.5f);
+        Assert.Equal("my cat", Drop(gsl, 0, "image_dropdown").captionText.text);
+    }
+
+    [Fact]
+    public void Preset_carousel_slides_to_the_next_preset_names_its_neighbours_and_can_be_turned_off()
+    {
+        var gsl = Board();
+        var right = F<Image>(Psm(gsl), "preset_movechange_right_image");
+        gsl.preset_dropdown.value = 9;
+        StandIn.Seconds(1.5f);
+        right.GetComponent<Button>().onClick.Invoke();
+        StandIn.Seconds(1f);
+        Assert.True(F<GameObject>(Psm(gsl), "DontTouchPanel").activeSelf);
+        StandIn.Seconds(2.5f);
+        Assert.Equal((0, false), (gsl.preset_dropdown.value, F<GameObject>(Psm(gsl), "DontTouchPanel").activeSelf));
+        Assert.Equal(("<rotate=90>プリセット</rotate>10", "<rotate=90>プリセット</rotate>2"), (F<Image>(Psm(gsl), "preset_movechange_left_image").GetComponentInChildren<TextMeshProUGUI>().text.Trim(), right.GetComponentInChildren<TextMeshProUGUI>().text.Trim()));
+        F<Toggle>(Psm(gsl), "preset_toggle").isOn = false;
+        gsl = Board(Directory.GetCurrentDirectory());
+        Assert.Equal((false, true), (F<Toggle>(Psm(gsl), "preset_toggle").isOn, F<GameObject>(Psm(gsl), "presetmoveright_cover_panel").activeSelf));
+    }
+
+    [Fact]
+    public void Preset_arrows_are_locked_while_a_card_plays_and_in_the_settings_mode()
+    {
+        var gsl = Board();
+        var right = F<Image>(Psm(gsl), "preset_movechange_right_image").GetComponent<Button>();
+        Card(gsl, 0).ClickPinButton(); StandIn.Tick();
+        Assert.False(right.interactable);
+        StandIn.Seconds(0.3f);
+        Assert.True(right.interactable);
+        gsl.SettingButton(); StandIn.Tick();
+        Assert.False(right.interactable);
     }
 }

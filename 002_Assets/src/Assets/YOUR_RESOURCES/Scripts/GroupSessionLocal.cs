@@ -1596,6 +1596,7 @@ public class GroupSessionLocal : MonoBehaviour
         preset_number_tmp.text = "0" + (cre_x[TitleManager.createnumber] * cre_y[TitleManager.createnumber]).ToString();
         preset_text_tmp.text = preset_number_tmp.text + "枚モード: " + preset_dropdown.captionText.text;
         preset_dropdown.value = preset_dropdown_value;
+        keep_name = preset_dropdown.captionText.text;
         yield return null;
 
         //すぐさま反映
@@ -1755,7 +1756,7 @@ public class GroupSessionLocal : MonoBehaviour
         {
             Debug.Log("Here");
             preset_dropdown.value = 0;
-            TitleManager.createnumber = createpanel_dropdown.value;
+            TitleManager.createnumber = value;
             SaveGameFree.SaveGame.Save<int>(PANEL_CREATE, TitleManager.createnumber);
             StartCoroutine(PreSetSample_First(preset_dropdown.value));
             PresetDropdownChange();
