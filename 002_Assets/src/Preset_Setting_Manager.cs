@@ -328,7 +328,7 @@ public class Preset_Setting_Manager : MonoBehaviour
 
         yield return FirstLoad_Coroutine();
         yield return StartCoroutine(CreatePresetPanel_Objects(preset_name_list));
-        preset_number_panel_tmp.text = preset_number_list[TitleManager.createnumber];
+        if (Local_Preset_Flag) preset_number_panel_tmp.text = preset_number_list[TitleManager.createnumber];
 
         if (!Local_Preset_Flag)
         {

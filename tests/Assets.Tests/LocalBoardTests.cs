@@ -92,10 +92,8 @@ public class LocalBoardTests : IDisposable
         var parent = (GameObject)Make(typeof(GameObject), "panel_parent", null);
         ((RectTransform)parent.transform).sizeDelta = new Vector2(1600, 800);
         var gsl = Add<GroupSessionLocal>(gslo, ("panel_parent", parent), ("panel_prefab", Card<LocalPortPanel_Manager>()), ("mixing_panel_prefab", Card<Mix_LocalPortPanel_Manager>()));
-        var item = Scene.Ui<Image>("preset"); // プリセット一覧の項目 (Button と名前)
-        item.gameObject.AddComponent<Button>(); Scene.Ui<TextMeshProUGUI>("name", item.transform);
-        var psm = Fill(F<Preset_Setting_Manager>(gsl, "PSM"), ("Local_Preset_Flag", true), ("Preset_panels_parent", new GameObject("presets", typeof(RectTransform))), ("preset_panel_obj", StandIn.Prefab(item.gameObject)));
-        F<GameObject>(psm, "preset_rename_obj").AddComponent<TMP_InputField>();
+        var psm = PresetList(F<Preset_Setting_Manager>(gsl, "PSM"));
+        Scene.Set(psm, "Local_Preset_Flag", true);
         foreach (var a in new[] { "left", "right" }) F<Image>(psm, "preset_movechange_" + a + "_image").gameObject.AddComponent<MovePanel_ButtonClick>();
         gslo.SetActive(true);
         Assert.True(StandIn.RunUntil(() => gsl.directory_download_complete_flag));
@@ -359,35 +357,46 @@ public class LocalBoardTests : IDisposable
         Assert.DoesNotContain("my cat", gsl.op_data.Select(o => o.text));
     }
 
-    // プリセット設定パネル (Preset_Setting_Manager) の部品
+    // プリセット設定パネル (Preset_Setting_Manager): 一覧は Button の並びで入れ替えるので、一覧と項目 (Button と名前) にほかの Button を持たせない。名前の入力欄も
+    internal static Preset_Setting_Manager PresetList(Preset_Setting_Manager psm)
+    {
+        var item = Scene.Ui<Image>("preset");
+        item.gameObject.AddComponent<Button>(); Scene.Ui<TextMeshProUGUI>("name", item.transform);
+        Scene.Set(psm, "Preset_panels_parent", new GameObject("presets", typeof(RectTransform)));
+        Scene.Set(psm, "preset_panel_obj", StandIn.Prefab(item.gameObject));
+        F<GameObject>(psm, "preset_rename_obj").AddComponent<TMP_InputField>();
+        return psm;
+    }
     static Preset_Setting_Manager Psm(GroupSessionLocal gsl) => F<Preset_Setting_Manager>(gsl, "PSM");
-    static Button Step(GroupSessionLocal gsl, string panel, int i) => F<GameObject>(Psm(gsl), panel).GetComponentsInChildren<Button>()[i];
-    static string Label(GroupSessionLocal gsl, string panel) => F<GameObject>(Psm(gsl), panel).GetComponentInChildren<TextMeshProUGUI>().text;
+    internal static Button Step(Preset_Setting_Manager psm, string panel, int i) => F<GameObject>(psm, panel).GetComponentsInChildren<Button>()[i];
+    internal static string Label(Preset_Setting_Manager psm, string panel) => F<GameObject>(psm, panel).GetComponentInChildren<TextMeshProUGUI>().text;
 
     [Fact]
     public void Preset_panel_steps_the_card_count_after_its_confirmation()
     {
         var gsl = Board();
-        Step(gsl, "preset_number_panel", 1).onClick.Invoke();
-        Step(gsl, "preset_change_dialog_panel", 0).onClick.Invoke(); // いいえ
+        var psm = Psm(gsl);
+        Step(psm, "preset_number_panel", 1).onClick.Invoke();
+        Step(psm, "preset_change_dialog_panel", 0).onClick.Invoke(); // いいえ
         StandIn.Seconds(1.5f);
-        Assert.Equal((4, "04"), (gsl.panel_objs.Count, Label(gsl, "preset_number_panel")));
-        Step(gsl, "preset_number_panel", 1).onClick.Invoke();
-        Assert.True(F<GameObject>(Psm(gsl), "preset_change_dialog_panel").activeSelf);
-        Step(gsl, "preset_change_dialog_panel", 1).onClick.Invoke();
+        Assert.Equal((4, "04"), (gsl.panel_objs.Count, Label(psm, "preset_number_panel")));
+        Step(psm, "preset_number_panel", 1).onClick.Invoke();
+        Assert.True(F<GameObject>(psm, "preset_change_dialog_panel").activeSelf);
+        Step(psm, "preset_change_dialog_panel", 1).onClick.Invoke();
         StandIn.Seconds(1.5f);
-        Assert.Equal((6, "06", "プリセット1", 4), (gsl.panel_objs.Count, Label(gsl, "preset_number_panel"), Label(gsl, "preset_name_panel"), SaveGame.Load("titlemanager_createnumber", 0)));
+        Assert.Equal((6, "06", "プリセット1", 4), (gsl.panel_objs.Count, Label(psm, "preset_number_panel"), Label(psm, "preset_name_panel"), SaveGame.Load("titlemanager_createnumber", 0)));
     }
 
     [Fact]
     public void Preset_panel_steps_through_the_presets_by_name_and_stops_at_the_first()
     {
         var gsl = Board();
-        foreach (var i in new[] { 1, 1, 0, 0, 0 }) { Step(gsl, "preset_name_panel", i).onClick.Invoke(); StandIn.Seconds(1.5f); }
-        Assert.Equal(("1", "プリセット1"), (SaveGame.Load<string>("preset_number"), Label(gsl, "preset_name_panel")));
+        var psm = Psm(gsl);
+        foreach (var i in new[] { 1, 1, 0, 0, 0 }) { Step(psm, "preset_name_panel", i).onClick.Invoke(); StandIn.Seconds(1.5f); }
+        Assert.Equal(("1", "プリセット1"), (SaveGame.Load<string>("preset_number"), Label(psm, "preset_name_panel")));
         Choose(Drop(gsl, 0, "image_dropdown"), "my cat");
-        Step(gsl, "preset_name_panel", 1).onClick.Invoke(); StandIn.Seconds(1.5f);
-        Assert.Equal(("プリセット2", "ボタン", "プリセット2"), (gsl.preset_dropdown.captionText.text, Drop(gsl, 0, "image_dropdown").captionText.text, Label(gsl, "preset_name_panel")));
+        Step(psm, "preset_name_panel", 1).onClick.Invoke(); StandIn.Seconds(1.5f);
+        Assert.Equal(("プリセット2", "ボタン", "プリセット2"), (gsl.preset_dropdown.captionText.text, Drop(gsl, 0, "image_dropdown").captionText.text, Label(psm, "preset_name_panel")));
     }
 
     [Fact]

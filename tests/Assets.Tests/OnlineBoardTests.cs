@@ -10,6 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using static Scene;
+using static LocalBoardTests;
 
 // issue 6: オンラインのバイブマン (グループセッション・オンラインカード) を Photon の代役の部屋で
 public class OnlineBoardTests : IDisposable
@@ -377,5 +378,47 @@ public class OnlineBoardTests : IDisposable
         OnlinePortPanel_Manager.GeneralButtonIS_Playing = false;
         card.GetComponent<Button>().onClick.Invoke();
         Assert.Equal((true, ""), (OnlinePortPanel_Manager.GeneralButtonIS_Playing, box.Take("\n")));
+    }
+
+    [Fact]
+    public void Preset_panel_steps_the_online_card_count_and_presets_and_swaps_them_in_the_online_files()
+    {
+        TitleManager.createnumber = 3; // ローカルの盤で 04 枚を使った後
+        var opps = Board();
+        var psm = PresetList(Wire<Preset_Setting_Manager>(new GameObject("psm")));
+        StandIn.Frames(30);
+        Step(psm, "preset_name_panel", 1).onClick.Invoke();
+        StandIn.Seconds(0.5f);
+        Assert.Equal(("プリセット2", "2"), (Label(psm, "preset_name_panel"), BayatGames.SaveGameFree.SaveGame.Load<string>("preset_number_online")));
+        Step(psm, "preset_number_panel", 1).onClick.Invoke();
+        Step(psm, "preset_change_dialog_panel", 1).onClick.Invoke();
+        StandIn.Seconds(0.5f);
+        Step(psm, "preset_number_panel", 1).onClick.Invoke(); // 08 の先は無い
+        Assert.Equal((8, "08", "プリセット1", false), (opps.panel_objs.Count, Label(psm, "preset_number_panel"), Label(psm, "preset_name_panel"), F<GameObject>(psm, "preset_change_dialog_panel").activeSelf));
+        F<GameObject>(psm, "Preset_panels_parent").GetComponentsInChildren<Button>()[0].onClick.Invoke();
+        F<Button>(psm, "downer_button").onClick.Invoke();
+        StandIn.Tick();
+        F<Button>(psm, "excahange_complete_button").onClick.Invoke();
+        StandIn.Seconds(1f);
+        Assert.Equal(("プリセット2,プリセット1", "プリセット2"), (string.Join(",", ((List<string>)Last(XMLManager.NextXML_PreSetNameRead_First("5", false))).Take(2)), opps.preset_dropdown.options[0].text));
+    }
+
+    [Fact]
+    public void Background_takes_a_card_picture_the_webcam_or_a_room_players_camera()
+    {
+        var opps = Board();
+        var pvcm = Object.FindObjectOfType<PhotonVideoChatManager>();
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveCamera", "guest", 1);
+        StandIn.Seconds(1.3f);
+        var bgc = Object.FindObjectOfType<BackGroundChange>();
+        var (bg, raw) = (F<TMP_Dropdown>(bgc, "image_dropdown"), F<RawImage>(bgc, "rawimage"));
+        Choose(bg, "ボタン");
+        Assert.Equal((opps.texture_dic["ボタン"], "ボタン"), (F<Image>(bgc, "background_image").sprite, XMLManager.XML_BackGround_Read(11, 3)));
+        Choose(bg, "cam0");
+        var cam = (WebCamTexture)raw.texture;
+        Assert.Equal((true, true, "cam0"), (cam.isPlaying, raw.enabled, XMLManager.XML_BackGround_Read(11, 3)));
+        Choose(bg, "guest_0");
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveFrame", guest.ID * 10, new Texture2D(8, 6).EncodeToJPG());
+        Assert.Equal((false, 8, true), (cam.isPlaying, raw.texture.width, raw.enabled));
     }
 }

@@ -143,6 +143,7 @@ public class BackGroundChange : MonoBehaviour
 
         image_dropdown.AddOptions(BackGroundColorChangeAddOption());
         image_dropdown.AddOptions(OPPS.op_data);
+        image_dropdown.AddOptions(PVCM.webcamdevice_list.Concat(PVCM.rawimagename_list).Select(n => new TMP_Dropdown.OptionData(n, webcam_sprite)).ToList());
 
         PVCM.RawImageSet(int.Parse(pin_number),rawimage);
 
