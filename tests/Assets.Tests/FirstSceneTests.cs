@@ -14,6 +14,7 @@ public class FirstSceneTests : IDisposable
 {
     readonly TextWriter console = Console.Out;
     readonly StringWriter log = new StringWriter();
+    TextWriter synced; // 書くのは exe の出力を読むスレッド: 読むときも同じ錠で
 
     public FirstSceneTests()
     {
@@ -26,7 +27,7 @@ public class FirstSceneTests : IDisposable
         Environment.SetEnvironmentVariable("EYEMOT_TOBII_DEVICE", "Tobii Large_Eyetracker_5");
         Exe_Awake.process_flag = false; // 新しい起動
         File.WriteAllText(SettingsTests.LicenceFile, "OK\n"); // 利用許諾は承諾済み (スクリプトが書く形)
-        Console.SetOut(TextWriter.Synchronized(log));
+        Console.SetOut(synced = TextWriter.Synchronized(log));
     }
 
     public void Dispose()
@@ -36,7 +37,7 @@ public class FirstSceneTests : IDisposable
         Environment.SetEnvironmentVariable("EYEMOT_TOBII_DEVICE", null);
     }
 
-    bool Heard(string line) => StandIn.RunUntil(() => log.ToString().Contains("args.Data: " + line + Environment.NewLine), 20000);
+    bool Heard(string line) => StandIn.RunUntil(() => { lock (synced) return log.ToString().Contains("args.Data: " + line + Environment.NewLine); }, 20000);
 
     Canvas licence;
 
