@@ -745,7 +745,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         }
         if (default_panel != null)
         {
-            default_panel.GetComponentsInChildren<Button>()[1].interactable = true;
+            default_panel.GetComponentsInChildren<Button>(true)[1].interactable = true;
         }
     }
 

@@ -448,4 +448,57 @@ public class LocalBoardTests : IDisposable
         gsl.SettingButton(); StandIn.Tick();
         Assert.False(right.interactable);
     }
+
+    [Fact]
+    public void Cards_fire_again_after_the_settings_mode_was_opened_and_closed()
+    {
+        var gsl = Board();
+        gsl.SettingButton(); gsl.SettingButton();
+        box.Take();
+        Btn(gsl, 0).onClick.Invoke();
+        Assert.Equal("8:2:100\n", box.Take());
+    }
+
+    [Fact]
+    public void With_the_cool_time_on_the_pressed_card_stays_closed_for_it_and_the_others_reopen()
+    {
+        var gsl = Board();
+        F<Toggle>(gsl, "cooltime_toggle").isOn = true;
+        F<TMP_Dropdown>(gsl, "cooltime_dropdown").value = 2; // 5s
+        gsl.CoolTimeDropDown_Change();
+        Btn(gsl, 0).onClick.Invoke();
+        StandIn.Seconds(0.5f);
+        Assert.Equal((false, true), (Btn(gsl, 0).interactable, Btn(gsl, 1).interactable));
+        StandIn.Seconds(4.6f);
+        Assert.True(Btn(gsl, 0).interactable);
+    }
+
+    [Fact]
+    public void A_mix_card_with_empty_slots_writes_only_its_filled_pins_on_latch_and_blink()
+    {
+        Board();
+        XMLManager.XML_MixCard_AddWrite(1, 3, 5, new XMLManager.MixCardSetting { FourNumber = new[] { "1", "9", "2", "9" } });
+        var mix = Board(Directory.GetCurrentDirectory()).mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
+        box.Take();
+        mix.ClickPinButton(mix.parent_obj);
+        Assert.Equal("7:2\n7:3\n", box.Take());
+        mix.ClickPinButton(mix.parent_obj);
+        StandIn.Seconds(1.1f);
+        F<TMP_Dropdown>(mix, "work_dropdown").value = 1; // 点滅
+        box.Take();
+        mix.ClickPinButton(mix.parent_obj);
+        Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
+    }
+
+    [Fact]
+    public void Picture_captions_stay_names_after_the_sound_re_scan_and_still_show_their_picture()
+    {
+        var gsl = Board();
+        var names = Drop(gsl, 0, "image_dropdown").options.Select(o => o.text).ToList();
+        gsl.ImageListDropDownUpdate();
+        StandIn.Seconds(0.5f);
+        Choose(Drop(gsl, 1, "image_dropdown"), "my cat");
+        Assert.Equal(names, Drop(gsl, 0, "image_dropdown").options.Select(o => o.text));
+        Assert.Equal(gsl.texture_dic[Path.GetFullPath("YOUR_RESOURCES/絵カード/my cat.png")], F<GameObject>(Card(gsl, 1), "parentimage_obj").GetComponent<Image>().sprite);
+    }
 }

@@ -421,4 +421,13 @@ public class OnlineBoardTests : IDisposable
         pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveFrame", guest.ID * 10, new Texture2D(8, 6).EncodeToJPG());
         Assert.Equal((false, 8, true), (cam.isPlaying, raw.texture.width, raw.enabled));
     }
+
+    [Fact]
+    public void Online_cards_fire_again_after_the_settings_mode_was_opened_and_closed()
+    {
+        var opps = Board();
+        opps.SettingButton(); opps.SettingButton();
+        opps.panel_objs[1].GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("8:3:100\n", box.Take("\n"));
+    }
 }

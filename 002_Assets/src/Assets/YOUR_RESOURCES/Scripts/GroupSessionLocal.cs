@@ -907,7 +907,7 @@ public class GroupSessionLocal : MonoBehaviour
                 }
             }
         }
-        default_panel.GetComponentsInChildren<Button>()[1].interactable = true;
+        default_panel.GetComponentsInChildren<Button>(true)[1].interactable = true;
     }
 
     public void RecordChack(string itemtext)
@@ -1320,7 +1320,7 @@ public class GroupSessionLocal : MonoBehaviour
 
         for (int k = 0; k < keys.Count; k++)
         {
-            op_data.Add(new TMP_Dropdown.OptionData(keys[k], texture_dic[keys[k]]));
+            op_data.Add(new TMP_Dropdown.OptionData(Path.GetFileNameWithoutExtension(keys[k]), texture_dic[keys[k]]));
         }
 
         foreach (GameObject obj in panel_objs)
@@ -1402,7 +1402,10 @@ public class GroupSessionLocal : MonoBehaviour
         {
             foreach (var obj in panel_objs)
             {
-                obj.GetComponentInChildren<Button>().interactable = true;
+                if (obj != hit_obj)
+                {
+                    obj.GetComponentInChildren<Button>().interactable = true;
+                }
             }
         }
 

@@ -686,6 +686,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                 if (work_dropdown.value == 0) {
                     string message_a = "7";
                     foreach (var num in pin_number_list.Values) {
+                        if (num == 9) continue; //9番は除外
                         string message_number = (num + 1).ToString();
                         string message = message_a + message_temp + message_number + message_ln;
                         Debug.Log("WriteMessage" + message);
@@ -701,6 +702,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                     // ロールオーバーのとき
                     string message_a = "7";
                     foreach (var num in pin_number_list.Values) {
+                        if (num == 9) continue; //9番は除外
                         string message_number = (num + 1).ToString();
                         string message = message_a + message_temp + message_number + message_ln;
                         Debug.Log("WriteMessage" + message);
@@ -847,6 +849,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
 
             List<string> WriteMessages = new List<string>();
             foreach (var num in pin_number_list.Values) {
+                if (num == 9) continue; //9番は除外
                 string message_temp = ":";
                 string message_ln = "\n";
                 string message_number = (num + 1).ToString();
