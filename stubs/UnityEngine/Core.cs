@@ -208,7 +208,8 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal bool done;
+        internal bool done, threw;
+        internal Coroutine inner; // yield で待っているコルーチン
         internal Func<bool> ready = () => true;
         internal bool endOfFrame;
     }

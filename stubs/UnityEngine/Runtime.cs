@@ -1,6 +1,7 @@
 // Stand-in for Unity's runtime services: Time, Input, KeyCode, Debug, Application, SystemInfo, Screen, Cursor, Resources, Camera, SceneManagement.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -76,6 +77,19 @@ namespace UnityEngine
     // 物理は動かさない。重なりは RectTransform の矩形 (ワールド座標, 拡大込み) で調べる
     public class Collider2D : Behaviour
     {
+        List<Collider2D> touching = new List<Collider2D>();
+        // 物理の一歩 (FixedUpdate の後): 重なりが終わった相手を、その物のスクリプトに OnTriggerExit2D(相手) で知らせる
+        internal static void Step()
+        {
+            var all = FindObjectsOfType<Collider2D>();
+            foreach (var c in all)
+            {
+                var now = all.Where(o => o != c && o.enabled && c.enabled && o.Area().Overlaps(c.Area())).ToList();
+                foreach (var gone in c.touching.Except(now))
+                    foreach (var b in c.GetComponents<MonoBehaviour>()) StandIn.Send(b, "OnTriggerExit2D", gone);
+                c.touching = now;
+            }
+        }
         Rect Area()
         {
             var r = (transform as RectTransform)?.rect ?? new Rect(-0.5f, -0.5f, 1, 1);

@@ -80,7 +80,7 @@ namespace UnityEngine
             Time.frameCount++; Time.deltaTime = dt; Time.time += dt;
             foreach (var b in behaviours.ToList())
                 if (!b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Send(b, "Start"); }
-            Each("FixedUpdate"); Each("Update");
+            Each("FixedUpdate"); Collider2D.Step(); Each("Update");
             foreach (var c in coroutines.ToList()) if (!c.done && !c.endOfFrame && c.ready()) Step(c);
             RunPosted();
             Each("LateUpdate");
@@ -123,21 +123,21 @@ namespace UnityEngine
             Debug.LogException(e);
         }
 
-        // Unity のメッセージ (Awake, Start, Update …) を名前で呼ぶ。private も基底クラスのものも対象
-        internal static void Send(Behaviour b, string msg)
+        // Unity のメッセージ (Awake, Start, Update …, OnTriggerExit2D(Collider2D)) を名前で呼ぶ。private も基底クラスのものも対象
+        internal static void Send(Behaviour b, string msg, params object[] args)
         {
             if (!(b is MonoBehaviour mb)) return;
             var key = (b.GetType(), msg);
             if (!messages.TryGetValue(key, out var m))
             {
                 for (var t = key.Item1; m == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    m = t.GetMethod(msg, Flags | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    m = t.GetMethod(msg, Flags | BindingFlags.DeclaredOnly, null, args.Select(a => a.GetType()).ToArray(), null);
                 messages[key] = m;
             }
             if (m == null) return;
             try
             {
-                var r = m.Invoke(b, null);
+                var r = m.Invoke(b, args);
                 if (r is IEnumerator e) mb.StartCoroutine(e);
             }
             catch (Exception e) { Report(e); }
@@ -174,10 +174,12 @@ namespace UnityEngine
         {
             if (c.done) return;
             if (!c.owner || !c.owner.gameObject.activeInHierarchy) { c.done = true; return; }
+            if (c.inner != null && c.inner.threw) { c.done = c.threw = true; return; } // 待っていたコルーチンが例外で止まったら、待つ側も止まる (Unity と同じ)
             bool more;
-            try { more = c.routine.MoveNext(); } catch (Exception e) { Report(e); more = false; }
+            try { more = c.routine.MoveNext(); } catch (Exception e) { Report(e); more = false; c.threw = true; }
             if (!more) { c.done = true; return; }
             var y = c.routine.Current;
+            c.inner = y as Coroutine;
             int frame = Time.frameCount;
             c.endOfFrame = y is WaitForEndOfFrame;
             switch (y)
@@ -185,7 +187,7 @@ namespace UnityEngine
                 case WaitForSeconds w: var due = Time.time + w.seconds; c.ready = () => Time.time >= due; break;
                 case Coroutine n: c.ready = () => n.done; break;
                 case CustomYieldInstruction cy: c.ready = () => !cy.keepWaiting; break;
-                case IEnumerator e: var inner = c.owner.StartCoroutine(e); c.ready = () => inner.done; break;
+                case IEnumerator e: var inner = c.inner = c.owner.StartCoroutine(e); c.ready = () => inner.done; break;
                 case WaitForEndOfFrame _: c.ready = () => true; break;
                 default: c.ready = () => Time.frameCount > frame; break;
             }

@@ -10,7 +10,23 @@ using Xunit;
 // issue 3: BGM フォルダの曲をシーンごとに選び、そのシーンで SetBGM が流す
 public class BgmTests
 {
-    public BgmTests() => Scene.Reset();
+    public BgmTests()
+    {
+        Scene.Reset();
+        typeof(Selected_BGM).GetField("OnlyAwakeLoadBGM", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false); // 起動ごとの static の初期値
+    }
+
+    [Fact]
+    public void An_mp3_that_cannot_be_converted_stays_in_the_BGM_folder()
+    {
+        Scene.Data();
+        var mp3 = Path.Combine(Directory.CreateDirectory(Path.Combine(Scene.Dir, "YOUR_RESOURCES", "BGM")).FullName, "song.mp3");
+        var frame = new byte[417]; (frame[0], frame[1], frame[2], frame[3]) = (0xFF, 0xFB, 0x90, 0x64); // MPEG1 Layer3 128kbps 44.1kHz
+        File.WriteAllBytes(mp3, Enumerable.Repeat(frame, 4).SelectMany(f => f).ToArray());
+        Scene.Make<Selected_BGM>(("bgmDefaltClip", new AudioClip[0]), ("defaltbgm_audiosource", new GameObject("preview").AddComponent<AudioSource>()));
+        StandIn.Frames(5);
+        Assert.True(File.Exists(mp3));
+    }
 
     [Fact]
     public void Selected_BGM_lists_the_folder_per_scene_keeps_the_choice_and_SetBGM_plays_it_in_that_scene()

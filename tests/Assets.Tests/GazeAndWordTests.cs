@@ -39,6 +39,7 @@ public class GazeAndWordTests
         Assert.Equal("こんにちは こんにちは しんぶん かんな", h("konnichiha konnnichiha shinbunn kanna"));
         Assert.Equal("きって ちゃ じゅーす ふぁいる つくえ を", h("kitte cha ju-su fairu tsukue wo"));
         Assert.Equal("あq1", h("aq1"));
+        Assert.Equal("まっちゃ じゅうす", h("matcha jyuusu"));
     }
 
     [Fact]

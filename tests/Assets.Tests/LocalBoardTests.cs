@@ -188,12 +188,12 @@ public class LocalBoardTests : IDisposable
         Assert.Equal((4, "朝の会", "my cat"), (gsl.panel_objs.Count, gsl.preset_dropdown.options[1].text, Drop(gsl, 0, "image_dropdown").captionText.text));
     }
 
-    // カードをつかんで (DragMoveButton) to まで動かし、離す
-    static void Drag(GameObject card, Vector2 to)
+    // カードをつかんで (DragMoveButton) to の順に動かし、離す
+    internal static void Drag(GameObject card, params Vector2[] to)
     {
-        var (d, e) = (card.GetComponent<DragMoveButton>(), new UnityEngine.EventSystems.PointerEventData { position = card.transform.position });
-        d.OnPointerDown(e); d.OnBeginDrag(e); d.OnDrag(new UnityEngine.EventSystems.PointerEventData { position = to });
-        StandIn.Seconds(1.1f);
+        var (d, e) = (card.GetComponentInChildren<DragMoveButton>(), new UnityEngine.EventSystems.PointerEventData { position = card.transform.position });
+        d.OnPointerDown(e); d.OnBeginDrag(e);
+        foreach (var p in to) { d.OnDrag(new UnityEngine.EventSystems.PointerEventData { position = p }); StandIn.Seconds(1.1f); }
         d.OnPointerUp(e); StandIn.Frames(2);
     }
 
@@ -220,6 +220,18 @@ public class LocalBoardTests : IDisposable
         Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "linkline_obj(Clone)"));
         mix.DeleteObject();
         Assert.Empty(XMLManager.XML_MixCard_Read(1, 3));
+    }
+
+    [Fact]
+    public void A_card_dragged_over_a_mix_slot_and_away_joins_nothing()
+    {
+        var gsl = Board();
+        gsl.MixingPanelCreating_Button();
+        StandIn.Frames(2);
+        var (mix, card) = (gsl.mixing_obj_list[0].GetComponent<Mix_LocalPortPanel_Manager>(), gsl.panel_objs[3]);
+        var (slot, scale, pins) = (F<GameObject[]>(mix, "image_clone")[2], card.transform.localScale, string.Join(",", mix.pin_number_list.Values));
+        Drag(card, slot.transform.position, new Vector2(3000, 3000));
+        Assert.Equal((pins, false, scale), (string.Join(",", mix.pin_number_list.Values), slot.GetComponentsInChildren<Image>()[1].enabled, card.transform.localScale));
     }
 
     [Fact]

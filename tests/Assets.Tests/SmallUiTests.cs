@@ -84,7 +84,8 @@ public class SmallUiTests
         var image = Scene.Ui<Image>("circle");
         ((RectTransform)image.transform).sizeDelta = new Vector2(2, 1);
         image.sprite = Sprite.Create(tex, new Rect(0, 0, 2, 1), Vector2.zero);
-        var mask = image.gameObject.AddComponent<circle_raycast.RaycastMask>();
+        image.gameObject.AddComponent<circle_raycast>(); // 丸いボタンに付けると、目覚めたときにマスクを付ける
+        var mask = image.GetComponent<circle_raycast.RaycastMask>();
         StandIn.Tick();
         Assert.True(mask.IsRaycastLocationValid(new Vector2(0.5f, 0), null));
         Assert.False(mask.IsRaycastLocationValid(new Vector2(-0.5f, 0), null));

@@ -22,9 +22,9 @@ public static class WordExchangeManager
             }
         }
         add("あいうえお kかきくけこ gがぎぐげご sさしすせそ zざじずぜぞ tたちつてと dだぢづでど nなにぬねの hはひふへほ bばびぶべぼ pぱぴぷぺぽ mまみむめも yやいゆえよ rらりるれろ xぁぃぅぇぉ lぁぃぅぇぉ cかしくせこ", "");
-        add("kyき gyぎ syし zyじ tyち dyぢ nyに hyひ byび pyぴ myみ ryり shし chち jじ thて dhで xy ly", "ゃぃゅぇょ");
+        add("kyき gyぎ syし zyじ tyち dyぢ nyに hyひ byび pyぴ myみ ryり shし chち tchっち jじ jyじ cyち thて dhで xy ly", "ゃぃゅぇょ");
         add("fふ tsつ vゔ wう", "ぁぃぅぇぉ");
-        add("shiし chiち jiじ fuふ tsuつ vuゔ wuう waわ woを xtuっ ltuっ -ー .。 ,、", null);
+        add("shiし chiち tchiっち jiじ fuふ tsuつ vuゔ wuう waわ woを xtuっ ltuっ -ー .。 ,、", null);
         return t;
     }
 
@@ -35,7 +35,7 @@ public static class WordExchangeManager
         var sb = new StringBuilder();
         for (int i = 0; i < s.Length;)
         {
-            int len = System.Math.Min(3, s.Length - i);
+            int len = System.Math.Min(4, s.Length - i);
             while (len > 0 && !table.ContainsKey(s.Substring(i, len))) len--;
             if (len > 0) { sb.Append(table[s.Substring(i, len)]); i += len; }
             else if (s[i] == 'n') { sb.Append('ん'); i += at(i + 1) == 'n' && (VOWELS + "y").IndexOf(at(i + 2)) < 0 ? 2 : 1; }  // 「n」「nn」→ん

@@ -6,6 +6,11 @@ using UnityEngine.UI;
 /// </summary>
 public class circle_raycast : MonoBehaviour
 {
+    void Awake()
+    {
+        gameObject.AddComponent<RaycastMask>();
+    }
+
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(Image))]
     public class RaycastMask : MonoBehaviour, ICanvasRaycastFilter
