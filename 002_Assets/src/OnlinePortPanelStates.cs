@@ -335,7 +335,7 @@ public class OnlinePortPanelStates : MonoBehaviour
     {
         if (tex_exist)
         {
-            using WWW www = new(System.IO.Path.Combine(new string[] { Directory.GetCurrentDirectory() + directory_path + fi.Name }));
+            using WWW www = new(fi.FullName);
             while (!www.isDone)
             {
                 yield return null;
@@ -353,7 +353,7 @@ public class OnlinePortPanelStates : MonoBehaviour
 
         else
         {
-            using WWW www = new(System.IO.Path.Combine(new string[] { Directory.GetCurrentDirectory() + directory_path + fi.Name }));
+            using WWW www = new(fi.FullName);
             while (!www.isDone)
             {
                 yield return null;
@@ -488,7 +488,14 @@ public class OnlinePortPanelStates : MonoBehaviour
     {
         foreach (GameObject g in panel_objs)
         {
-            g.GetComponent<OnlinePortPanel_Manager>().AddImage_DropdownIsVideoChat(video_name, videochatdefalt_spriite);
+            try
+            {
+                g.GetComponent<OnlinePortPanel_Manager>().AddImage_DropdownIsVideoChat(video_name, videochatdefalt_spriite);
+            }
+            catch (NullReferenceException e)
+            {
+                Debug.Log(e);
+            }
         }
     }
 

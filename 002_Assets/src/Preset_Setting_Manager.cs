@@ -172,7 +172,7 @@ public class Preset_Setting_Manager : MonoBehaviour
         else
         {
             preset_number_list = new List<string>(2) { "04", "08" };
-            coroutine = XMLManager.NextXML_PreSetNameRead_First(TitleManager.createnumber_online.ToString(),Local_Preset_Flag);
+            coroutine = XMLManager.NextXML_PreSetNameRead_First(new[] { 3, 5 }[TitleManager.createnumber_online].ToString(),Local_Preset_Flag);
         }
         yield return StartCoroutine(coroutine);
         yield return preset_name_list = (List<string>)coroutine.Current;
@@ -598,7 +598,7 @@ public class Preset_Setting_Manager : MonoBehaviour
             if (Local_Preset_Flag)
                 coroutine = XMLManager.NextXML_PreSetNameRead_First(TitleManager.createnumber.ToString(), Local_Preset_Flag);
             else
-                coroutine = XMLManager.NextXML_PreSetNameRead_First(TitleManager.createnumber_online.ToString(), Local_Preset_Flag);
+                coroutine = XMLManager.NextXML_PreSetNameRead_First(new[] { 3, 5 }[TitleManager.createnumber_online].ToString(), Local_Preset_Flag);
             yield return StartCoroutine(coroutine);
             yield return preset_name_string = (List<string>)coroutine.Current;
             yield return null;

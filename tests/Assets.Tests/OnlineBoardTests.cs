@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ExitGames.Client.Photon;
+using NAudio.Wave;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -192,7 +193,8 @@ public class OnlineBoardTests : IDisposable
     {
         Load(1);
         typeof(OnlinePortPanelStates).GetField("keep_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // 起動ごとの static の初期値
-        OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile>();
+        Panel_LinkLine_Manager.ResetDataList();
+        OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile> { new OptionManager.ImageProfile(true, "絵カード", Directory.CreateDirectory("YOUR_RESOURCES/絵カード").FullName) };
         StandIn.webCams = new[] { "cam0" };
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
         new GameObject("Canvas", typeof(GraphicRaycaster));
@@ -422,6 +424,9 @@ public class OnlineBoardTests : IDisposable
         Assert.Equal((false, 8, true), (cam.isPlaying, raw.texture.width, raw.enabled));
     }
 
+    static OnlinePortPanel_Manager Card(OnlinePortPanelStates opps, int no) => opps.CardNumber_CardObject_Dic["No." + no].GetComponent<OnlinePortPanel_Manager>();
+    static TMP_Dropdown Pictures(OnlinePortPanelStates opps, int no) => F<TMP_Dropdown>(Card(opps, no), "image_dropdown");
+
     [Fact]
     public void Online_cards_fire_again_after_the_settings_mode_was_opened_and_closed()
     {
@@ -429,5 +434,68 @@ public class OnlineBoardTests : IDisposable
         opps.SettingButton(); opps.SettingButton();
         opps.panel_objs[1].GetComponent<Button>().onClick.Invoke();
         Assert.Equal("8:3:100\n", box.Take("\n"));
+    }
+
+    [Fact]
+    public void A_sound_box_sound_is_offered_on_the_online_cards_and_plays_when_the_card_fires()
+    {
+        Directory.CreateDirectory("YOUR_RESOURCES/SOUND_BOX");
+        using (var w = new WaveFileWriter("YOUR_RESOURCES/SOUND_BOX/drum.wav", new WaveFormat(8000, 16, 1))) w.Write(new byte[1600], 0, 1600);
+        var opps = Board();
+        Choose(Pictures(opps, 1), "drum");
+        opps.CardNumber_CardObject_Dic["No.1"].GetComponent<Button>().onClick.Invoke();
+        var se = F<AudioSource>(opps, "audiorecorder_audiosource");
+        Assert.Equal(("drum", true), (se.clip.name, se.isPlaying));
+    }
+
+    [Fact]
+    public void A_cards_picture_is_shown_again_after_a_restart()
+    {
+        File.WriteAllBytes(Directory.CreateDirectory("YOUR_RESOURCES/絵カード").FullName + "/apple.png", new Texture2D(8, 4).EncodeToPNG());
+        var opps = Board();
+        Choose(Pictures(opps, 2), "apple");
+        Card(opps, 2).ChangeRotate(); // 設定を変えるとプリセットに保存
+        StandIn.Tick();
+        opps = Board();
+        Assert.Equal("apple", Pictures(opps, 2).captionText.text);
+    }
+
+    [Fact]
+    public void A_room_camera_reaches_the_cards_beside_a_mix_card_and_a_camera_card_joins_a_mix_slot_by_its_name()
+    {
+        XMLManager.XML_MixCard_AddWrite(11, 3, 5, new XMLManager.MixCardSetting { FourNumber = new[] { "9", "9", "9", "9" } });
+        var opps = Board();
+        Object.FindObjectOfType<PhotonVideoChatManager>().GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveCamera", "guest", 1);
+        Assert.All(new[] { 1, 2, 3, 4 }, no => Assert.Contains("guest_0", Pictures(opps, no).options.Select(o => o.text)));
+        Choose(Pictures(opps, 1), "guest_0");
+        var mix = opps.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
+        mix.transform.position = new Vector3(3000, 3000); // 盤のカードから離す (当たりは 4 つまで)
+        Drag(opps.CardNumber_CardObject_Dic["No.1"], F<GameObject[]>(mix, "image_clone")[0].transform.position);
+        Assert.Equal(("guest_0", "guest_0"), (mix.image_name_list[0], XMLManager.XML_MixCard_Read(11, 3).Single().FourImageName[0]));
+    }
+
+    [Fact]
+    public void A_room_camera_arriving_after_the_background_list_is_offered_and_shows_its_frames()
+    {
+        Board();
+        StandIn.Seconds(1.3f);
+        var pvcm = Object.FindObjectOfType<PhotonVideoChatManager>();
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveCamera", "guest", 1);
+        var bgc = Object.FindObjectOfType<BackGroundChange>();
+        Choose(F<TMP_Dropdown>(bgc, "image_dropdown"), "guest_0");
+        pvcm.GetComponent<PhotonView>().RpcFrom(guest, "PunRPC_ReceiveFrame", guest.ID * 10, new Texture2D(8, 6).EncodeToJPG());
+        Assert.Equal((8, true), (F<RawImage>(bgc, "rawimage").texture.width, F<RawImage>(bgc, "rawimage").enabled));
+    }
+
+    [Fact]
+    public void Preset_panel_shows_the_names_of_the_online_board()
+    {
+        var opps = Board();
+        F<TMP_InputField>(opps, "preset_inputfild").text = "朝の会";
+        opps.PreSetNameChange();
+        StandIn.Frames(3);
+        var psm = PresetList(Wire<Preset_Setting_Manager>(new GameObject("psm")));
+        StandIn.Frames(30);
+        Assert.Equal(("朝の会", "朝の会"), (Label(psm, "preset_name_panel"), F<GameObject>(psm, "Preset_panels_parent").GetComponentInChildren<TextMeshProUGUI>().text));
     }
 }

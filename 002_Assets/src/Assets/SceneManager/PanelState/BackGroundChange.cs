@@ -200,6 +200,13 @@ public class BackGroundChange : MonoBehaviour
         Debug.Log("defalt_sprite_number" + defalt_sprite_number);
     }
 
+    //あとから届いたルームの人のカメラを選択肢に足す(一覧を作る前なら、作るときに PVCM.rawimagename_list から入る)
+    public void AddImage_DropdownIsVideoChat(string video_name)
+    {
+        if (name_list == null || name_list.Count == 0) return;
+        image_dropdown.options.Add(new TMP_Dropdown.OptionData(video_name, webcam_sprite));
+        name_list.Add(video_name);
+    }
 
 
 

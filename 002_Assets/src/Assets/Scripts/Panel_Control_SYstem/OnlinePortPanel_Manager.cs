@@ -351,7 +351,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             string tex_name = OPPS.PSI.ImageName[int.Parse(pin_number) - 1];
             if (name_list.Contains(tex_name))
             {
-                name_list.IndexOf(tex_name);
+                index_dropdown = name_list.IndexOf(tex_name);
                 image_dropdown.value = index_dropdown;
             }
             else
@@ -1153,7 +1153,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
         }
         else
         {
-            ds.image_name = PVCM.webcamdevice_list[select_webcam_device_number];
+            ds.image_name = tex_name;
             ds.image_size = new Vector2(user_rawimage.gameObject.transform.localScale.x, user_rawimage.gameObject.transform.localScale.y);
         }
         ds.image_rot =parentimage_obj.transform.localRotation;

@@ -68,6 +68,7 @@ public class PhotonVideoChatManager : MonoBehaviour
             }
             return null;
         }
+        if (device < 0 || device >= webcam_length) return null; //このPCに無いカメラ(ルームの人のカメラの名前など)
         if (!webcam_dic.ContainsKey(device))
         {
             webcam_dic[device] = new WebCamTexture(webcamdevice_list[device]);
@@ -93,11 +94,13 @@ public class PhotonVideoChatManager : MonoBehaviour
     public void PunRPC_ReceiveCamera(string name, int length)
     {
         var OPPS = FindObjectOfType<OnlinePortPanelStates>();
+        var BGC = FindObjectOfType<BackGroundChange>();
         for (int i = 0; i < length; i++)
         {
             if (rawimagename_list.Contains(name + "_" + i)) continue;
             rawimagename_list.Add(name + "_" + i);
             if (OPPS) OPPS.VideoChatDataAddToAllPanel(name + "_" + i);
+            if (BGC) BGC.AddImage_DropdownIsVideoChat(name + "_" + i);
         }
     }
 
