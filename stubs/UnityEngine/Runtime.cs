@@ -84,7 +84,7 @@ namespace UnityEngine
             var all = FindObjectsOfType<Collider2D>();
             foreach (var c in all)
             {
-                var now = all.Where(o => o != c && o.enabled && c.enabled && o.Area().Overlaps(c.Area())).ToList();
+                var now = all.Where(o => c.enabled && c.Touches(o)).ToList();
                 foreach (var gone in c.touching.Except(now))
                     foreach (var b in c.GetComponents<MonoBehaviour>()) StandIn.Send(b, "OnTriggerExit2D", gone);
                 c.touching = now;
@@ -96,11 +96,12 @@ namespace UnityEngine
             Vector3 p = transform.position, s = transform.localScale;
             return new Rect(p.x + r.x * s.x, p.y + r.y * s.y, r.width * s.x, r.height * s.y);
         }
+        bool Touches(Collider2D o) => o != this && o.enabled && o.Area().Overlaps(Area());
         public int OverlapCollider(ContactFilter2D contactFilter, Collider2D[] results)
         {
             int n = 0;
             foreach (var c in FindObjectsOfType<Collider2D>())
-                if (c != this && c.enabled && n < results.Length && c.Area().Overlaps(Area())) results[n++] = c;
+                if (n < results.Length && Touches(c)) results[n++] = c;
             return n;
         }
     }
