@@ -232,6 +232,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         //presetrelated
         yield return StartCoroutine(PreSetSample_First((int.Parse(start_preset) - 1)));
         CreatePanelDropDown_First();
+        Panel_LinkLine_Manager.ResetDataList();//前のシーンのミックスカードを残さない
         //presetrelated
 
         yield return StartCoroutine(CreatePanel(x_, y_));

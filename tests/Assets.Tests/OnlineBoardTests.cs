@@ -193,7 +193,6 @@ public class OnlineBoardTests : IDisposable
     {
         Load(1);
         typeof(OnlinePortPanelStates).GetField("keep_name", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); // 起動ごとの static の初期値
-        Panel_LinkLine_Manager.ResetDataList();
         OptionManager.ImageFile_Profile_List = new List<OptionManager.ImageProfile> { new OptionManager.ImageProfile(true, "絵カード", Directory.CreateDirectory("YOUR_RESOURCES/絵カード").FullName) };
         StandIn.webCams = new[] { "cam0" };
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
@@ -204,6 +203,7 @@ public class OnlineBoardTests : IDisposable
         Wire<PhotonVideoChatManager>(hub);
         Wire<ParticleManager>(hub);
         Wire<BackGroundChange>(hub);
+        Wire<Panel_LinkLine_Manager>(hub, ("linkline_obj", StandIn.Prefab(new GameObject("linkline_obj", typeof(RectTransform), typeof(Image)))));
         // カードとミックスカードのプレハブ (ミックスカードは4つの窓それぞれに当たり判定)
         GameObject Prefab<T>() where T : Component
         {
@@ -288,8 +288,14 @@ public class OnlineBoardTests : IDisposable
     {
         var mcs = new XMLManager.MixCardSetting { FourNumber = new[] { "1", "2", "9", "9" } };
         XMLManager.XML_MixCard_AddWrite(11, 3, 5, mcs);
+        Board(); // 前の訪問の盤 (ミックスカードあり)
         var opps = Board();
         var mix = opps.mixing_obj_list.Single().GetComponent<Mix_LocalPortPanel_Manager>();
+        opps.SettingButton();
+        Card(opps, 1).ClickPinButton();
+        StandIn.Tick();
+        Assert.Equal(2, Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "linkline_obj(Clone)")); // この盤のミックスカードの線だけ
+        opps.SettingButton();
         mix.ClickPinButton(mix.parent_obj);
         Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
         opps.MixingPanelCreating_Button();
