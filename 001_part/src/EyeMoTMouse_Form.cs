@@ -109,6 +109,10 @@ namespace EyeMoTMouse_Net5_20210130
             {
                 GI.Tobii_Device_CanUse = false;
             }
+            else if (GI.Miyasuku_Device_CanUse)  // TM5を使うのでTobiiは名前だけ
+            {
+                GI.Tobii_Device_CanUse = true;
+            }
             else
             {
                 GI.Tobii_Device_CanUse = true;
@@ -200,6 +204,7 @@ namespace EyeMoTMouse_Net5_20210130
 
             intlib.GazePointDataEvent += ((Tobii.InteractionLib.GazePointData evt) =>
             {
+                lock (ar_origin_x) // 感度変更のリセットと重ならない
                 if (GI.Mouse_Enable)
                 {
 
@@ -261,12 +266,14 @@ namespace EyeMoTMouse_Net5_20210130
                         else if (intlib != null)
                         {
                             // ***** 視線データ取得 ***** //
-                            intlib.WaitAndUpdate(1000);
+                            lock (GI) intlib?.WaitAndUpdate(1000); // 開放と重ならない
                         }
                     }
                     catch (Exception)
                     {
-                        break;
+                        if (cancelToken.IsCancellationRequested) // 一時的なエラーでは取得を続ける
+                            break;
+                        Thread.Sleep(1000);
                     }
                 }
             }, cancelToken);
@@ -280,6 +287,7 @@ namespace EyeMoTMouse_Net5_20210130
         {
             if (evt.Data.GazePosition.HasValue)
             {
+                lock (ar_origin_x) // 感度変更のリセットと重ならない
                 if (GI.Mouse_Enable)
                 {
                     sum_x = sum_x + evt.Data.GazePosition.Value.X;
@@ -343,6 +351,7 @@ namespace EyeMoTMouse_Net5_20210130
                 string[] cmd;
                 string t_str = "";
                 t_str = Console.ReadLine();
+                if (t_str == null) return; // 標準入力が閉じられた
 
                 try { cmd = t_str.Split(':'); }
                 catch { cmd = new string[1] { t_str }; }
@@ -372,13 +381,13 @@ namespace EyeMoTMouse_Net5_20210130
                     //------------- (RUI)UI_Slider.value -------------//
                     int sen = int.Parse(cmd[1]);
 
-                    GI.Move_Average = Set_SensitivityValue(sen);
+                    GI.Move_Average = (int)Invoke(new Func<int>(() => Set_SensitivityValue(sen))); // ボタンの色はUIスレッドで
 
                     Console.WriteLine("!" + GI.Move_Average);
 
                     EyeMoTMouse_Net5_20210130.Properties.Settings.Default.sensitivity_value = sen;
                     EyeMoTMouse_Net5_20210130.Properties.Settings.Default.Save();
-                    count = 0; sum_x = 0; sum_y = 0; // 平均の長さが変わったので移動平均をやり直す
+                    lock (ar_origin_x) { count = 0; sum_x = 0; sum_y = 0; } // 平均の長さが変わったので移動平均をやり直す
                 }
                 else if (cmd[0] == "EyeTracker_Name")
                 {
@@ -479,6 +488,7 @@ namespace EyeMoTMouse_Net5_20210130
             if (deviceUrls.Count == 0)
             {
                 Console.WriteLine("Error: No device found");
+                Interop.tobii_api_destroy(api);
                 return "NotConnecting";
             }
 
@@ -488,6 +498,8 @@ namespace EyeMoTMouse_Net5_20210130
             string d_name;
             Interop.tobii_get_device_name(devicePtr, out d_name);
             Console.WriteLine("d_name:" + d_name);
+            Interop.tobii_device_destroy(devicePtr);
+            Interop.tobii_api_destroy(api);
 
             if (d_name == "")
             {
@@ -548,11 +560,13 @@ namespace EyeMoTMouse_Net5_20210130
 
                 p.StartInfo.Arguments = GetCaliblationOption(device_name);
 
+                p.EnableRaisingEvents = true;
                 p.Exited += new EventHandler((object o, EventArgs e) =>
                 {
                     GI.Mouse_Enable = true;
                 });
                 p.Start();
+                p.WaitForExit(); // キャリブレーションが終わるまでマウス操作は無効
 
             });
 
@@ -751,7 +765,7 @@ namespace EyeMoTMouse_Net5_20210130
                 //------------- IInteractionLibを開放 -------------//
                 if(intlib != null)
                 {
-                    intlib.Dispose();
+                    lock (GI) { intlib?.Dispose(); intlib = null; } // 更新中は待ち、二度目の終了処理では開放しない
                 }
             }
 
@@ -880,9 +894,12 @@ namespace EyeMoTMouse_Net5_20210130
                 EyeMoTMouse_Net5_20210130.Properties.Settings.Default.sensitivity_value = press_num;
                 EyeMoTMouse_Net5_20210130.Properties.Settings.Default.Save();
 
+                lock (ar_origin_x)
+                {
                 count = 0;
                 sum_x = 0;
                 sum_y = 0;
+                }
                 GI.Mouse_Enable = true;
             }
         }

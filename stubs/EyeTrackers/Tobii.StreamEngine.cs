@@ -20,5 +20,10 @@ namespace Tobii.StreamEngine
 
         public static void tobii_get_device_name(IntPtr device, out string device_name)
             => device_name = device == IntPtr.Zero ? null : Name;
+
+        // 立て替えのハンドルは何も持たない
+        public static void tobii_device_destroy(IntPtr device) { }
+
+        public static void tobii_api_destroy(IntPtr api) { }
     }
 }

@@ -85,6 +85,22 @@ public class EyeMoTMouseTests
         }
     }
 
+    // 標準入力が閉じられると読むのをやめ、空回りしない
+    [Fact]
+    public void Stdin_ClosedStopsReadingWithoutSpinning()
+    {
+        using (var a = new App(null, TM5))
+        {
+            a.Expect("Use_EyeTech TM5");
+            a.P.StandardInput.Close();
+            System.Threading.Thread.Sleep(1000);
+            long cpu = Cpu(a);
+            System.Threading.Thread.Sleep(2000);
+            Assert.True(Cpu(a) - cpu < 50); // 2 秒のうち CPU 0.5 秒未満
+            Assert.False(a.P.HasExited);
+        }
+    }
+
     [Fact]
     public void SensitivityButton_HighlightsSavesAndIsUsedAtNextStart()
     {
@@ -124,11 +140,17 @@ public class EyeMoTMouseTests
         {
             string pf = a.P.StartInfo.EnvironmentVariables["ProgramFiles(x86)"], dir = Path.Combine(pf, "Tobii", "Tobii Configuration"), done = Path.Combine(a.Dir, "cal.txt");
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "Tobii.Configuration.exe"), "#!/bin/sh\necho \"$@\" > '" + done + "'\n");
+            File.WriteAllText(Path.Combine(dir, "Tobii.Configuration.exe"), "#!/bin/sh\necho \"$@\" > '" + done + "'\nexec >&- 2>&-\nwhile [ ! -e '" + done + ".end' ]; do sleep 0.1; done\n");
             App.Run("chmod", "+x '" + Path.Combine(dir, "Tobii.Configuration.exe") + "'");
             App.Click("QuickCalibration");
             for (int i = 0; i < 50 && !File.Exists(done); i++) System.Threading.Thread.Sleep(200);
             Assert.Equal("-Q", File.ReadAllText(done).Trim());
+            a.Samples(Enumerable.Repeat(500, 44).ToArray()); // キャリブレーション中は動かない
+            Assert.NotEqual(new[] { 500, 500 }, App.Cursor());
+            File.WriteAllText(done + ".end", "");
+            System.Threading.Thread.Sleep(1000); // 終了に気付くまで
+            a.Samples(Enumerable.Repeat(500, 44).ToArray());
+            Assert.Equal(new[] { 500, 500 }, App.Cursor());
         }
     }
 
@@ -191,6 +213,9 @@ public class EyeMoTMouseTests
             Assert.Equal(new[] { 200, 200 }, App.Cursor());
         }
     }
+
+    // /proc の utime + stime (1/100 秒)
+    static long Cpu(App a) => File.ReadAllText("/proc/" + a.P.Id + "/stat").Split(')')[1].Split(' ').Skip(12).Take(2).Sum(long.Parse);
 
     static string Saved(App a) => File.ReadAllText(Directory.GetFiles(a.Dir, "user.config", SearchOption.AllDirectories).Single());
 
