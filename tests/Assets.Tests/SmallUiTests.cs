@@ -24,6 +24,10 @@ public class SmallUiTests
         StandIn.Seconds(0.6f);
         Assert.Equal(0f, panel.transform.localPosition.x, 3);
         Assert.Same(sprites[3], panel.sprite);
+        co.ObjectMove("y:-100"); // 縦も同じ時間で全行程
+        StandIn.Seconds(0.6f);
+        Assert.Equal(100f, panel.transform.localPosition.y, 3);
+        Assert.Same(sprites[0], panel.sprite);
     }
 
     [Fact]
@@ -68,12 +72,14 @@ public class SmallUiTests
     public void ButtonIntraction_spins_the_target_once_and_restores_its_rotation()
     {
         var target = new GameObject("target");
+        target.transform.localRotation = Quaternion.Euler(30, 0, 0); // 傾きは回転中も保つ
         var bi = Scene.Make<ButtonIntraction>(("_gameObject", target));
         bi.StartCoroutine(bi.RotateIntraction());
         StandIn.Seconds(0.75f);
         Assert.InRange(target.transform.localEulerAngles.z, 150f, 210f);
+        Assert.Equal(30f, target.transform.localEulerAngles.x, 3);
         StandIn.Seconds(0.8f);
-        Assert.Equal(Quaternion.identity, target.transform.localRotation);
+        Assert.Equal(Quaternion.Euler(30, 0, 0), target.transform.localRotation);
     }
 
     [Fact]

@@ -17,7 +17,7 @@ public class ButtonIntraction : MonoBehaviour
         while (true)
         {
             timer += Time.deltaTime;
-            _gameObject.transform.localRotation = Quaternion.Euler(_gameObject.transform.localRotation.x, _gameObject.transform.localRotation.y, anim.Evaluate(timer));
+            _gameObject.transform.localRotation = Quaternion.Euler(rot.eulerAngles.x, rot.eulerAngles.y, anim.Evaluate(timer));
             if (timer >= max_time)
             {
                 _gameObject.transform.localRotation = rot;

@@ -48,7 +48,7 @@ public class CloseObject : MonoBehaviour
 
         start_bool = !start_bool;
 
-        AnimationCurve anm = new AnimationCurve(new Keyframe(0f, rt.transform.localPosition.y), new Keyframe(1f, rt.transform.localPosition.y + mag_y));
+        AnimationCurve anm = new AnimationCurve(new Keyframe(0f, rt.transform.localPosition.y), new Keyframe(movetime, rt.transform.localPosition.y + mag_y));
         float time = 0f;
 
         while (true)
