@@ -77,7 +77,7 @@ public class Selected_BGM : MonoBehaviour
     public static IEnumerator Convert_mp3_to_wav(string path_name)
     {
         var fmt = new WaveFormat(44100, 16, 1);
-        var mp3r = new Mp3FileReader(path_name + ".mp3");
+        using (var mp3r = new Mp3FileReader(path_name + ".mp3"))
         using (var cvs = new WaveFormatConversionStream(fmt, mp3r))
         {
             WaveFileWriter.CreateWaveFile(path_name + ".wav", cvs);

@@ -221,8 +221,8 @@ public class Exe_Awake : MonoBehaviour
                 {
                     try
                     {
-                        UnityEngine.Debug.Log(s);
-                        string[] hantei = s.Split('_');
+                        UnityEngine.Debug.Log(state);
+                        string[] hantei = ((string)state).Split('_');
                         
                         if(gazedevice_tmp != null)
                         {
@@ -233,7 +233,7 @@ public class Exe_Awake : MonoBehaviour
                     {
                         UnityEngine.Debug.Log(e);
                     }
-                }, null);
+                }, s);
             }
         }
 	}

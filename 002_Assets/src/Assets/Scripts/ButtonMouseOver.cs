@@ -540,7 +540,7 @@ public class ButtonMouseOver : MonoBehaviour, IPointerEnterHandler, IPointerExit
             continueinputstate_tmp.text = "連続入力無効中";
             var m_t = 1.5f;
             float time = 0f;
-            AnimationCurve anim = new AnimationCurve(new Keyframe(0f, 180f), new Keyframe(m_t, 0f));
+            AnimationCurve anim = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(m_t, 0f));
             while (true)
             {
                 time += Time.deltaTime;

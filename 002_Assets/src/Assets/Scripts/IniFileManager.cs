@@ -35,7 +35,8 @@ public class IniFileManager : MonoBehaviour
     public static string GetIniValue(string section, string key)
     {
         StringBuilder buffer = new StringBuilder(512);
-        GetPrivateProfileString(section, key, string.Empty, buffer, Convert.ToUInt32(buffer.Capacity), INIFile_Path); // INIFile_Pathを実行中のカレントディレクトリと同じにしているので、ファイル名だけ
+        while (GetPrivateProfileString(section, key, string.Empty, buffer, Convert.ToUInt32(buffer.Capacity), INIFile_Path) == buffer.Capacity - 1) // INIFile_Pathを実行中のカレントディレクトリと同じにしているので、ファイル名だけ
+            buffer.Capacity *= 2; // 入りきらなければバッファを広げて読み直す
 
         return buffer.ToString();
     }

@@ -65,12 +65,12 @@ public class AudioSetting_Canvas : MonoBehaviour
         public void Slider_ValueChange()
         {
             Debug.Log("Slider_Change");
+            VolumeImage_Change(slider.value);
             if (!ap.mixer_mute)
             {
                 ap.volume_change(slider.value);
             }
             SaveGame.Save<AudioProfile>(audioprofile + ap.mixer_name, ap);
-            VolumeImage_Change(slider.value);
         }
 
         public void Slider_ValueChange_Button(bool up)

@@ -167,6 +167,8 @@ public class AudioRecoder : MonoBehaviour
             }
             if (Microphone.devices.Length == 0)
             {
+                StopRecord();
+                StartCoroutine(NothingMikeDeviceDialog());
                 yield break;
             }
 
@@ -251,7 +253,7 @@ public class AudioRecoder : MonoBehaviour
         Success_File_Save_Panel.SetActive(true);
 
         const float MAX_TIME = 1.5f;
-        AnimationCurve anim = new AnimationCurve(new Keyframe(0, 255), new Keyframe(MAX_TIME, 0));
+        AnimationCurve anim = new AnimationCurve(new Keyframe(0, 1), new Keyframe(MAX_TIME, 0));
 
         float time = 0;
         while (true)
@@ -595,7 +597,7 @@ public class AudioRecoder : MonoBehaviour
         Success_File_Save_Panel.SetActive(true);
 
         const float MAX_TIME = 1.5f;
-        AnimationCurve anim = new AnimationCurve(new Keyframe(0, 255), new Keyframe(MAX_TIME, 0));
+        AnimationCurve anim = new AnimationCurve(new Keyframe(0, 1), new Keyframe(MAX_TIME, 0));
 
         float time = 0;
         while (true)
@@ -770,7 +772,7 @@ public class AudioRecoder : MonoBehaviour
             for (int i = 0; i < MikeListString.Count; i++)
             {
                 Debug.Log("devices:: " + MikeListString[i]);
-                if (MikeListString[i].Contains("マイク"))
+                if (MikeListString[i].Contains("マイク") && MikeListString[i].Contains("("))
                 {
                     string analytics_dougnen = MikeListString[i].Split('(')[1].Split(')')[0];
                     if (device_name.Contains(analytics_dougnen))
