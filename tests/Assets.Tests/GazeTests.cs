@@ -135,6 +135,7 @@ public class GazeTests
 
             gm.GazeControlButton();
             StandIn.Seconds(1f);
+            gm.GazeControlButton(false); // カウントダウン中は止めない
             Assert.Equal((true, "2", sprites[1]), (countdown.transform.parent.gameObject.activeSelf, countdown.text, control.sprite));
             Assert.True(StandIn.RunUntil(() => !countdown.transform.parent.gameObject.activeSelf));
             StandIn.Tick();
@@ -145,7 +146,7 @@ public class GazeTests
             Assert.Equal("10 px\n1.5 s", px.text);
             Assert.True(StandIn.RunUntil(() => hm.gameObject.activeSelf && line.gameObject.activeSelf, 20000));
             var csv = File.ReadAllLines(Directory.GetFiles("YOUR_RECORD", "*.csv").Single());
-            Assert.Equal(new[] { "#CreateCard,No.1 px,No.1 time", "1,10,1.5", "#Screen_X,Screen_Y,GazeDataCount", "1920,1080,3", "#GameTime,Gaze_X,Gaze_Y", "0.500,100,100", "1.000,103,104" }, csv.Skip(2));
+            Assert.Equal(new[] { "#CreateCard,No.1 px,No.1 time", "1,10,1.5", "#Screen_X,Screen_Y,GazeDataCount", "1920,1080,3", "#GameTime,Gaze_X,Gaze_Y", "0.500,100,100", "1.000,103,104", "1.500,100,100" }, csv.Skip(2));
             Assert.Equal(1920, hm.sprite.texture.width);
             Assert.Single(Directory.GetFiles("YOUR_RECORD", "*_SS_HM.png"));
             Assert.Equal(sprites[2], control.sprite);

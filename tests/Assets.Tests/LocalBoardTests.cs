@@ -362,9 +362,12 @@ public class LocalBoardTests : IDisposable
         F<Button[]>(om, "cursor_button")[1].onClick.Invoke();
         F<Slider>(om, "cursor_size_slider").value = 4;
         Assert.Equal((160, 160), (Cursor.texture.width, Cursor.texture.height));
+        Assert.Equal(Color.black, OptionManager.GazeTrace_Color); // 保存の無い色 0 (黒)
         F<Transform>(om, "file_directory_parent").Cast<Transform>().Single(t => t.GetComponentInChildren<TextMeshProUGUI>().text == "絵カード").GetComponentInChildren<Toggle>().isOn = false;
+        foreach (var d in new[] { "絵カード/a", "b/a" }) Directory.CreateDirectory("YOUR_RESOURCES/" + d); // 同じ名前のサブフォルダ
         gsl = Board(Directory.GetCurrentDirectory());
         om = UnityEngine.Object.FindObjectOfType<OptionManager>();
+        Assert.Equal(2, OptionManager.ImageFile_Profile_List.Count(p => p.path.EndsWith("/a")));
         Assert.Equal((160, Color.white, 4f), (Cursor.texture.width, F<Button[]>(om, "cursor_button")[1].GetComponent<Image>().color, F<Slider>(om, "cursor_size_slider").value));
         Assert.DoesNotContain("my cat", gsl.op_data.Select(o => o.text));
     }

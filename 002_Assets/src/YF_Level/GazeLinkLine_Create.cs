@@ -86,12 +86,14 @@ public class GazeLinkLine_Create : MonoBehaviour
                     Destroy(destroyobj);
                 }
             }
+            gazeLinkLineObj_Dic.Clear();
         }
 
         if (gazeTrace_Toggle != null)
         {
             gazeTrace_Toggle.isOn = true;
 
+            gazeTrace_Toggle.onValueChanged.RemoveAllListeners();
             gazeTrace_Toggle.onValueChanged.AddListener((bool a) =>
             {
                 gazeLinkLineFlag = gazeTrace_Toggle.isOn;
@@ -223,6 +225,7 @@ public class GazeLinkLine_Create : MonoBehaviour
                     Destroy(destroyobj);
                 }
             }
+            gazeLinkLineObj_Dic.Clear();
         }
     }
 

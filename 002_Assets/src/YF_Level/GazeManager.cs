@@ -54,6 +54,7 @@ public class GazeManager : MonoBehaviour
                 gazecontrol_process = 1;
                 break;
             case 1:
+                if (countdownpanel_obj.activeSelf) return; //カウントダウン中は止めない
                 PanelGazeData_Stop(true);
                 gazecontrol_process = 2;
                 break;
@@ -74,6 +75,7 @@ public class GazeManager : MonoBehaviour
                 gazecontrol_process = 1;
                 break;
             case 1:
+                if (countdownpanel_obj.activeSelf) return; //カウントダウン中は止めない
                 PanelGazeData_Stop(which);
                 gazecontrol_process = 2;
                 break;

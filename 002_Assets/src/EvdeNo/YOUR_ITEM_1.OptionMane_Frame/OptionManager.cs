@@ -192,7 +192,7 @@ public class OptionManager : MonoBehaviour
     private void Reset_of_Number()
     {
         cursor_size_slider.value = 2;
-        ci[0].Button_Click();
+        if (ci[0].btn_img.color != ON_COLOR) ci[0].Button_Click();
     }
 
     private void GazeTrace_Init()
@@ -300,6 +300,7 @@ public class OptionManager : MonoBehaviour
 
         GazeTrace_Time = gazeTraceTime_Slider.value;
         GazeTrace_Width = gazeTraceWidth_Slider.value;
+        GazeTrace_Color = colorList[gazeTraceColor_Dropdown.value];
     }
 
     public void GazeTraceEnbleSlider_Change() {
@@ -382,6 +383,7 @@ public class OptionManager : MonoBehaviour
 
         public void Cursor_Resize(int size)
         {
+            Destroy(OptionManager.copyTexture);
             OptionManager.copyTexture = new Texture2D(csr.width, csr.height);
             OptionManager.copyTexture.SetPixels(csr.GetPixels());
             OptionManager.copyTexture.Apply();
@@ -420,7 +422,8 @@ public class OptionManager : MonoBehaviour
                 string[] file_folder = s.Split('\\', '/');
                 if (!this.reject_file.Contains(file_folder[file_folder.Length - 1]))
                 {
-                    dic.Add(file_folder[file_folder.Length - 1], file_path + "/" + file_folder[file_folder.Length - 1]);
+                    //同じ名前のフォルダが既にあればパスで区別する
+                    dic.Add(dic.ContainsKey(file_folder[file_folder.Length - 1]) ? file_path + "/" + file_folder[file_folder.Length - 1] : file_folder[file_folder.Length - 1], file_path + "/" + file_folder[file_folder.Length - 1]);
                     LoadSubDirectry(file_path + "/" + file_folder[file_folder.Length - 1], dic);
                 }
             }
@@ -435,7 +438,8 @@ public class OptionManager : MonoBehaviour
 
                 if (!this.reject_file.Contains(file_folder[file_folder.Length - 1]))
                 {
-                    dic.Add(file_folder[file_folder.Length - 1], path + "/" + file_folder[file_folder.Length - 1]);
+                    //同じ名前のフォルダが既にあればパスで区別する
+                    dic.Add(dic.ContainsKey(file_folder[file_folder.Length - 1]) ? path + "/" + file_folder[file_folder.Length - 1] : file_folder[file_folder.Length - 1], path + "/" + file_folder[file_folder.Length - 1]);
                     LoadSubDirectry(path + "/" + file_folder[file_folder.Length - 1], dic);
                 }
             }

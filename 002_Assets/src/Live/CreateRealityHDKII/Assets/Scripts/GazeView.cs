@@ -69,7 +69,7 @@ public class GazeView : MonoBehaviour
     {
         if (which == true)
         {
-            countend = count - 50;
+            countend = System.Math.Max(count - 50, 0);
 
         }
         else
@@ -149,7 +149,7 @@ public class GazeView : MonoBehaviour
         sw.WriteLine("#Screen_X,Screen_Y,GazeDataCount");
         sw.WriteLine(resolution[0].ToString() + "," + resolution[1].ToString() + "," + datacount.ToString());
         sw.WriteLine("#GameTime,Gaze_X,Gaze_Y");
-        for (int i = 0; i < countend - 1; i++)
+        for (int i = 0; i < countend; i++)
         {
             sw.Write(GameTime[i].ToString("f3"));
             sw.Write(",");
@@ -218,7 +218,7 @@ public class GazeView : MonoBehaviour
         sw.WriteLine("#Screen_X,Screen_Y,GazeDataCount");
         sw.WriteLine(resolution[0].ToString() + "," + resolution[1].ToString() + "," + datacount.ToString());
         sw.WriteLine("#GameTime,Gaze_X,Gaze_Y");
-        for (int i = 0; i < countend - 1; i++)
+        for (int i = 0; i < countend; i++)
         {
             sw.Write(GameTime[i].ToString("f3"));
             sw.Write(",");
