@@ -115,6 +115,20 @@ public class LocalBoardTests : IDisposable
         Assert.Equal(new[] { "my cat", "ring", "ボタン" }, gsl.op_data.Select(o => o.text).OrderBy(t => t, StringComparer.Ordinal));
         Assert.Equal(("ring", "my cat"), (gsl.textureaudio_dic["ring"].name, gsl.jingleaudio_dic["my cat"].name));
         Assert.Matches("(note.txt|memo.doc)\"\nは、対応していない拡張子です。$", F<GameObject>(gsl, "fileloadfaild_dialogpanel").GetComponentInChildren<TextMeshProUGUI>(true).text);
+        foreach (var d in new[] { "SOUND_BOX", "JUKE_BOX" }) File.WriteAllText("YOUR_RESOURCES/" + d + "/README", ""); // 拡張子の無いファイルは飛ばす
+        Assert.Equal(4, Board(Directory.GetCurrentDirectory()).panel_objs.Count);
+    }
+
+    [Fact]
+    public void Cards_are_built_after_the_pictures_loaded_also_with_empty_sound_folders()
+    {
+        Board();
+        foreach (var d in new[] { "SOUND_BOX", "JUKE_BOX" }) Directory.Delete("YOUR_RESOURCES/" + d, true);
+        System.Threading.ThreadPool.GetMaxThreads(out int w, out int io);
+        System.Threading.ThreadPool.SetMaxThreads(Environment.ProcessorCount, io); // 遅いディスクの代わり: 画像を読むスレッドが 0.5 秒空かない
+        for (int i = 0; i < Environment.ProcessorCount; i++) System.Threading.Tasks.Task.Run(() => System.Threading.Thread.Sleep(500));
+        try { Assert.Contains("my cat", Board(Directory.GetCurrentDirectory()).op_data.Select(o => o.text)); }
+        finally { System.Threading.ThreadPool.SetMaxThreads(w, io); }
     }
 
     [Fact]

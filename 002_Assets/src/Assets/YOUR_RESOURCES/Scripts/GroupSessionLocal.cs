@@ -339,7 +339,8 @@ public class GroupSessionLocal : MonoBehaviour
             }
         }
         StartCoroutine(NotCorrectFormatFile_Dialog(filename_InCorrect));
-        yield return null;
+        //非同期の画像読み込みが全て終わるまで待つ
+        while (texture_dic.Count < texturename_dic.Count) yield return null;
     }
 
     private IEnumerator NotCorrectFormatFile_Dialog(List<string> name_list)
@@ -373,7 +374,7 @@ public class GroupSessionLocal : MonoBehaviour
                 string texname = file_Info.Name;
                 string[] fullname = file_Info.Name.Split('.');
                 texname = fullname[0];
-                if (serch_extention.Contains(fullname[1]))
+                if (fullname.Length > 1 && serch_extention.Contains(fullname[1]))
                 {
                     //リストに名前が存在するとき
                     if (textureaudio_dic.ContainsKey(texname))
@@ -480,7 +481,7 @@ public class GroupSessionLocal : MonoBehaviour
                 string texname = file_Info.Name;
                 string[] fullname = file_Info.Name.Split('.');
                 texname = fullname[0];
-                if (serch_extention.Contains(fullname[1]))
+                if (fullname.Length > 1 && serch_extention.Contains(fullname[1]))
                 {
                     yield return StartCoroutine(LoadAudioClip_JINGLE(directory_path, file_Info, fullname));
                 }
@@ -504,7 +505,7 @@ public class GroupSessionLocal : MonoBehaviour
         foreach (var fi in dir_Info)
         {
             string[] p = fi.Name.Split('.');
-            if (serch_extention.Contains(p[1]))
+            if (p.Length > 1 && serch_extention.Contains(p[1]))
             {
                 yield return StartCoroutine(Selected_BGM.Convert_mp3_to_wav(Path.Combine(fi.DirectoryName, p[0])));
                 if ((fi.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
