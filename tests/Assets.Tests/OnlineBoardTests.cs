@@ -140,6 +140,12 @@ public class OnlineBoardTests : IDisposable
         var beat = metro.color;
         StandIn.Seconds(0.5f);
         Assert.NotEqual(beat, metro.color);
+        gss.SetTimes(0); StandIn.Seconds(0.5f); gss.SetTimes(0); // 1 秒のうちに二つのテンポ
+        StandIn.Seconds(2f);
+        gss.SetTimes(0);
+        beat = metro.color;
+        StandIn.Seconds(0.5f);
+        Assert.Equal(beat, metro.color); // 次の拍まで前のメトロノームはどれも止まっている
     }
 
     [Fact]

@@ -418,7 +418,7 @@ public class GroupSessionScene : MonoBehaviour
         min_x = LampImage_Btn.gameObject.transform.position.x - ((btn_rt.sizeDelta.x - 0) / 2);
         max_y = LampImage_Btn.gameObject.transform.position.y + ((btn_rt.sizeDelta.y - 0) / 2);
         min_y = LampImage_Btn.gameObject.transform.position.y - ((btn_rt.sizeDelta.y - 0) / 2);
-        r_max_2 = Mathf.Pow(max_x, 2);
+        r_max_2 = Mathf.Pow(max_x - LampImage_Btn.gameObject.transform.position.x, 2);
         Debug.Log("r_max_2" + r_max_2);
 
         start_dwell_flag = true;
@@ -960,7 +960,12 @@ public class GroupSessionScene : MonoBehaviour
 
             write_time = (onpu / (Mathf.Pow(2, select_onpu))).ToString("F0");
 
-            StartCoroutine(MetronomeManager(server_timestanp, info));
+            if (metronome_manager != null)
+            {
+                StopCoroutine(metronome_manager);
+            }
+            metronome_manager = MetronomeManager(server_timestanp, info);
+            StartCoroutine(metronome_manager);
         }
     }
 
@@ -1146,7 +1151,7 @@ public class GroupSessionScene : MonoBehaviour
             StopCoroutine(metronome_corutine);
         }
 
-        yield return new WaitForSeconds(1 - Mathf.Abs((float)(PhotonNetwork.time - info.timestamp)) / 1000);
+        yield return new WaitForSeconds(1 - Mathf.Abs((float)(PhotonNetwork.time - info.timestamp)));
 
         //Coroutine代入をする
         metronome_corutine = MetronomeCorutine();

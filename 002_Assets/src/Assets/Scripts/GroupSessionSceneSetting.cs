@@ -22,9 +22,9 @@ public class GroupSessionSceneSetting : MonoBehaviour
     public void ObjectSetActive()
     {
         bool _flag = true;
+        option_se.PlayOneShot(option_se.clip);
         foreach (var val in sceneobject)
         {
-            option_se.PlayOneShot(option_se.clip);
             val.SetActive(!val.activeSelf);
             _flag = val.activeSelf;
         }
