@@ -268,7 +268,7 @@ public class OnlinePortPanelStates : MonoBehaviour
                     string FileName_all = fi.Name;
                     string[] s_name = fi.Name.Split('.');
 
-                    if (s_name.Length == 2 && serch_extention.Contains(s_name[1]) && !texturename_dic.ContainsKey(s_name[0]))
+                    if (s_name.Length == 2 && serch_extention.Contains(s_name[1].ToLower()) && !texturename_dic.ContainsKey(s_name[0]))
                     {
                         texturename_dic.Add(s_name[0], s_name[1]);
 
@@ -303,7 +303,7 @@ public class OnlinePortPanelStates : MonoBehaviour
                 string[] s_name = fi.Name.Split('.');
                 FileName_all = s_name[0];
 
-                if (s_name.Length >= 2 && serch_extention.Contains(s_name[1]))
+                if (s_name.Length >= 2 && serch_extention.Contains(s_name[1].ToLower()))
                 {
 
                     if (textureaudio_dic.ContainsKey(FileName_all))
@@ -1264,6 +1264,7 @@ public class OnlinePortPanelStates : MonoBehaviour
     {
         if (which)
         {
+            preset_dropdown.onValueChanged.RemoveAllListeners();
             preset_dropdown.value = 0;
             TitleManager.createnumber_online = createpanel_dropdown.value;
             SaveGame.Save<int>(PANEL_CREATE_ONLINE, TitleManager.createnumber_online);
@@ -1283,6 +1284,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         if (which)
         {
             Debug.Log("Here");
+            preset_dropdown.onValueChanged.RemoveAllListeners();
             preset_dropdown.value = 0;
             TitleManager.createnumber_online = value;
             SaveGame.Save<int>(PANEL_CREATE_ONLINE, TitleManager.createnumber_online);

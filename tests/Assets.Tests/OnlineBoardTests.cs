@@ -333,6 +333,23 @@ public class OnlineBoardTests : IDisposable
     }
 
     [Fact]
+    public void Preset_and_card_count_changes_build_the_board_once_each()
+    {
+        foreach (var n in new[] { 3, 5 }) foreach (var p in new[] { 11, 12 }) XMLManager.XML_MixCard_AddWrite(p, n, 9, new XMLManager.MixCardSetting { FourNumber = new[] { "9", "9", "9", "9" } });
+        var opps = Board();
+        foreach (var count in new[] { 1, 0 })
+        {
+            opps.preset_dropdown.value = 1;
+            StandIn.Seconds(0.5f);
+            Assert.Single(Object.FindObjectsOfType<Mix_LocalPortPanel_Manager>()); // 一度だけ作り直す
+            F<TMP_Dropdown>(opps, "createpanel_dropdown").value = count;
+            opps.CreatePanelDropDown_Change(true);
+            StandIn.Seconds(0.5f);
+            Assert.Single(Object.FindObjectsOfType<Mix_LocalPortPanel_Manager>());
+        }
+    }
+
+    [Fact]
     public void Input_mode_dwell_cool_time_and_the_settings_mode_are_set_and_saved()
     {
         var opps = Board();
@@ -457,8 +474,9 @@ public class OnlineBoardTests : IDisposable
     [Fact]
     public void A_cards_picture_is_shown_again_after_a_restart()
     {
-        File.WriteAllBytes(Directory.CreateDirectory("YOUR_RESOURCES/絵カード").FullName + "/apple.png", new Texture2D(8, 4).EncodeToPNG());
+        foreach (var f in new[] { "apple.png", "pear.PNG" }) File.WriteAllBytes(Directory.CreateDirectory("YOUR_RESOURCES/絵カード").FullName + "/" + f, new Texture2D(8, 4).EncodeToPNG());
         var opps = Board();
+        Assert.Contains("pear", Pictures(opps, 2).options.Select(o => o.text)); // 大文字の拡張子も
         Choose(Pictures(opps, 2), "apple");
         Card(opps, 2).ChangeRotate(); // 設定を変えるとプリセットに保存
         StandIn.Tick();
