@@ -800,6 +800,7 @@ public class Preset_Setting_Manager : MonoBehaviour
     string Check_Regular_Expressions(string word)
     {
         string result = word;
+        int at = 0;
         foreach (string value in System.Text.RegularExpressions.Regex.Split(word, @"[0-9]|_|-|＿|ー|\!|\?|\$|\%|\&|\#|\||\\"))
         {
             Debug.Log(value);
@@ -807,7 +808,10 @@ public class Preset_Setting_Manager : MonoBehaviour
             {
                 Debug.Log("c_word" + result);
                 Debug.Log("_w" + value);
-                result = result.Replace(value, "<rotate=90>" + value +"</rotate>");
+                string tagged = "<rotate=90>" + value + "</rotate>";
+                at = result.IndexOf(value, at, System.StringComparison.Ordinal);
+                result = result.Remove(at, value.Length).Insert(at, tagged);
+                at += tagged.Length;
             }
         }
 

@@ -408,8 +408,8 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
         else if (PVCM.rawimagename_list.Contains(drp.captionText.text))
         {
             //webカムでroomの人
-            string name = drp.captionText.text.Split('_')[0];
-            string cameranumber = drp.captionText.text.Split('_')[1];
+            string name = drp.captionText.text.Substring(0, drp.captionText.text.LastIndexOf('_'));
+            string cameranumber = drp.captionText.text.Substring(drp.captionText.text.LastIndexOf('_') + 1);
             parentimage_obj.GetComponent<Image>().enabled = false;
             user_rawimage.enabled = true;
             PVCM.LocalWebCamera(select_webcam_device_number, false, int.Parse(pin_number));
@@ -552,7 +552,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
 
     public void MouseOver_WorkingText(bool which)
     {
-        work_tmp.text = work_arry[work_dropdown.value];
+        work_tmp.text = work_dropdown.value == 4 ? "タイマー " + XMLManager.XML_ShotTime_Read(99) + " s" : work_arry[work_dropdown.value];
     }
 
     public void WorkTMP_Change(bool which)
@@ -832,6 +832,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
 
                 Debug.Log("WriteMessage" + WriteMessage);
                 rach_on_flag = false;
+                RachOn_So_Wait_cor = ClickOn_Image(maxtime);
                 StartCoroutine(RachOn_So_Wait_cor);
                 yield return new WaitForSeconds(maxtime);
             }
