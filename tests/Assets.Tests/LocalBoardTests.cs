@@ -332,6 +332,10 @@ public class LocalBoardTests : IDisposable
         Assert.Equal(("", "my cat", true), (box.Take(), jingle.clip.name, jingle.isPlaying));
         Card(gsl, 3).ClickPinButton();
         Assert.False(jingle.isPlaying);
+        Drop(gsl, 1, "work_dropdown").value = 2; // 点滅: 点灯中のリセットで止まる
+        Card(gsl, 1).ClickPinButton(); StandIn.Seconds(0.1f);
+        Card(gsl, 1).CardPlaying_Reset(); StandIn.Seconds(1.1f); box.Take(); StandIn.Seconds(1.1f);
+        Assert.Equal("", box.Take());
     }
 
     [Fact]
@@ -500,6 +504,8 @@ public class LocalBoardTests : IDisposable
         box.Take();
         mix.ClickPinButton(mix.parent_obj);
         Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
+        mix.CardPlaying_Reset(); StandIn.Seconds(1.1f); box.Take(); StandIn.Seconds(1.1f); // 点灯中のリセットで止まる
+        Assert.Equal("", box.Take());
     }
 
     [Fact]

@@ -298,6 +298,9 @@ public class OnlineBoardTests : IDisposable
         opps.SettingButton();
         mix.ClickPinButton(mix.parent_obj);
         Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
+        F<TMP_Dropdown>(mix, "work_dropdown").value = 2; // ロールオーバーも送る (ここではラッチを止める)
+        mix.ClickPinButton(mix.parent_obj);
+        Assert.Equal("7:2\n7:3\n", box.Take("7:3\n"));
         opps.MixingPanelCreating_Button();
         StandIn.Tick();
         Assert.Equal(new[] { 5, 6 }, XMLManager.XML_MixCard_Read(11, 3).Select(m => m.Pin_Number));

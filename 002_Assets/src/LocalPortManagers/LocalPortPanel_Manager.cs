@@ -719,7 +719,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
         timer_on_flag = false;
         workingstate_tmp.enabled = false;
 
-        GeneralButtonIS_Playing = false;
+        GeneralButtonIS_Playing = groupSessionLocal.panel_objs.Exists(o => o.GetComponent<LocalPortPanel_Manager>() is LocalPortPanel_Manager lppm && lppm.timer_on_flag);
     }
 
     IEnumerator RachOn_So_Wait_cor;
@@ -819,6 +819,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
                 SerialManager.Write(WriteMessage);
                 Debug.Log("WriteMessage" + WriteMessage);
                 rach_on_flag = false;
+                RachOn_So_Wait_cor = ClickOn_Image(maxtime);
                 this.StartCoroutine(RachOn_So_Wait_cor);
                 yield return new WaitForSeconds(maxtime);
 
@@ -886,6 +887,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
 
                 SerialManager.Write(WriteMessage);
                 Debug.Log("WriteMessage" + WriteMessage);
+                RachOn_So_Wait_cor = ClickOn_Image(maxtime);
                 this.StartCoroutine(RachOn_So_Wait_cor);
                 yield return new WaitForSeconds(maxtime);
             }
@@ -1235,7 +1237,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
 
     public void CardPlaying_Reset()
     {
-        if (rach_on_flag)
+        if (rach_on_flag && blinking_bool == false)
         {
 
             StartCoroutine(RachOn_So_Wait(1.0f, 1.0f));

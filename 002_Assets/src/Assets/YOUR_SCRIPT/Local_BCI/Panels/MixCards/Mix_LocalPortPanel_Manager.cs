@@ -407,7 +407,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                         }
                     } else {
                         if (name_list.Contains(image_title)) {                                 // ドロップダウンリストにある値を検索
-                            fourimage.sprite = OPPS.texture_dic[image_path];                      // バックパネルに表示
+                            fourimage.sprite = OPPS.texture_dic[name_list[true_value]];                      // バックパネルに表示
                             Vector3 temporary_scale = new Vector3(0.8f, 0.8f, 1f);         // パネルのデフォルトスケール値
                             if (OPPS.texture_dic[name_list[true_value]].texture.width < OPPS.texture_dic[name_list[true_value]].texture.height) {
                                 float h_rate = (float)OPPS.texture_dic[name_list[true_value]].texture.width / (float)OPPS.texture_dic[name_list[true_value]].texture.height;
@@ -736,8 +736,8 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                         }
                     }
                     StartCoroutine(RachOn_So_Wait(1f, 1f));
-                } else if (work_dropdown.value == 0) {
-                    //作業内容がラッチの時
+                } else if (work_dropdown.value == 0 || work_dropdown.value == 2) {
+                    //作業内容がラッチ・ロールオーバーの時
 
                     //同期同調テスト用の初期化データ送信
                     string message_a = "7";
@@ -747,7 +747,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                             string message_number = (num + 1).ToString();
                             string message = message_a + message_temp + message_number + message_ln;
                             Debug.Log("WriteMessage" + message);
-                            VMS.PunRPC_VibeWrite_Send(message, PhotonNetwork.player.NickName, "ラッチ", message_open, message_number, now_date);
+                            VMS.PunRPC_VibeWrite_Send(message, PhotonNetwork.player.NickName, work_dropdown.captionText.text, message_open, message_number, now_date);
                         }
                     }
                     StartCoroutine(RachOn_So_Wait(1f, 1f));     // パネルの動作状態をラッチ(トグル切り替え)
@@ -890,6 +890,7 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
                     Debug.Log("WriteMessage" + message);
                 }
                 rach_on_flag = false;
+                RachOn_So_Wait_cor = ClickOn_Image(maxtime);
                 StartCoroutine(RachOn_So_Wait_cor);
                 yield return new WaitForSeconds(maxtime);
             }
@@ -1028,6 +1029,8 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
             XMLManager.XML_MixCard_Remove((online_key_num + (OPPS.preset_dropdown.value + 1)), int.Parse(OPPS.PSI.CreatePanelNumber), mcs.Pin_Number);
 
         }
+        foreach (var slot in image_name_list) PVCM.LocalWebCamera(PVCM.webcamdevice_list.IndexOf(slot.Value), false, mcs.Pin_Number * 10 + slot.Key); // 窓のWebカメラを止める
+        PVCM.LocalWebCamera(select_webcam_device_number, false, mcs.Pin_Number);
 
         Panel_LinkLine_Manager.Reject_MixPanelScript(this);
 
@@ -1082,8 +1085,8 @@ public class Mix_LocalPortPanel_Manager : MonoBehaviour, IPointerEnterHandler, I
     }
 
     public void CardPlaying_Reset() {
-        if (rach_on_flag) {
-            StartCoroutine(RachOn_So_Wait(1f, 1f));   //一回閉じて初期化
+        if (rach_on_flag || blinking_bool) {
+            StartCoroutine(blinking_bool ? BlinkingOn_So_Wait(0.5f, 0.5f) : RachOn_So_Wait(1f, 1f));   //一回閉じて初期化
             if (localscene_flag) {
                 StartCoroutine(GSL.Ratch_WaitCorutine(gameObject));
             }
