@@ -519,7 +519,7 @@ public class LocalPortPanel_Manager : MonoBehaviour,IPointerEnterHandler,IPointe
     }
     public void MouseOver_WorkingText(bool which)
     {
-        work_tmp.text = (work_arry[work_dropdown.value]);
+        work_tmp.text = work_dropdown.value == 5 ? "タイマー " + XMLManager.XML_ShotTime_Read(99) + " s" : (work_arry[work_dropdown.value]);
     }
 
     public void ClickPinButton()

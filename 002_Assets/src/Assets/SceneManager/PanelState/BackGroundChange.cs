@@ -228,8 +228,8 @@ public class BackGroundChange : MonoBehaviour
 
             if (PVCM.rawimagename_list.Contains(drp.captionText.text))
             {
-				string playername = drp.captionText.text.Split('_')[0];
-				string pinnumber = drp.captionText.text.Split('_')[1];
+				string playername = drp.captionText.text.Substring(0, drp.captionText.text.LastIndexOf('_'));
+				string pinnumber = drp.captionText.text.Substring(drp.captionText.text.LastIndexOf('_') + 1);
 
                 background_image.enabled = false;
                 rawimage.enabled = true;
