@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// issue 3: 最初のシーン。Exe_Awake は本物の EyeMoTMouse.exe を <dataPath>/../EyeMoTMouse/ から起動する (Xvfb の上、視線計の代役つき)
+// 最初のシーン。Exe_Awake は本物の EyeMoTMouse.exe を <dataPath>/../EyeMoTMouse/ から起動する (Xvfb の上、視線計の代役つき)
 public class FirstSceneTests : IDisposable
 {
     readonly TextWriter console = Console.Out;
@@ -20,7 +20,7 @@ public class FirstSceneTests : IDisposable
     {
         Scene.Reset();
         var mouse = Directory.CreateDirectory(Path.Combine(Scene.Dir, "EyeMoTMouse")).FullName;
-        foreach (var f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Assets.Tests"), "001_part")))
+        foreach (var f in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "Assets.Tests"), "EyeMoTMouse")))
             File.Copy(f, Path.Combine(mouse, Path.GetFileName(f)));
         Scene.Data();
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Scene.Dir);

@@ -9,7 +9,7 @@ using Xunit;
 // EyeMoTMouse.exe を Mono で利用者と同じように起動し、標準入出力と X の画面 (xdotool) で操作する
 sealed class App : IDisposable
 {
-    static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "EyeMoTMouse.Tests"), "001_part"), "EyeMoTMouse.exe");
+    static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "EyeMoTMouse.Tests"), "EyeMoTMouse"), "EyeMoTMouse.exe");
     public readonly string Dir;
     public readonly Process P;
     readonly BlockingCollection<string> lines = new BlockingCollection<string>(), errs = new BlockingCollection<string>();
