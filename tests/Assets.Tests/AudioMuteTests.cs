@@ -4,7 +4,7 @@ using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
-// issue 3: 音量パネルと BGM/SE の消音ボタン
+// 音量パネルと BGM/SE の消音ボタン
 public class AudioMuteTests
 {
     public AudioMuteTests() => Scene.Reset();

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
 
-// issue 3: BGM フォルダの曲をシーンごとに選び、そのシーンで SetBGM が流す
+// BGM フォルダの曲をシーンごとに選び、そのシーンで SetBGM が流す
 public class BgmTests
 {
     public BgmTests()

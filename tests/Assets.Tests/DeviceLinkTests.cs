@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
-// issue 4: VibeMan へのシリアル出力と NTP 時刻 (どちらもこのマシンの中で)
+// VibeMan へのシリアル出力と NTP 時刻 (どちらもこのマシンの中で)
 public class DeviceLinkTests
 {
     [Fact]

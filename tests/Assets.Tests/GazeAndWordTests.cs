@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Color = System.Drawing.Color;
 
-// issue 4: 視線の画像 (Calc_Class), ローマ字→ひらがな, タイトルへ戻る
+// 視線の画像 (Calc_Class), ローマ字→ひらがな, タイトルへ戻る
 public class GazeAndWordTests
 {
     [Fact]

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// issue 7: 注視・クリックでのカード選択、視線計測とヒートマップ、視線の軌跡
+// 注視・クリックでのカード選択、視線計測とヒートマップ、視線の軌跡
 public class GazeTests
 {
     public GazeTests() => Scene.Reset();

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// issue 8: 視線の文字盤 (通常と AR) と AR の録音 (AudioRecoder)
+// 視線の文字盤 (通常と AR) と AR の録音 (AudioRecoder)
 public class KeyboardTests : IDisposable
 {
     const string Box = "YOUR_RESOURCES/SOUND_BOX/";

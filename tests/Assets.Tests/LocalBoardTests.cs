@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Scene;
 
-// issue 5: ローカル(オフライン)のカードボード。振動箱は socat の疑似端末
+// ローカル(オフライン)のカードボード。振動箱は socat の疑似端末
 public class LocalBoardTests : IDisposable
 {
     readonly VibeBox box = new VibeBox(); // 箱の向こう側に届いた行は box.Take() (読んだ分は消す)

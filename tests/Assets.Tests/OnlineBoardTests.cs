@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 using static Scene;
 using static LocalBoardTests;
 
-// issue 6: オンラインのバイブマン (グループセッション・オンラインカード) を Photon の代役の部屋で
+// オンラインのバイブマン (グループセッション・オンラインカード) を Photon の代役の部屋で
 public class OnlineBoardTests : IDisposable
 {
     readonly VibeBox box;

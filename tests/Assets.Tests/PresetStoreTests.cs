@@ -5,7 +5,7 @@ using Xunit;
 using static XMLManager;
 using static Scene;
 
-// issue 4: プリセットの保存 (XMLManager) とユーザー設定 (XML_Profile_Manager)
+// プリセットの保存 (XMLManager) とユーザー設定 (XML_Profile_Manager)
 public class PresetStoreTests
 {
     static PanelSettingInfo Read(string preset, string count, bool local) => (PanelSettingInfo)Last(NextXMLRead(preset, count, local));

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// issue 3 の設定: 利用許諾の確認と On/Off スライダー
+// 設定: 利用許諾の確認と On/Off スライダー
 public class SettingsTests
 {
     public SettingsTests() => Scene.Reset();

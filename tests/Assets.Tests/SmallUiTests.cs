@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// issue 3 の小さな UI スクリプト: 1 ジョブ 1 テスト、続けて分岐
+// 小さな UI スクリプト: 1 ジョブ 1 テスト、続けて分岐
 public class SmallUiTests
 {
     public SmallUiTests() => Scene.Reset();
