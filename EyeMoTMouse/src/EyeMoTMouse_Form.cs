@@ -195,7 +195,7 @@ namespace EyeMoTMouse_Net5_20210130
             //------------- IInteractionLib API の呼び出し -------------//
             intlib = Tobii.InteractionLib.InteractionLibFactory
                     .CreateInteractionLib(Tobii.InteractionLib.FieldOfUse.Interactive);
-            intlib.CoordinateTransformAddOrUpdateDisplayArea((float)GI.Resolution.X, (float)GI.Resolution.Y, 0.0f, 0.0f, 0.0f, 0.0f, "");
+            intlib.CoordinateTransformAddOrUpdateDisplayArea(GI.Resolution.X, GI.Resolution.Y, 0.0f, 0.0f, 0.0f, 0.0f, "");
             intlib.CoordinateTransformSetOriginOffset(0.0f, 0.0f);
 
             intlib.WaitForDeviceConnection();
@@ -493,7 +493,7 @@ namespace EyeMoTMouse_Net5_20210130
             }
 
             IntPtr devicePtr;
-            Interop.tobii_device_create(api, deviceUrls[0], Interop.tobii_field_of_use_t.TOBII_FIELD_OF_USE_INTERACTIVE, out devicePtr); ;
+            Interop.tobii_device_create(api, deviceUrls[0], Interop.tobii_field_of_use_t.TOBII_FIELD_OF_USE_INTERACTIVE, out devicePtr);
 
             string d_name;
             Interop.tobii_get_device_name(devicePtr, out d_name);
@@ -879,11 +879,11 @@ namespace EyeMoTMouse_Net5_20210130
 
                         if(GI.Move_Pow == 3)
                         {
-                            GI.Move_Average = GI.Move_Average = Set_SensitivityValue(press_num);
+                            GI.Move_Average = Set_SensitivityValue(press_num);
                         }
                         else
                         {
-                            GI.Move_Average = GI.Move_Average = Set_SensitivityValue(press_num);
+                            GI.Move_Average = Set_SensitivityValue(press_num);
                         }
 
                         break;
