@@ -248,7 +248,7 @@ namespace EyeMoTMouse_Net5_20210130
             this.Name = "EyeMoTMouse_Form";
             this.Text = "EyeMoTMouse_20210422";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.EyeMoTMouse_Form_FormClosed);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.EyeMoTMouse_Form_Load);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.EyeMoTMouse_Form_KeyDown);
             this.groupBox1.ResumeLayout(false);
             this.groupBox2.ResumeLayout(false);

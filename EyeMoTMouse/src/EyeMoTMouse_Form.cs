@@ -794,7 +794,7 @@ namespace EyeMoTMouse_Net5_20210130
         }
 
         // Form_1 Load時のFormの固定表示を解除
-        private void Form1_Load(object sender, EventArgs e)
+        private void EyeMoTMouse_Form_Load(object sender, EventArgs e)
         {
             // Formサイズ変更禁止
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
