@@ -628,8 +628,8 @@ public class GroupSessionScene : MonoBehaviour
         for (int num = pin_startindex; num < pin_count; num++)
         {
             GameObject obj = Instantiate(pin_prefab);
-            obj.GetComponentsInChildren<TextMeshProUGUI>()[0].text = labelset[num - 2];
-            obj.GetComponent<Image>().color = Colors[num - 2];
+            obj.GetComponentsInChildren<TextMeshProUGUI>()[0].text = labelset[num - pin_startindex];
+            obj.GetComponent<Image>().color = Colors[num - pin_startindex];
             obj.GetComponentsInChildren<TextMeshProUGUI>()[1].text = "";
             obj.GetComponentsInChildren<TextMeshProUGUI>()[2].text = "";
             obj.GetComponentInChildren<Text>().text = "No." + (num - 1).ToString();
@@ -1130,7 +1130,7 @@ public class GroupSessionScene : MonoBehaviour
 
     void SaveCorutine(float wait_time, string pin)
     {
-        int a = int.Parse(pin) - 2;
+        int a = int.Parse(pin) - pin_startindex;
         if (Delay_PinButton_Corutine[a] == null)
         {
             Delay_PinButton_Corutine[a] = Delay_PinButton(wait_time, pin);
