@@ -172,8 +172,8 @@ public class GroupSessionScene : MonoBehaviour
     {
         vibe_on = false;
 
-        int a = SaveGame.Load<int>(selectmode_, 2);
-        switch (a)
+        int saved_mode = SaveGame.Load<int>(selectmode_, 2);
+        switch (saved_mode)
         {
             case 0:
                 DwellModeButton();
@@ -263,9 +263,9 @@ public class GroupSessionScene : MonoBehaviour
 		{
 			if (PlayerNameManager.NameList.Count!=0)
 			{
-				foreach (string a in PlayerNameManager.NameList)
+				foreach (string letter in PlayerNameManager.NameList)
 				{
-					name += a;
+					name += letter;
 				}
 			}
 			else
@@ -1130,17 +1130,17 @@ public class GroupSessionScene : MonoBehaviour
 
     void SaveCorutine(float wait_time, string pin)
     {
-        int a = int.Parse(pin) - pin_startindex;
-        if (Delay_PinButton_Corutine[a] == null)
+        int pin_index = int.Parse(pin) - pin_startindex;
+        if (Delay_PinButton_Corutine[pin_index] == null)
         {
-            Delay_PinButton_Corutine[a] = Delay_PinButton(wait_time, pin);
+            Delay_PinButton_Corutine[pin_index] = Delay_PinButton(wait_time, pin);
         }
         else
         {
-            StopCoroutine(Delay_PinButton_Corutine[a]);
-            Delay_PinButton_Corutine[a] = Delay_PinButton(wait_time, pin);
+            StopCoroutine(Delay_PinButton_Corutine[pin_index]);
+            Delay_PinButton_Corutine[pin_index] = Delay_PinButton(wait_time, pin);
         }
-        StartCoroutine(Delay_PinButton_Corutine[a]);
+        StartCoroutine(Delay_PinButton_Corutine[pin_index]);
     }
 
     //毎拍のメトロノーム
@@ -1181,14 +1181,14 @@ public class GroupSessionScene : MonoBehaviour
             new Keyframe(limit,white_color.b),
         });
 
-        bool a = true;
+        bool next_beat = true;
 
         while (true)
         {
             //メトロノーム
-            if (a)
+            if (next_beat)
             {
-                a = false;
+                next_beat = false;
 
                 float time = 0;
 
@@ -1201,7 +1201,7 @@ public class GroupSessionScene : MonoBehaviour
                     if (time >= limit)
                     {
                         time = 0;
-                        a = true;
+                        next_beat = true;
                         break;
                     }
 
