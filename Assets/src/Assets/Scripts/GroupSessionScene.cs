@@ -1164,21 +1164,21 @@ public class GroupSessionScene : MonoBehaviour
         float limit = 60 / (tenpo);
 
         Color highlight_color = new Color(0.9137254902f, 0.74509803921568627450980392156863f, 0);
-        Color white_color = new Color(0, 0, 0);
+        Color black_color = new Color(0, 0, 0);
 
         AnimationCurve ani_0_r = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.r),
-            new Keyframe(limit,white_color.r),
+            new Keyframe(limit,black_color.r),
         });
 
         AnimationCurve ani_0_g = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.g),
-            new Keyframe(limit,white_color.g),
+            new Keyframe(limit,black_color.g),
         });
 
         AnimationCurve ani_0_b = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.b),
-            new Keyframe(limit,white_color.b),
+            new Keyframe(limit,black_color.b),
         });
 
         bool next_beat = true;
