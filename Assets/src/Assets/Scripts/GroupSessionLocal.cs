@@ -733,14 +733,14 @@ public class GroupSessionLocal : MonoBehaviour
 #endregion
 
         /*バイブ作動設定*/
-        string _cooltime = XMLManager.XML_ShotTime_Read(99);
+        string shot_time = XMLManager.XML_ShotTime_Read(99);
         vibework_list = new List<string>();
         vibework_list.Add("ワンショット");
         vibework_list.Add("ラッチ");
         vibework_list.Add("ラッチ(点滅)");
         vibework_list.Add("ロールオーバー");
         vibework_list.Add("ジュークボックス♪");
-        vibework_list.Add(" " + _cooltime + "sec (カスタム)");
+        vibework_list.Add(" " + shot_time + "sec (カスタム)");
         vibework_list.Add(" 1sec");
         vibework_list.Add(" 5sec");
         vibework_list.Add(" 10sec");
