@@ -1308,10 +1308,10 @@ public class GroupSessionLocal : MonoBehaviour
     //効果音DropDownの更新
     public void ImageListDropDownUpdate()
     {
-        StartCoroutine(corutine());
+        StartCoroutine(imagelist_dropdownupdate_cor());
     }
 
-    IEnumerator corutine()
+    IEnumerator imagelist_dropdownupdate_cor()
     {
         yield return StartCoroutine(SerchDirectory_AudioClip());
 
