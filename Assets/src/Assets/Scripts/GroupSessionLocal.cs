@@ -1483,8 +1483,7 @@ public class GroupSessionLocal : MonoBehaviour
             {
 
 
-                bool bol = obj.GetComponent<LocalPortPanel_Manager>().RatchButtonIS_Playing;
-                if (bol)
+                if (obj.GetComponent<LocalPortPanel_Manager>().RatchButtonIS_Playing)
                 {
                     which = true;
                     break;
@@ -1492,8 +1491,7 @@ public class GroupSessionLocal : MonoBehaviour
             }
             catch (System.NullReferenceException e)
             {
-                bool bol = obj.GetComponent<Mix_LocalPortPanel_Manager>().RatchButtonIS_Playing;
-                if (bol)
+                if (obj.GetComponent<Mix_LocalPortPanel_Manager>().RatchButtonIS_Playing)
                 {
                     which = true;
                     break;
