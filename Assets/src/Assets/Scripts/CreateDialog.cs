@@ -21,20 +21,20 @@ public class CreateDialog : MonoBehaviour
         GameObject g = Instantiate(obj);
 
 
-        var m = g.GetComponentsInChildren<TextMeshProUGUI>();
-        var go = g.GetComponentsInChildren<Button>();
-        m[0].text = title;
-        m[1].text = body;
+        var texts = g.GetComponentsInChildren<TextMeshProUGUI>();
+        var buttons = g.GetComponentsInChildren<Button>();
+        texts[0].text = title;
+        texts[1].text = body;
         if (no_button == null)
-            go[0].gameObject.SetActive(false);
+            buttons[0].gameObject.SetActive(false);
         else
-            go[0].GetComponentInChildren<TextMeshProUGUI>().text = no_button;
+            buttons[0].GetComponentInChildren<TextMeshProUGUI>().text = no_button;
         if (yes_button == null)
-            go[1].gameObject.SetActive(false);
+            buttons[1].gameObject.SetActive(false);
         else
-            go[1].GetComponentInChildren<TextMeshProUGUI>().text = yes_button;
+            buttons[1].GetComponentInChildren<TextMeshProUGUI>().text = yes_button;
 
-        go[0].onClick.AddListener(() => { Application.Quit(); Destroy(g); });
-        go[1].onClick.AddListener(() => { Application.Quit(); Destroy(g); });
+        buttons[0].onClick.AddListener(() => { Application.Quit(); Destroy(g); });
+        buttons[1].onClick.AddListener(() => { Application.Quit(); Destroy(g); });
     }
 }
