@@ -733,14 +733,14 @@ public class GroupSessionLocal : MonoBehaviour
 #endregion
 
         /*バイブ作動設定*/
-        string _cooltime = XMLManager.XML_ShotTime_Read(99);
+        string shot_time = XMLManager.XML_ShotTime_Read(99);
         vibework_list = new List<string>();
         vibework_list.Add("ワンショット");
         vibework_list.Add("ラッチ");
         vibework_list.Add("ラッチ(点滅)");
         vibework_list.Add("ロールオーバー");
         vibework_list.Add("ジュークボックス♪");
-        vibework_list.Add(" " + _cooltime + "sec (カスタム)");
+        vibework_list.Add(" " + shot_time + "sec (カスタム)");
         vibework_list.Add(" 1sec");
         vibework_list.Add(" 5sec");
         vibework_list.Add(" 10sec");
@@ -1308,10 +1308,10 @@ public class GroupSessionLocal : MonoBehaviour
     //効果音DropDownの更新
     public void ImageListDropDownUpdate()
     {
-        StartCoroutine(corutine());
+        StartCoroutine(imagelist_dropdownupdate_cor());
     }
 
-    IEnumerator corutine()
+    IEnumerator imagelist_dropdownupdate_cor()
     {
         yield return StartCoroutine(SerchDirectory_AudioClip());
 
@@ -1483,8 +1483,7 @@ public class GroupSessionLocal : MonoBehaviour
             {
 
 
-                bool bol = obj.GetComponent<LocalPortPanel_Manager>().RatchButtonIS_Playing;
-                if (bol)
+                if (obj.GetComponent<LocalPortPanel_Manager>().RatchButtonIS_Playing)
                 {
                     which = true;
                     break;
@@ -1492,8 +1491,7 @@ public class GroupSessionLocal : MonoBehaviour
             }
             catch (System.NullReferenceException e)
             {
-                bool bol = obj.GetComponent<Mix_LocalPortPanel_Manager>().RatchButtonIS_Playing;
-                if (bol)
+                if (obj.GetComponent<Mix_LocalPortPanel_Manager>().RatchButtonIS_Playing)
                 {
                     which = true;
                     break;

@@ -172,8 +172,8 @@ public class GroupSessionScene : MonoBehaviour
     {
         vibe_on = false;
 
-        int a = SaveGame.Load<int>(selectmode_, 2);
-        switch (a)
+        int saved_mode = SaveGame.Load<int>(selectmode_, 2);
+        switch (saved_mode)
         {
             case 0:
                 DwellModeButton();
@@ -263,9 +263,9 @@ public class GroupSessionScene : MonoBehaviour
 		{
 			if (PlayerNameManager.NameList.Count!=0)
 			{
-				foreach (string a in PlayerNameManager.NameList)
+				foreach (string letter in PlayerNameManager.NameList)
 				{
-					name += a;
+					name += letter;
 				}
 			}
 			else
@@ -628,8 +628,8 @@ public class GroupSessionScene : MonoBehaviour
         for (int num = pin_startindex; num < pin_count; num++)
         {
             GameObject obj = Instantiate(pin_prefab);
-            obj.GetComponentsInChildren<TextMeshProUGUI>()[0].text = labelset[num - 2];
-            obj.GetComponent<Image>().color = Colors[num - 2];
+            obj.GetComponentsInChildren<TextMeshProUGUI>()[0].text = labelset[num - pin_startindex];
+            obj.GetComponent<Image>().color = Colors[num - pin_startindex];
             obj.GetComponentsInChildren<TextMeshProUGUI>()[1].text = "";
             obj.GetComponentsInChildren<TextMeshProUGUI>()[2].text = "";
             obj.GetComponentInChildren<Text>().text = "No." + (num - 1).ToString();
@@ -1130,17 +1130,17 @@ public class GroupSessionScene : MonoBehaviour
 
     void SaveCorutine(float wait_time, string pin)
     {
-        int a = int.Parse(pin) - 2;
-        if (Delay_PinButton_Corutine[a] == null)
+        int pin_index = int.Parse(pin) - pin_startindex;
+        if (Delay_PinButton_Corutine[pin_index] == null)
         {
-            Delay_PinButton_Corutine[a] = Delay_PinButton(wait_time, pin);
+            Delay_PinButton_Corutine[pin_index] = Delay_PinButton(wait_time, pin);
         }
         else
         {
-            StopCoroutine(Delay_PinButton_Corutine[a]);
-            Delay_PinButton_Corutine[a] = Delay_PinButton(wait_time, pin);
+            StopCoroutine(Delay_PinButton_Corutine[pin_index]);
+            Delay_PinButton_Corutine[pin_index] = Delay_PinButton(wait_time, pin);
         }
-        StartCoroutine(Delay_PinButton_Corutine[a]);
+        StartCoroutine(Delay_PinButton_Corutine[pin_index]);
     }
 
     //毎拍のメトロノーム
@@ -1164,31 +1164,31 @@ public class GroupSessionScene : MonoBehaviour
         float limit = 60 / (tenpo);
 
         Color highlight_color = new Color(0.9137254902f, 0.74509803921568627450980392156863f, 0);
-        Color white_color = new Color(0, 0, 0);
+        Color black_color = new Color(0, 0, 0);
 
         AnimationCurve ani_0_r = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.r),
-            new Keyframe(limit,white_color.r),
+            new Keyframe(limit,black_color.r),
         });
 
         AnimationCurve ani_0_g = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.g),
-            new Keyframe(limit,white_color.g),
+            new Keyframe(limit,black_color.g),
         });
 
         AnimationCurve ani_0_b = new AnimationCurve(new Keyframe[]{
             new Keyframe(0,highlight_color.b),
-            new Keyframe(limit,white_color.b),
+            new Keyframe(limit,black_color.b),
         });
 
-        bool a = true;
+        bool next_beat = true;
 
         while (true)
         {
             //メトロノーム
-            if (a)
+            if (next_beat)
             {
-                a = false;
+                next_beat = false;
 
                 float time = 0;
 
@@ -1201,7 +1201,7 @@ public class GroupSessionScene : MonoBehaviour
                     if (time >= limit)
                     {
                         time = 0;
-                        a = true;
+                        next_beat = true;
                         break;
                     }
 
