@@ -329,7 +329,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
         for (var i = 0; i < PVCM.webcam_length; i++)
         {
             image_dropdown.options
-                .Add(new TMP_Dropdown.OptionData(PVCM.webcamdevice_list[i], this.webcam_sprite)); ;
+                .Add(new TMP_Dropdown.OptionData(PVCM.webcamdevice_list[i], this.webcam_sprite));
         }
         image_dropdown.AddOptions(OPPS.op_data);
         int index_dropdown = PVCM.webcam_length;
