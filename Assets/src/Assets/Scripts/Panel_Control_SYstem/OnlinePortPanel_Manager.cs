@@ -416,18 +416,18 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             select_webcam_device_number = 404;
             //ネームから名前だけ受け取り、検索
             PhotonPlayer[] playerlists = PhotonNetwork.playerList;
-            var s = 0;
+            var player_id = 0;
             foreach (PhotonPlayer p in playerlists)
             {
                 if (p.NickName == name)
                 {
-                    s = p.ID;
+                    player_id = p.ID;
                     break;
                 }
             }
             //ピンナンバー＋カメラデバイスのディクショナリーを登録、ID登録
             int key = int.Parse(pin_number) * 10 + int.Parse(cameranumber);
-            int value = s * 10 + int.Parse(cameranumber);
+            int value = player_id * 10 + int.Parse(cameranumber);
             PVCM.PlayerID_Set(value, key);
             save_webcamchoice = key;
             tex_name = drp.captionText.text;
