@@ -389,15 +389,15 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             firstScale_parentimage_obj = new Vector3(0.8f, 0.8f, 1f);
             if (w < h)
             {
-                var scaleY = (float)w / h;
+                var ratio = (float)w / h;
                 user_rawimage.gameObject.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x * scaleY, firstScale_parentimage_obj.y, 1);
+                    new Vector3(firstScale_parentimage_obj.x * ratio, firstScale_parentimage_obj.y, 1);
             }
             else
             {
-                var scaleY = (float)h / w;
+                var ratio = (float)h / w;
                 user_rawimage.gameObject.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * scaleY, 1);
+                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * ratio, 1);
             }
 
             user_rawimage.texture = tex;
@@ -457,17 +457,17 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             if (OPPS.texture_dic[name_list[value_dropdown]].texture.width <
                 OPPS.texture_dic[name_list[value_dropdown]].texture.height)
             {
-                var scaleY = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.width /
+                var ratio = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.width /
                              OPPS.texture_dic[name_list[value_dropdown]].texture.height;
                 parentimage_obj.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x * scaleY, firstScale_parentimage_obj.y, 1);
+                    new Vector3(firstScale_parentimage_obj.x * ratio, firstScale_parentimage_obj.y, 1);
             }
             else
             {
-                var scaleY = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.height /
+                var ratio = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.height /
                              OPPS.texture_dic[name_list[value_dropdown]].texture.width;
                 parentimage_obj.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * scaleY, 1);
+                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * ratio, 1);
             }
             OPPS.PSI.ImageName[int.Parse(pin_number) - 1] = name_list[value_dropdown];
             //--------------
