@@ -554,7 +554,6 @@ public class OnlinePortPanelStates : MonoBehaviour
             vibework_list.Add(" 30sec");
             vibework_list.Add(" 1min");
         }
-        ;
 
         panelscale_list = new List<string>();
         {
