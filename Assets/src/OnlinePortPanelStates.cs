@@ -1350,7 +1350,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         {
 
             mcs = new MixCardSetting();
-            XMLManager.XML_MixCard_AddWrite(10 + (preset_dropdown.value + 1), int.Parse(PSI.CreatePanelNumber), ++pins, mcs);
+            XMLManager.XML_MixCard_AddWrite(online_key_num + (preset_dropdown.value + 1), int.Parse(PSI.CreatePanelNumber), ++pins, mcs);
             mixing_panel_obj.GetComponent<Mix_LocalPortPanel_Manager>().mcs = mcs;
         }
 
@@ -1361,7 +1361,7 @@ public class OnlinePortPanelStates : MonoBehaviour
 
     void MixCard_ReadXML()
     {
-        MixCardSetting[] mcs_array = XMLManager.XML_MixCard_Read(10 + (preset_dropdown.value + 1), int.Parse(PSI.CreatePanelNumber));
+        MixCardSetting[] mcs_array = XMLManager.XML_MixCard_Read(online_key_num + (preset_dropdown.value + 1), int.Parse(PSI.CreatePanelNumber));
         foreach (var mcs in mcs_array)
         {
             MixingPanelCreating(mcs);
