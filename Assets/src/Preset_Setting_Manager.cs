@@ -558,9 +558,8 @@ public class Preset_Setting_Manager : MonoBehaviour
 
     void Repeat_Button_Focus(Button btn)
     {
-        Button span = btn;
-        span.onClick.Invoke();
-        span.gameObject.GetComponent<Image>().color = new Color(1, 0.42745098f, 0.5921569f);
+        btn.onClick.Invoke();
+        btn.gameObject.GetComponent<Image>().color = new Color(1, 0.42745098f, 0.5921569f);
     }
 
 
