@@ -329,7 +329,7 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
         for (var i = 0; i < PVCM.webcam_length; i++)
         {
             image_dropdown.options
-                .Add(new TMP_Dropdown.OptionData(PVCM.webcamdevice_list[i], this.webcam_sprite)); ;
+                .Add(new TMP_Dropdown.OptionData(PVCM.webcamdevice_list[i], this.webcam_sprite));
         }
         image_dropdown.AddOptions(OPPS.op_data);
         int index_dropdown = PVCM.webcam_length;
@@ -389,15 +389,15 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             firstScale_parentimage_obj = new Vector3(0.8f, 0.8f, 1f);
             if (w < h)
             {
-                var scaleY = (float)w / h;
+                var ratio = (float)w / h;
                 user_rawimage.gameObject.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x * scaleY, firstScale_parentimage_obj.y, 1);
+                    new Vector3(firstScale_parentimage_obj.x * ratio, firstScale_parentimage_obj.y, 1);
             }
             else
             {
-                var scaleY = (float)h / w;
+                var ratio = (float)h / w;
                 user_rawimage.gameObject.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * scaleY, 1);
+                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * ratio, 1);
             }
 
             user_rawimage.texture = tex;
@@ -416,18 +416,18 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             select_webcam_device_number = 404;
             //ネームから名前だけ受け取り、検索
             PhotonPlayer[] playerlists = PhotonNetwork.playerList;
-            var s = 0;
+            var player_id = 0;
             foreach (PhotonPlayer p in playerlists)
             {
                 if (p.NickName == name)
                 {
-                    s = p.ID;
+                    player_id = p.ID;
                     break;
                 }
             }
             //ピンナンバー＋カメラデバイスのディクショナリーを登録、ID登録
             int key = int.Parse(pin_number) * 10 + int.Parse(cameranumber);
-            int value = s * 10 + int.Parse(cameranumber);
+            int value = player_id * 10 + int.Parse(cameranumber);
             PVCM.PlayerID_Set(value, key);
             save_webcamchoice = key;
             tex_name = drp.captionText.text;
@@ -457,17 +457,17 @@ public class OnlinePortPanel_Manager : MonoBehaviour, IPointerEnterHandler, IPoi
             if (OPPS.texture_dic[name_list[value_dropdown]].texture.width <
                 OPPS.texture_dic[name_list[value_dropdown]].texture.height)
             {
-                var scaleY = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.width /
+                var ratio = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.width /
                              OPPS.texture_dic[name_list[value_dropdown]].texture.height;
                 parentimage_obj.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x * scaleY, firstScale_parentimage_obj.y, 1);
+                    new Vector3(firstScale_parentimage_obj.x * ratio, firstScale_parentimage_obj.y, 1);
             }
             else
             {
-                var scaleY = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.height /
+                var ratio = (float)OPPS.texture_dic[name_list[value_dropdown]].texture.height /
                              OPPS.texture_dic[name_list[value_dropdown]].texture.width;
                 parentimage_obj.transform.localScale =
-                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * scaleY, 1);
+                    new Vector3(firstScale_parentimage_obj.x, firstScale_parentimage_obj.y * ratio, 1);
             }
             OPPS.PSI.ImageName[int.Parse(pin_number) - 1] = name_list[value_dropdown];
             //--------------
