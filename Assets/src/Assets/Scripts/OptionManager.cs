@@ -148,7 +148,7 @@ public class OptionManager : MonoBehaviour
                 }
                 Debug.Log("_k:" + _k);
                 SE.Play();
-            }); ;
+            });
         }
 
         int _count = 0;
