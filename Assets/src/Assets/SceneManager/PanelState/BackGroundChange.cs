@@ -278,35 +278,35 @@ public class BackGroundChange : MonoBehaviour
 
                 RectTransform r = rawimage.gameObject.GetComponent<RectTransform>();
 
-                Vector3 rrr = new Vector3(1, 1, 1);
+                Vector3 rawimage_scale = new Vector3(1, 1, 1);
 
                 Vector2 r2_sizedelta = r.sizeDelta;
 
-                float test_x = wct.width / r2_sizedelta.x;
-                float test_y = wct.height / r2_sizedelta.y;
+                float ratio_x = wct.width / r2_sizedelta.x;
+                float ratio_y = wct.height / r2_sizedelta.y;
 
-                r.localScale = new Vector3(rrr.x * test_x, rrr.y * test_y, 1);
+                r.localScale = new Vector3(rawimage_scale.x * ratio_x, rawimage_scale.y * ratio_y, 1);
 
-                rrr = r.localScale;
+                rawimage_scale = r.localScale;
 
 
-				float test3 = r2_sizedelta.x / wct.width;
+				float scale_x = r2_sizedelta.x / wct.width;
 
-				float test4 = r2_sizedelta.y / wct.height;
+				float scale_y = r2_sizedelta.y / wct.height;
 
-                float test5;
+                float min_scale;
 
-				if (test3 < test4)
+				if (scale_x < scale_y)
 				{
-					test5 = test3;
+					min_scale = scale_x;
 				}
 				else
 				{
-					test5 = test4;
+					min_scale = scale_y;
 				}
 
 
-                r.localScale = new Vector3(rrr.x * test5, rrr.y * test5, 1);
+                r.localScale = new Vector3(rawimage_scale.x * min_scale, rawimage_scale.y * min_scale, 1);
 
 
                 rawimage.texture = wct;
@@ -376,30 +376,30 @@ public class BackGroundChange : MonoBehaviour
 
 				Vector2 r2_sizedelta = parentimage_obj.GetComponent<RectTransform>().sizeDelta;
 
-				double test_x = OPPS.texture_dic[name_list[true_value]].texture.width / r2_sizedelta.x;
-				double test_y = OPPS.texture_dic[name_list[true_value]].texture.height / r2_sizedelta.y;
+				double ratio_x = OPPS.texture_dic[name_list[true_value]].texture.width / r2_sizedelta.x;
+				double ratio_y = OPPS.texture_dic[name_list[true_value]].texture.height / r2_sizedelta.y;
 
-				parentimage_obj.transform.localScale = new Vector3((float)(firstscale_parentimage_obj.x * test_x), (float)(firstscale_parentimage_obj.y * test_y), 1);
+				parentimage_obj.transform.localScale = new Vector3((float)(firstscale_parentimage_obj.x * ratio_x), (float)(firstscale_parentimage_obj.y * ratio_y), 1);
 
 				firstscale_parentimage_obj = parentimage_obj.transform.localScale;
 
-			    float test3 =  r2_sizedelta.x / OPPS.texture_dic[name_list[true_value]].texture.width;
+			    float scale_x =  r2_sizedelta.x / OPPS.texture_dic[name_list[true_value]].texture.width;
 
-				float test4 =  r2_sizedelta.y / OPPS.texture_dic[name_list[true_value]].texture.height;
+				float scale_y =  r2_sizedelta.y / OPPS.texture_dic[name_list[true_value]].texture.height;
 
-				float test5;
+				float min_scale;
 
-			    if (test3 < test4)
+			    if (scale_x < scale_y)
 			    {
-					test5 = test3;
+					min_scale = scale_x;
 			    }
                 else
                 {
-					test5 = test4;
+					min_scale = scale_y;
                 }
 
 
-				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * test5, firstscale_parentimage_obj.y * test5, 1);
+				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * min_scale, firstscale_parentimage_obj.y * min_scale, 1);
 
                 if (save) XMLManager.XML_BackGround_Write(online_key_num + int.Parse(SaveGame.Load<string>(PRESET_NUMBER_ONLINE,"1")), new[] { 3, 5 }[SaveGame.Load<int>(PANEL_CREATE_ONLINE, 0)], name_list[true_value]);
 
@@ -516,33 +516,33 @@ public class BackGroundChange : MonoBehaviour
 					int height = wct.height;
 					RectTransform r = rawimage.gameObject.GetComponent<RectTransform>();
 
-					Vector3 rrr = new Vector3(1, 1, 1);
+					Vector3 rawimage_scale = new Vector3(1, 1, 1);
 
 					Vector2 r2_sizedelta = r.sizeDelta;
 
-					double test_x = wct.width / r2_sizedelta.x;
-					double test_y = wct.height / r2_sizedelta.y;
+					double ratio_x = wct.width / r2_sizedelta.x;
+					double ratio_y = wct.height / r2_sizedelta.y;
 
-					r.localScale = new Vector3(rrr.x * (float)test_x, rrr.y * (float)test_y, 1);
+					r.localScale = new Vector3(rawimage_scale.x * (float)ratio_x, rawimage_scale.y * (float)ratio_y, 1);
 
-					rrr = r.localScale;
+					rawimage_scale = r.localScale;
 
-					float test3 = r2_sizedelta.x / wct.width;
+					float scale_x = r2_sizedelta.x / wct.width;
 
-					float test4 = r2_sizedelta.y / wct.height;
+					float scale_y = r2_sizedelta.y / wct.height;
 
-					float test5;
+					float min_scale;
 
-					if (test3 < test4)
+					if (scale_x < scale_y)
 					{
-						test5 = test3;
+						min_scale = scale_x;
 					}
 					else
 					{
-						test5 = test4;
+						min_scale = scale_y;
 					}
 
-					r.localScale = new Vector3(rrr.x * test5, rrr.y * test5, 1);
+					r.localScale = new Vector3(rawimage_scale.x * min_scale, rawimage_scale.y * min_scale, 1);
 
 					rawimage.texture = wct;
 					rawimage.texture.filterMode = FilterMode.Bilinear;
@@ -600,30 +600,30 @@ public class BackGroundChange : MonoBehaviour
 
 				Vector2 r2_sizedelta = parentimage_obj.GetComponent<RectTransform>().sizeDelta;
 
-				float test_x = drp.options[true_value].image.texture.width / r2_sizedelta.x;
-				float test_y = drp.options[true_value].image.texture.height / r2_sizedelta.y;
+				float ratio_x = drp.options[true_value].image.texture.width / r2_sizedelta.x;
+				float ratio_y = drp.options[true_value].image.texture.height / r2_sizedelta.y;
 
-				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * test_x, firstscale_parentimage_obj.y * test_y, 1);
+				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * ratio_x, firstscale_parentimage_obj.y * ratio_y, 1);
 
 				firstscale_parentimage_obj = parentimage_obj.transform.localScale;
 
-				float test3 = r2_sizedelta.x / drp.options[true_value].image.texture.width;
+				float scale_x = r2_sizedelta.x / drp.options[true_value].image.texture.width;
 
-				float test4 = r2_sizedelta.y / drp.options[true_value].image.texture.height;
+				float scale_y = r2_sizedelta.y / drp.options[true_value].image.texture.height;
 
-				float test5;
+				float min_scale;
 
-				if (test3 < test4)
+				if (scale_x < scale_y)
 				{
-					test5 = test3;
+					min_scale = scale_x;
 				}
 				else
 				{
-					test5 = test4;
+					min_scale = scale_y;
 				}
 
 
-				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * test5, firstscale_parentimage_obj.y * test5, 1);
+				parentimage_obj.transform.localScale = new Vector3(firstscale_parentimage_obj.x * min_scale, firstscale_parentimage_obj.y * min_scale, 1);
 
 
                 if (save) XMLManager.XML_BackGround_Write(int.Parse(SaveGame.Load<string>(PRESET_NUMBER, "1")), SaveGame.Load<int>(PANEL_CREATE, 3), name_list[true_value]);
