@@ -360,11 +360,11 @@ public class BackGroundChange : MonoBehaviour
 				background_image.enabled = true;
                 background_image.sprite = OPPS.texture_dic[name_list[true_value]];
                 background_image.color = Color.white;
-                string test = "OPPS.texture_list[true_value]";
-                test += OPPS.texture_dic[name_list[true_value]].texture.width;
-                test += ":";
-                test += OPPS.texture_dic[name_list[true_value]].texture.height;
-                Debug.Log(test);
+                string log_text = "OPPS.texture_list[true_value]";
+                log_text += OPPS.texture_dic[name_list[true_value]].texture.width;
+                log_text += ":";
+                log_text += OPPS.texture_dic[name_list[true_value]].texture.height;
+                Debug.Log(log_text);
 
 
 
