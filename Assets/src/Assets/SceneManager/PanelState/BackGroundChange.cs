@@ -491,13 +491,13 @@ public class BackGroundChange : MonoBehaviour
 
 			if (drp.captionText.text.Contains(":"))
 			{
-				string playername = drp.captionText.text.Split(':')[1];
-				if (PVCM.webcamdevice_list.Contains(playername))
+				string device_name = drp.captionText.text.Split(':')[1];
+				if (PVCM.webcamdevice_list.Contains(device_name))
 				{
                     whichimageused_flag = false;
 					if (drp.captionText.text.Contains("あり"))
 					{
-						AudioRecoder.WCAP.WebCamera_Audio_SerchAndPlay(playername);
+						AudioRecoder.WCAP.WebCamera_Audio_SerchAndPlay(device_name);
 					}
 					else 
 					{
@@ -509,7 +509,7 @@ public class BackGroundChange : MonoBehaviour
                     PVCM.LocalWebCamera(select_webcam_device_number, false,int.Parse(pin_number));
 					select_webcam_device_number = 404;
 
-					select_webcam_device_number = PVCM.webcamdevice_list.IndexOf(playername);
+					select_webcam_device_number = PVCM.webcamdevice_list.IndexOf(device_name);
 					WebCamTexture wct = PVCM.LocalWebCamera(select_webcam_device_number, true,int.Parse(pin_number));
 
 					int width = wct.width;
