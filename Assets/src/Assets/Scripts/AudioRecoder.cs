@@ -774,8 +774,8 @@ public class AudioRecoder : MonoBehaviour
                 Debug.Log("devices:: " + MikeListString[i]);
                 if (MikeListString[i].Contains("マイク") && MikeListString[i].Contains("("))
                 {
-                    string analytics_dougnen = MikeListString[i].Split('(')[1].Split(')')[0];
-                    if (device_name.Contains(analytics_dougnen))
+                    string mike_device_name = MikeListString[i].Split('(')[1].Split(')')[0];
+                    if (device_name.Contains(mike_device_name))
                     {
                         audioSource.clip = Microphone.Start(MikeListString[i], true, 1, Frequency);
                         audioSource.Play();
