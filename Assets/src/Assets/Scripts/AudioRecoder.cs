@@ -320,11 +320,9 @@ public class AudioRecoder : MonoBehaviour
 
         var bytesData = new byte[dataSource.Length * 2];
 
-        const int rescaleFactor = 32767;
-
         for (var i = 0; i < dataSource.Length; i++)
         {
-            intData[i] = (short)(dataSource[i] * rescaleFactor);
+            intData[i] = (short)(dataSource[i] * RescaleFactor);
             var byteArr = new byte[2];
             byteArr = BitConverter.GetBytes(intData[i]);
             byteArr.CopyTo(bytesData, i * 2);
