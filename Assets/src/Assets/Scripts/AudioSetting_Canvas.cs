@@ -294,10 +294,10 @@ public class AudioSetting_Canvas : MonoBehaviour
                 AudioProfile ap = SaveGame.Load<AudioProfile>(audioprofile + mixName_static[0]);
                 ap.flag_change(true);
 
-                float settemp = temp_bgm / 100;
-                float settemp_2 = Mathf.Sqrt(settemp) * 80 - 80;
-                Debug.Log("set_value" + settemp);
-                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                float bgm_rate = temp_bgm / 100;
+                float bgm_db = Mathf.Sqrt(bgm_rate) * 80 - 80;
+                Debug.Log("set_value" + bgm_rate);
+                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
 
 
                 if (setbool2)
@@ -307,7 +307,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool2);
-                    setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                    setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
                     Debug.Log("re_set_Float:" + setbool2);
                 }
 
@@ -321,10 +321,10 @@ public class AudioSetting_Canvas : MonoBehaviour
 
                 ap2.flag_change(false);
 
-                float settemp_3 = temp_se / 100;
-                float settemp_4 = Mathf.Sqrt(settemp_3) * 80 - 80;
-                Debug.Log("set_value" + settemp_3);
-                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                float se_rate = temp_se / 100;
+                float se_db = Mathf.Sqrt(se_rate) * 80 - 80;
+                Debug.Log("set_value" + se_rate);
+                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
 
                 if (setbool3)
                 {
@@ -333,7 +333,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool3);
-                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
                     Debug.Log("re_set_Float:" + setbool3);
                 }
 
@@ -359,10 +359,10 @@ public class AudioSetting_Canvas : MonoBehaviour
                 temp_bgm = ap.mixer_volume;
                 ap.flag_change(false);
 
-                float settemp = temp_bgm / 100;
-                float settemp_2 = Mathf.Sqrt(settemp) * 80 - 80;
-                Debug.Log("set_value" + settemp);
-                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                float bgm_rate = temp_bgm / 100;
+                float bgm_db = Mathf.Sqrt(bgm_rate) * 80 - 80;
+                Debug.Log("set_value" + bgm_rate);
+                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
 
 
                 if (setbool2)
@@ -372,7 +372,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool2);
-                    setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                    setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
                     Debug.Log("re_set_Float:" + setbool2);
                 }
 
@@ -384,10 +384,10 @@ public class AudioSetting_Canvas : MonoBehaviour
 
                 ap2.flag_change(true);
 
-                float settemp_3 = temp_se / 100;
-                float settemp_4 = Mathf.Sqrt(settemp_3) * 80 - 80;
-                Debug.Log("set_value" + settemp_3);
-                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                float se_rate = temp_se / 100;
+                float se_db = Mathf.Sqrt(se_rate) * 80 - 80;
+                Debug.Log("set_value" + se_rate);
+                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
 
                 if (setbool3)
                 {
@@ -396,7 +396,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool3);
-                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
                     Debug.Log("re_set_Float:" + setbool3);
                 }
 
@@ -421,10 +421,10 @@ public class AudioSetting_Canvas : MonoBehaviour
                 temp_bgm = 0;
                 ap.flag_change(true);
 
-                float settemp = temp_bgm / 100;
-                float settemp_2 = Mathf.Sqrt(settemp) * 80 - 80;
-                Debug.Log("set_value" + settemp);
-                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                float bgm_rate = temp_bgm / 100;
+                float bgm_db = Mathf.Sqrt(bgm_rate) * 80 - 80;
+                Debug.Log("set_value" + bgm_rate);
+                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
 
 
                 if (setbool2)
@@ -434,7 +434,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool2);
-                    setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                    setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
                     Debug.Log("re_set_Float:" + setbool2);
                 }
 
@@ -446,10 +446,10 @@ public class AudioSetting_Canvas : MonoBehaviour
 
                 ap2.flag_change(true);
 
-                float settemp_3 = temp_se / 100;
-                float settemp_4 = Mathf.Sqrt(settemp_3) * 80 - 80;
-                Debug.Log("set_value" + settemp_3);
-                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                float se_rate = temp_se / 100;
+                float se_db = Mathf.Sqrt(se_rate) * 80 - 80;
+                Debug.Log("set_value" + se_rate);
+                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
 
                 if (setbool3)
                 {
@@ -458,7 +458,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool3);
-                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
                     Debug.Log("re_set_Float:" + setbool3);
                 }
 
@@ -482,10 +482,10 @@ public class AudioSetting_Canvas : MonoBehaviour
                 temp_bgm = ap.mixer_volume;
                 ap.flag_change(false);
 
-                float settemp = temp_bgm / 100;
-                float settemp_2 = Mathf.Sqrt(settemp) * 80 - 80;
-                Debug.Log("set_value" + settemp);
-                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                float bgm_rate = temp_bgm / 100;
+                float bgm_db = Mathf.Sqrt(bgm_rate) * 80 - 80;
+                Debug.Log("set_value" + bgm_rate);
+                bool setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
 
 
                 if (setbool2)
@@ -495,7 +495,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool2);
-                    setbool2 = audiomixer.SetFloat(ap.mixer_name, settemp_2);
+                    setbool2 = audiomixer.SetFloat(ap.mixer_name, bgm_db);
                     Debug.Log("re_set_Float:" + setbool2);
                 }
 
@@ -506,10 +506,10 @@ public class AudioSetting_Canvas : MonoBehaviour
                 float temp_se = ap2.mixer_volume;
                 ap2.flag_change(false);
 
-                float settemp_3 = temp_se / 100;
-                float settemp_4 = Mathf.Sqrt(settemp_3) * 80 - 80;
-                Debug.Log("set_value" + settemp_3);
-                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                float se_rate = temp_se / 100;
+                float se_db = Mathf.Sqrt(se_rate) * 80 - 80;
+                Debug.Log("set_value" + se_rate);
+                bool setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
 
                 if (setbool3)
                 {
@@ -518,7 +518,7 @@ public class AudioSetting_Canvas : MonoBehaviour
                 else
                 {
                     Debug.Log("set_Float:" + setbool3);
-                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, settemp_4);
+                    setbool3 = audiomixer.SetFloat(ap2.mixer_name, se_db);
                     Debug.Log("re_set_Float:" + setbool3);
                 }
 
