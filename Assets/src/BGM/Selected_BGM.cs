@@ -130,7 +130,7 @@ public class Selected_BGM : MonoBehaviour
 
         // Inspectorで指定されたsceneBGMEntryを順に取得して別シーンに
         // Prefabを生成し、そのPrefabに登録されているBGMリストを追加する
-        List<string> num_list = sceneBGMEntry.ToList();
+        List<string> scene_list = sceneBGMEntry.ToList();
         foreach (var name in sceneBGMEntry)
         {
             ///
@@ -171,9 +171,9 @@ public class Selected_BGM : MonoBehaviour
             {
                 //選択したbgm名を保存
                 SaveGame.Save<string>(bgm_name_data + name, drp.captionText.text);
-                Debug.Log("bgm_name_data-> " + drp.captionText.text + ":" + num_list.IndexOf(name));
+                Debug.Log("bgm_name_data-> " + drp.captionText.text + ":" + scene_list.IndexOf(name));
 
-                StartCoroutine(TestBGM_Play(num_list.IndexOf(name), drp.value));
+                StartCoroutine(TestBGM_Play(scene_list.IndexOf(name), drp.value));
             });
             bgmDropdownValue_List.Add(drp.value);
             yield return null;
