@@ -320,11 +320,9 @@ public class AudioRecoder : MonoBehaviour
 
         var bytesData = new byte[dataSource.Length * 2];
 
-        const int rescaleFactor = 32767;
-
         for (var i = 0; i < dataSource.Length; i++)
         {
-            intData[i] = (short)(dataSource[i] * rescaleFactor);
+            intData[i] = (short)(dataSource[i] * RescaleFactor);
             var byteArr = new byte[2];
             byteArr = BitConverter.GetBytes(intData[i]);
             byteArr.CopyTo(bytesData, i * 2);
@@ -774,8 +772,8 @@ public class AudioRecoder : MonoBehaviour
                 Debug.Log("devices:: " + MikeListString[i]);
                 if (MikeListString[i].Contains("マイク") && MikeListString[i].Contains("("))
                 {
-                    string analytics_dougnen = MikeListString[i].Split('(')[1].Split(')')[0];
-                    if (device_name.Contains(analytics_dougnen))
+                    string mike_device_name = MikeListString[i].Split('(')[1].Split(')')[0];
+                    if (device_name.Contains(mike_device_name))
                     {
                         audioSource.clip = Microphone.Start(MikeListString[i], true, 1, Frequency);
                         audioSource.Play();
