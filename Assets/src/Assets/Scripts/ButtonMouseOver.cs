@@ -343,13 +343,13 @@ public class ButtonMouseOver : MonoBehaviour, IPointerEnterHandler, IPointerExit
         }
         if (Check_CardWorkState() == 3)//disable
         {
-            StartCoroutine(Test());
+            StartCoroutine(ClickNextFrame());
             return;
         }
         _button.interactable = true;
     }
 
-    IEnumerator Test()
+    IEnumerator ClickNextFrame()
     {
         yield return null;
         _button.onClick.Invoke();
