@@ -69,8 +69,8 @@ public class ButtonConbine : MonoBehaviour
                 {
                     image.enabled = false;
                     rawimage.enabled = true;
-                    var text_2d = ButtonConbine.PVCM.LocalWebCamera(ButtonConbine.PVCM.webcamdevice_list.IndexOf(image_name), true, original_pin_number);
-                    rawimage.texture = text_2d;
+                    var webcam_texture = ButtonConbine.PVCM.LocalWebCamera(ButtonConbine.PVCM.webcamdevice_list.IndexOf(image_name), true, original_pin_number);
+                    rawimage.texture = webcam_texture;
                     rawimage.gameObject.transform.localScale = image_size;
                     return;
                 }
@@ -94,8 +94,8 @@ public class ButtonConbine : MonoBehaviour
                 {
                     image.enabled = false;
                     rawimage.enabled = true;
-                    var text_2d = ButtonConbine.PVCM.LocalWebCamera(ButtonConbine.PVCM.webcamdevice_list.IndexOf(image_name), true, original_pin_number);
-                    rawimage.texture = text_2d;
+                    var webcam_texture = ButtonConbine.PVCM.LocalWebCamera(ButtonConbine.PVCM.webcamdevice_list.IndexOf(image_name), true, original_pin_number);
+                    rawimage.texture = webcam_texture;
                     rawimage.gameObject.transform.localScale = image_size;
                 }
             }
