@@ -250,16 +250,16 @@ public class GazeView : MonoBehaviour
     IEnumerator DelayMethod()
     {
 
-        Texture2D tex3 = ReadPng(Application.dataPath + "/../YOUR_RECORD/" + playDate + "_HM.png");
-        Texture2D tex4 = ReadPng(Application.dataPath + "/../YOUR_RECORD/" + playDate + "_Line.png");
-        Sprite sprite3 = Sprite.Create(tex3, new Rect(0, 0, tex3.width, tex3.height), Vector2.zero);
-        Sprite sprite4 = Sprite.Create(tex4, new Rect(0, 0, tex4.width, tex4.height), Vector2.zero);
+        Texture2D hm_tex = ReadPng(Application.dataPath + "/../YOUR_RECORD/" + playDate + "_HM.png");
+        Texture2D line_tex = ReadPng(Application.dataPath + "/../YOUR_RECORD/" + playDate + "_Line.png");
+        Sprite hm_sprite = Sprite.Create(hm_tex, new Rect(0, 0, hm_tex.width, hm_tex.height), Vector2.zero);
+        Sprite line_sprite = Sprite.Create(line_tex, new Rect(0, 0, line_tex.width, line_tex.height), Vector2.zero);
 
         hm_canvas.SetActive(true);
         line_canvas.SetActive(true);
 
-        hm_canvas.GetComponent<UnityEngine.UI.Image>().sprite = sprite3;
-        line_canvas.GetComponent<UnityEngine.UI.Image>().sprite = sprite4;
+        hm_canvas.GetComponent<UnityEngine.UI.Image>().sprite = hm_sprite;
+        line_canvas.GetComponent<UnityEngine.UI.Image>().sprite = line_sprite;
 
         // スクショとヒートマップを合成
         ConbineSSAndHM_Method();
