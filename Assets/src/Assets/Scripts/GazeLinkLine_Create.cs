@@ -125,7 +125,7 @@ public class GazeLinkLine_Create : MonoBehaviour
             yield break;
         }
 
-        int a = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
+        int timeSlot = (int)(gazeLinkLineTimer / gazeLinkLineRejectTime);
 
         //何か地点が存在したら,存在しない場合は処理を行わない(初期化用座標に基づく)
         if (_oldGazePoint.x == -1)
@@ -138,7 +138,7 @@ public class GazeLinkLine_Create : MonoBehaviour
             if (traceCreateCoroutine == null)
             {
                 //以前のものと現在のものの線を引く(関数化)
-                traceCreateCoroutine = CreateGazeLinkLine(_oldGazePoint, point, a);
+                traceCreateCoroutine = CreateGazeLinkLine(_oldGazePoint, point, timeSlot);
                 yield return StartCoroutine(traceCreateCoroutine);
                 //新たに判定するために現在のものをいれます
                 _oldGazePoint = point;
@@ -160,12 +160,12 @@ public class GazeLinkLine_Create : MonoBehaviour
         gazeLinkLineFlag = !gazeLinkLineFlag;
 
         string key = "gazeTraceEnable_Key";
-        int databa = 0;
+        int enableValue = 0;
         if (gazeLinkLineFlag)
         {
-            databa = 1;
+            enableValue = 1;
         }
-        BayatGames.SaveGameFree.SaveGame.Save<int>(key, databa);
+        BayatGames.SaveGameFree.SaveGame.Save<int>(key, enableValue);
     }
 
     private void FixedUpdate()
