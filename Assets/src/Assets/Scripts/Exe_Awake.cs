@@ -52,9 +52,9 @@ public class Exe_Awake : MonoBehaviour
 
     void SerchEyeMoTButtonImage()
     {
-        GameObject s = GameObject.FindGameObjectWithTag("exe_awake");
-        eye_image = s.GetComponent<Image>();
-        eye_button = s.GetComponent<Button>();
+        GameObject eye_obj = GameObject.FindGameObjectWithTag("exe_awake");
+        eye_image = eye_obj.GetComponent<Image>();
+        eye_button = eye_obj.GetComponent<Button>();
         eye_button.onClick.AddListener(() => {
             ClickedGazeBtn();
         });
