@@ -142,7 +142,7 @@ public class OnlinePortPanelStates : MonoBehaviour
     private const string cooltime_string = "cooltime_dropdown";
     private const string cooltime_flag_string = "coolime_flag";
     private const string cooltime_time_string = "cooltime_time";
-    List<string> st = new List<string>() { "0s", "1s", "5s", "10s", };
+    List<string> cooltime_list = new List<string>() { "0s", "1s", "5s", "10s", };
     //
 
     //PresetRelatedSetting
@@ -1027,7 +1027,7 @@ public class OnlinePortPanelStates : MonoBehaviour
         SaveGame.Save<bool>(cooltime_flag_string, cooltime_toggle.isOn);
 
         cooltime_dropdown.ClearOptions();
-        foreach (string s in st)
+        foreach (string s in cooltime_list)
         {
             cooltime_dropdown.options.Add(new TMP_Dropdown.OptionData(s));
         }
@@ -1036,7 +1036,7 @@ public class OnlinePortPanelStates : MonoBehaviour
 
     public void CoolTimeDropDown_Change()
     {
-        _cooltime = float.Parse(st[cooltime_dropdown.value].Split('s')[0]);
+        _cooltime = float.Parse(cooltime_list[cooltime_dropdown.value].Split('s')[0]);
         SaveGame.Save<int>(cooltime_string, cooltime_dropdown.value);
         SaveGame.Save<bool>(cooltime_flag_string, cooltime_toggle.isOn);
         SaveGame.Save<float>(cooltime_time_string, _cooltime);

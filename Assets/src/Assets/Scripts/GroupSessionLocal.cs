@@ -154,7 +154,7 @@ public class GroupSessionLocal : MonoBehaviour
     const string cooltime_string = "cooltime_dropdown";
     const string cooltime_flag_string = "coolime_flag";
     const string cooltime_time_string = "cooltime_time";
-    List<string> st = new List<string>(4) { "0s", "1s", "5s", "10s" };
+    List<string> cooltime_list = new List<string>(4) { "0s", "1s", "5s", "10s" };
 
     public float _cooltime { get; set; }
 
@@ -1169,7 +1169,7 @@ public class GroupSessionLocal : MonoBehaviour
         if (cooltime_dropdown != null)
         {
             cooltime_dropdown.ClearOptions();
-            foreach ( string s in st)
+            foreach ( string s in cooltime_list)
             {
                 cooltime_dropdown.options.Add(new TMP_Dropdown.OptionData(s));
             }
@@ -1178,7 +1178,7 @@ public class GroupSessionLocal : MonoBehaviour
     }
     public void CoolTimeDropDown_Change()
     {
-        _cooltime = float.Parse(st[cooltime_dropdown.value].Split('s')[0]);
+        _cooltime = float.Parse(cooltime_list[cooltime_dropdown.value].Split('s')[0]);
         SaveGameFree.SaveGame.Save<int>(cooltime_string, cooltime_dropdown.value);
         SaveGameFree.SaveGame.Save<bool>(cooltime_flag_string, cooltime_toggle.isOn);
         SaveGameFree.SaveGame.Save<float>(cooltime_time_string, _cooltime);
